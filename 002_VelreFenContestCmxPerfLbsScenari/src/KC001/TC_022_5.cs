@@ -1,0 +1,46 @@
+namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
+{
+    using System;
+
+    using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
+    using VelreFen.Contest.CmxPerf.Lbs.Common;
+    using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
+    using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
+
+    using Semver;
+
+    /// <summary>
+    ///     Test Case : SUPL-2.0-con-022 Test 5
+    /// </summary>
+    public sealed class TC_022_5 : SuplSignalingTestcaseBase
+    {
+        ///<inheritDoc cref="TestMetadata"/>
+        public override ITestMetadata Metadata { get; set; }
+
+        public TC_022_5()
+        {
+            // The version comes from the build's SemVer, so every case reports the same version.
+            // Strict parsing throws here if that string is not strict SemVer. The Guid identifies
+            // this case and must stay unique and unchanged.
+            this.Metadata = new TestMetadata
+            {
+                TestcaseNumber = "SUPL-2.0-con-022 Test 5",
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseDescription = "Notification and verification ",
+                TestcaseId = Guid.Parse("120C5004-B52C-44D6-8914-D201A0C000B6"),
+                RadioAccessTechnologies = "Nr,Lte",
+                RsProductInformation = ProductsSupl.KC141,
+                SpecificationData = Specifications.OMA_ETS_SUPL_2_0_3,
+                IsVisible = false,
+            };
+
+            // This case yields a verdict without statistical evaluation.
+            this.StatisticalEvaluationReqiured = false;
+        }
+
+        /// <summary>
+        /// All SLP-initiated cases in this package run this same module.
+        /// </summary>
+        protected override string TcModule => "SUPL_V2_SLP_INITIATED_Tests";
+    }
+}

@@ -1,0 +1,47 @@
+namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
+{
+    using System;
+
+    using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
+    using VelreFen.Contest.CmxPerf.Lbs.Common;
+    using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
+    using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
+
+    using Semver;
+
+    /// <summary>
+    ///     Test Case : SUPL-2.0-con-025 Test 1
+    /// </summary>
+    public sealed class TC_025_1 : SuplSignalingTestcaseBase
+    {
+        ///<inheritDoc cref="TestMetadata"/>
+        public override ITestMetadata Metadata { get; set; }
+
+        public TC_025_1()
+        {
+            // The version comes from the build's SemVer, so every case reports the same version.
+            // Strict parsing throws here if that string is not strict SemVer. The Guid identifies
+            // this case and must stay unique and unchanged.
+            this.Metadata = new TestMetadata
+            {
+                TestcaseNumber = "SUPL-2.0-con-025 Test 1",
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseDescription = "Notification and verification based on current location - User accepts the verification",
+                TestcaseId = Guid.Parse("CCC1AA2D-3BFB-4EA4-9604-6F972813C24A"),
+                RadioAccessTechnologies = "Nr,Lte",
+                RsProductInformation = ProductsSupl.KC141,
+                SpecificationData = Specifications.OMA_ETS_SUPL_2_0_3,
+                IsVisible = false,
+            };
+
+            // This case yields a verdict without statistical evaluation, even though the user's
+            // answer varies.
+            this.StatisticalEvaluationReqiured = false;
+        }
+
+        /// <summary>
+        /// All SLP-initiated cases in this package run this same module.
+        /// </summary>
+        protected override string TcModule => "SUPL_V2_SLP_INITIATED_Tests";
+    }
+}

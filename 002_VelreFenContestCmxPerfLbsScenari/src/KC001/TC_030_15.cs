@@ -1,0 +1,47 @@
+namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
+{
+    using System;
+
+    using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
+    using VelreFen.Contest.CmxPerf.Lbs.Common;
+    using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
+    using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
+
+    using Semver;
+
+    /// <summary>
+    ///     Test Case : SUPL-2.0-con-030 Test 15
+    /// </summary>
+    public sealed class TC_030_15 : SuplSignalingTestcaseBase
+    {
+        ///<inheritDoc cref="TestMetadata"/>
+        public override ITestMetadata Metadata { get; set; }
+
+        public TC_030_15()
+        {
+            // The version comes from the build's SemVer, so every case reports the same version.
+            // Strict parsing throws here if that string is not strict SemVer. The Guid identifies
+            // this case and must stay unique and unchanged.
+            this.Metadata = new TestMetadata
+            {
+                TestcaseNumber = "SUPL-2.0-con-030 Test 15",
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseDescription = "Positioning method - A-GPS + AGLONASS SET assisted",
+                TestcaseId = Guid.Parse("5B55A6DF-5487-4C9C-BE21-E71D760582C7"),
+                RsProductInformation = ProductsSupl.KC141,
+                RadioAccessTechnologies = "Nr,Lte",
+                SpecificationData = Specifications.OMA_ETS_SUPL_2_0_3,
+                IsVisible = false,
+            };
+
+            // This case yields a verdict without statistical evaluation.
+            this.StatisticalEvaluationReqiured = false;
+        }
+
+        /// <summary>
+        /// All SLP-initiated cases in this package, whatever the positioning method, run this
+        /// module.
+        /// </summary>
+        protected override string TcModule => "SUPL_V2_SLP_INITIATED_Tests";
+    }
+}

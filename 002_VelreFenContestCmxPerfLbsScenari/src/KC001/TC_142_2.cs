@@ -1,0 +1,37 @@
+using VelreFen.COMMON.Technologies.ProductsSupl;
+using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
+using VelreFen.Contest.CmxPerf.Lbs.Common;
+using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
+using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
+using Semver;
+using System;
+
+namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
+{
+    public sealed class TC_142_2 : SuplSignalingTestcaseBase
+    {
+        public TC_142_2()
+		{
+			// This is a hidden timeout case, the triggered counterpart of TC_142_1. Its version
+			// comes from the build, and an invalid string throws.
+			Metadata = new TestMetadata()
+			{
+				TestcaseNumber = "SUPL-2.0-con-142 Test 2",
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseDescription = "Timeout UT3 - Triggered session",
+                TestcaseId = new Guid("7FA5E286-4BF4-4F4C-8D26-124A97603800"),
+                RadioAccessTechnologies = "Nr,Lte",
+                RsProductInformation = ProductsSupl.KC141,
+                SpecificationData = Specifications.OMA_ETS_SUPL_2_0_3,
+                IsVisible = false
+			};
+            StatisticalEvaluationReqiured = false;
+		}
+
+        public override ITestMetadata Metadata { get; set; }
+        /// <summary>
+        /// This uses the same runner module as the immediate session case.
+        /// </summary>
+        protected override string TcModule => "SUPL_V2_SET_INITIATED_Tests";
+    }
+}

@@ -1,0 +1,281 @@
+using Semver;
+
+using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
+using VelreFen.Contest.CmxPerf.Lbs.Common;
+using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
+using VelreFen.Contest.Technologies.Nr;
+using System.Linq;
+using System;
+using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
+using VelreFen.Contest.Technologies.Lbs;
+using VelreFen.Contest.CommonTypes;
+using VelreFen.Contest.CommonTypes.Enumerations;
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
+using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
+using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
+using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
+
+namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KT005
+{
+    public sealed class LbsSignalingTestcase_KT005_Ts37_571_LBS_RnD_NSA_UPL : LbsGnssSignalingTestcaseBase
+    {
+        public LbsSignalingTestcase_KT005_Ts37_571_LBS_RnD_NSA_UPL()
+        {
+            var testcaseId = new Guid("A2E94CE8-C7AF-470C-BE61-54D1FD7982C0");
+
+            Metadata = new TestMetadata
+            {
+                TestcaseNumber = "LBS RnD NSA_UPL",
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseDescription = "LBS Generic R&D NSA Test Case UPL",
+                TestcaseId = testcaseId,
+                RadioAccessTechnologies = "Lte,Nr",
+                RsProductInformation = Products.KT005,
+                SpecificationData = Specifications.Ts37_571_1,
+                IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
+                RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(0), TimeSpan.FromMinutes(0)),
+                IsVisibleWhenLicenseMissing = true,
+            };
+        }
+
+        /// <inheritdoc />
+        public override ITestMetadata Metadata { get; set; }
+
+        /// <inheritdoc />
+        public override void ConfigureTestplanEditor(ITestplanEditorConfigurator configurator)
+        {
+            // Fails fast on a null configurator before any cell setup is attempted.
+            if (configurator is null)
+            {
+                throw new ArgumentNullException("configurator", "configurator is null in ConfigureTestplanEditor");
+            }
+
+            // Sets up two cells joined as one EN-DC pair, with the LTE anchor and the NR cell
+            // matching the indices used below.
+            var nsa = configurator.SetupCellScenario(2).SetupEnDc(1, 1);
+            nsa.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
+            nsa.SetupNrCell(1)
+                .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
+                .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
+            // The R&D extras (all bandwidths and low/mid/high channels) are offered only when R&D
+            // availability is reported for this test case.
+            if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
+            {
+                nsa.SetupLteCell(0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+                nsa.SetupNrCell(1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+            }
+
+            // General: EnvironmentalCondition
+            configurator.EnumLoop<EnvironmentalCondition>().Filter(x => x == EnvironmentalCondition.Nn).Rnd.All();
+
+            // LBS: GNSS Positioning Method
+            configurator.EnumLoop<GnssPositioningMethod>().Filter(x => x == GnssPositioningMethod.DlAstroControlPlane || x == GnssPositioningMethod.DlAstroUserPlaneReportingOnly).Rnd.All();
+
+            // LBS: SignalingProtocolType
+            configurator.EnumLoop<SignalingProtocolType>().Filter(x => x == SignalingProtocolType.LppOverLte || x == SignalingProtocolType.LppOverNr).Rnd.Filter(x => x == SignalingProtocolType.LppOverLte || x == SignalingProtocolType.LppOverNr);
+        }
+
+        /// <inheritdoc />
+        protected override void InitializeSettings()
+        {
+            var newValue = Settings;
+
+            // The cell order follows the planner layout: the LTE cell at index 0 and the NR cell
+            // at index 1, as set up by SetupLteCell(0) and SetupNrCell(1).
+            newValue.CellSettings = new ICellSettingsCommon[]
+            {
+                new LteCellSettings
+                {
+                    PhysicalCellId = 0,
+                    DownlinkAntennaSystem = AntennaSystem.Siso,
+                    UplinkAntennaSystem = AntennaSystem.Siso,
+                    NoiseEnabled = false,
+                    DownlinkPower = -85d.dBm(),
+                },
+                new NrCellSettings
+                {
+                    PhysicalCellId = 0,
+                    DownlinkAntennaSystem = AntennaSystem.Siso,
+                    UplinkAntennaSystem = AntennaSystem.Siso,
+                    NoiseEnabled = false,
+                    DownlinkPower = -85d.dBm(),
+                },
+            };
+
+            newValue.NetworkSettings = new NetworkSettingsContainer
+            {
+                DeploymentOption = NetworkArchitectureDeployment.Option3,
+                EpsFallBack = false,
+            };
+
+            newValue.SubTests = new[]
+                    {
+                        new SubTestContainer
+                        {
+                            TimeSteps = new[]
+                            {
+                                new TimeStepSettings
+                                {
+                                    // A single sub-test with a single time step. The 60 s timeout
+                                    // bounds the whole step.
+                                    Timeout = TimeSpan.FromSeconds(60),
+                                    Cells = newValue.CellSettings.Cast<TimeStepCellSettings>().ToArray(),
+                                },
+                            },
+                        },
+                    };
+
+            #region LBS
+            newValue.LbsSettings = new LbsSettingsContainer
+            {
+                ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
+                SignalingTransport = SignalingTransportMethod.UserPlane,
+                AngleFormat = PositionAngleFormat.Decimal,
+            };
+
+            // Insert Generic Sattelite Default Scenario
+            var gpsIonn = (IGnssTestScenario)((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest1).CreateWriteableCopy();
+
+            // GPS
+            var satellites = gpsIonn.SatellitesCollection;
+            // Deactivates every satellite in the copied default scenario first, so that only the
+            // GPS vehicles set up below are simulated, each at its own power.
+            satellites.DeactivateAllSatellites();
+            var gpsvhvhvhv = new SpaceVehicleId(GnssStandard.Gps, 1);
+            // Powers are in dBm. This scenario uses -132 for vehicle 1 and -142/-143 for the rest,
+            // which keeps one vehicle about 10 dB stronger than the others.
+            satellites.SetSatellitePower(gpsvhvhvhv, new PowerLog(-132));
+            satellites[gpsvhvhvhv].IsSimulated = true;
+
+            var gpsvhvhhyv = new SpaceVehicleId(GnssStandard.Gps, 4);
+            satellites.SetSatellitePower(gpsvhvhhyv, new PowerLog(-142));
+            satellites[gpsvhvhhyv].IsSimulated = true;
+            var gpsvhvhlby = new SpaceVehicleId(GnssStandard.Gps, 11);
+            satellites.SetSatellitePower(gpsvhvhlby, new PowerLog(-143));
+            satellites[gpsvhvhlby].IsSimulated = true;
+
+            var gpsvhvhlbv = new SpaceVehicleId(GnssStandard.Gps, 17);
+            satellites.SetSatellitePower(gpsvhvhlbv, new PowerLog(-142));
+            satellites[gpsvhvhlbv].IsSimulated = true;
+            var gpsvhvhlhv = new SpaceVehicleId(GnssStandard.Gps, 19);
+            satellites.SetSatellitePower(gpsvhvhlhv, new PowerLog(-143));
+            satellites[gpsvhvhlhv].IsSimulated = true;
+            var gpsvhvhlbvans = new SpaceVehicleId(GnssStandard.Gps, 20);
+            satellites.SetSatellitePower(gpsvhvhlbvans, new PowerLog(-142));
+            satellites[gpsvhvhlbvans].IsSimulated = true;
+            var gpsvhvqlbv = new SpaceVehicleId(GnssStandard.Gps, 23);
+            satellites.SetSatellitePower(gpsvhvqlbv, new PowerLog(-143));
+            satellites[gpsvhvqlbv].IsSimulated = true;
+
+            var gpsvhvqhhv = new SpaceVehicleId(GnssStandard.Gps, 28);
+            satellites.SetSatellitePower(gpsvhvqhhv, new PowerLog(-142));
+            satellites[gpsvhvqhhv].IsSimulated = true;
+
+            // Inserts at index 0, which makes the insertion order define the scenario indices used
+            // by ActiveScenario and GetTestScenario.
+            newValue.LbsSettings.GnssSettings.InsertTestScenario(0, gpsIonn);
+
+            // Works on a writeable copy of the shared read-only scenario, so the changes below do
+            // not alter the stored default.
+            var gluAsst = (IGnssTestScenario)((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest1).CreateWriteableCopy();
+            var gluasst = gluAsst.SatellitesCollection;
+            gluasst.DeactivateAllSatellites();
+            var gluvhvhvpn = new SpaceVehicleId(GnssStandard.Gps, 1);
+            // The second scenario is weaker overall: -131 for vehicle 1 and -144/-145 for the
+            // rest. This keeps roughly a 13 dB spread between the strongest vehicle and the
+            // others.
+            gluasst.SetSatellitePower(gluvhvhvpn, new PowerLog(-131));
+            gluasst[gluvhvhvpn].IsSimulated = true;
+            var gluvhvqvgh = new SpaceVehicleId(GnssStandard.Gps, 7);
+            gluasst.SetSatellitePower(gluvhvqvgh, new PowerLog(-144));
+            gluasst[gluvhvqvgh].IsSimulated = true;
+            var gluvhvqlbv = new SpaceVehicleId(GnssStandard.Gps, 8);
+            gluasst.SetSatellitePower(gluvhvqlbv, new PowerLog(-145));
+            gluasst[gluvhvqlbv].IsSimulated = true;
+
+            var gluvhvqhhv = new SpaceVehicleId(GnssStandard.Gps, 15);
+            gluasst.SetSatellitePower(gluvhvqhhv, new PowerLog(-144));
+            gluasst[gluvhvqhhv].IsSimulated = true;
+
+            var gluvhvqhvb = new SpaceVehicleId(GnssStandard.Gps, 17);
+            gluasst.SetSatellitePower(gluvhvqhvb, new PowerLog(-145));
+            gluasst[gluvhvqhvb].IsSimulated = true;
+
+            var gluvhvqqqn = new SpaceVehicleId(GnssStandard.Gps, 26);
+            gluasst.SetSatellitePower(gluvhvqqqn, new PowerLog(-144));
+            gluasst[gluvhvqqqn].IsSimulated = true;
+
+            var gluvhvqahk = new SpaceVehicleId(GnssStandard.Gps, 27);
+            gluasst.SetSatellitePower(gluvhvqahk, new PowerLog(-145));
+            gluasst[gluvhvqahk].IsSimulated = true;
+
+            var gluvhvqhhvb = new SpaceVehicleId(GnssStandard.Gps, 28);
+            gluasst.SetSatellitePower(gluvhvqhhvb, new PowerLog(-144));
+            gluasst[gluvhvqhhvb].IsSimulated = true;
+
+            newValue.LbsSettings.GnssSettings.InsertTestScenario(1, gluAsst);
+            // Makes the second scenario (index 1) active, so the start time and time of day below
+            // come from it, not from scenario 0.
+            newValue.LbsSettings.GnssSettings.ActiveScenario = 1;
+
+            // This must run after ActiveScenario is set. Reading the scenario earlier would return
+            // the wrong one.
+            var activeScenario = newValue.LbsSettings.GnssSettings.GetActiveScenario();
+
+            newValue.LbsSettings.GnssSettings.TestEnable = true;
+            newValue.LbsSettings.GnssSettings.TestType = GnssTestType.AccessNetworkReferenceLocationRequest;
+
+            newValue.LbsSettings.MeasurementSettings.ScenarioDateTime = activeScenario.NominalStartTime;
+            // Converts the scenario's GPS time of week into a time within its day, since a week
+            // holds seven 86400-second days. For example, a time of week of 345600.5 s gives 0.5 s
+            // into the day.
+            newValue.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(activeScenario.NominalStartTime.GpsTimeOfWeek % 86400.0);
+
+            // Reference Location testcase requests reference location from FTS
+            newValue.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0.0;
+            // Takes the reference location from scenario 0, even though scenario 1 is the active
+            // one. The placeholder location set when the container is built is overwritten here.
+            newValue.LbsSettings.ReferenceLocation = newValue.LbsSettings.GnssSettings.GetTestScenario(0).DefaultReferencePosition;
+            // The time-of-day offset is limited to 1800 ms, and a time jump of 120 s is applied.
+            newValue.LbsSettings.MeasurementSettings.MaximumOffset4ToD = TimeSpan.FromMilliseconds(1800);
+            newValue.LbsSettings.MeasurementSettings.TimeJump4ToD = TimeSpan.FromSeconds(120);
+
+            // Differs from 3GPP by intention as 19dBm seems to provide better thoughput -> Intrduced instead of 20
+            newValue.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = 19;
+
+            // The response time requested in the LPP QoS element is 20 s. The 20.3 s
+            // ResponseTimeLimit below leaves 0.3 s of margin on top of it.
+            newValue.LbsSettings.MeasurementSettings.ResponseTimeLppQoSIe = TimeSpan.FromSeconds(20);
+            newValue.LbsSettings.MeasurementSettings.TimeAssistanceType = GnssTimeAssistanceType.Iono;
+            newValue.LbsSettings.MeasurementSettings.SendEtcResetFrequency = EtcResetSendingFrequencyType.AlwaysForEachSession;
+            newValue.LbsSettings.MeasurementSettings.ReportingConfiguration = LbsReportingConfiguration.SingleShot;
+            newValue.LbsSettings.MeasurementSettings.UseSigmaEvaluation = false;
+            newValue.LbsSettings.GnssSettings.MinOverSeaLevel = 0d.Meters();
+            newValue.LbsSettings.GnssSettings.MaxOverSeaLevel = 500d.Meters();
+            // A randomized location may lie up to 3000 m from the reference position, at an
+            // altitude between 0 and 500 m.
+            newValue.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000d.Meters();
+            newValue.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.OnDemand;
+
+            newValue.LbsbsLimitsSettings = new LbsLimitsContainer
+            {
+                ResponseTimeLimit = TimeSpan.FromSeconds(20.3),
+                HorizontalAccuracy = Length.FromMeters(101.3),
+                MinimumNumberOfResiduals = 0,
+                MaximumResidual = null,
+                MinimumResidual = null,
+                SigmaLimitsHorizontalAccuracy = new()
+                {
+                    new(XSigma.Sigma50, 50, 67),
+                    new(XSigma.Sigma50, 100, 95),
+                },
+                NumberOfIterations = 0,
+            };
+            #endregion LBS
+
+            // Runs after all LBS fields are filled in, so the defaults it applies see the final
+            // values.
+            LbsContainerGnssSupport.InitializeDefaultContianer(newValue.LbsSettings);
+        }
+    }
+}
