@@ -5,5 +5,8 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
 {
     public sealed class SimulatedInstrument : IDapiServiceProvider
     {
+        public void PowerUe(bool on) { }
+
+        public string SendAtCommand(string command) { return "OK"; }
     }
 }
