@@ -46,17 +46,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages
         /// ProductCategory has no bracketed NSA/SA or FR suffix here, unlike the batch packages.
         /// Code that parses the category must accept both forms.
         /// </summary>
-        public static ICmxPerformanceProduct KC141 { get; } = new CmxPerformanceProduct
-        {
-            DisplayLicenseName = "LBS5-KC141",
-            LicenseStringRelease = "<LICENSE_STRING_RELEASE_KC141>",
-            LicenseStringDebug = "<LICENSE_STRING_DEBUG_KC141>",
-            MaintenanceHot = true,
-            MaintenanceOptionIndex = 1369,
-            OptionIndex = 1373,
-            ProductCategory = "LBS5-KC141",
-            ProductSapShortName = "LBS NR OMA NSA/SA SUPL"
-        };
+        public static ICmxPerformanceProduct KC141 { get; } = ProductsSupl.KC141;
 
         /// <summary>
         /// The SA-FR1 batches use option indices 1455 and 1456, while their maintenance index stays
@@ -219,17 +209,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages
         /// KN901 is the only entry with maintenance option index 1446. Its option index, 1438, is
         /// lower than that.
         /// </summary>
-        public static ICmxPerformanceProduct KN901 { get; } = new CmxPerformanceProduct
-        {
-            DisplayLicenseName = "LBS5-KN901",
-            LicenseStringRelease = "<LICENSE_STRING_RELEASE_KN901>",
-            LicenseStringDebug = "<LICENSE_STRING_DEBUG_KN901>",
-            MaintenanceHot = true,
-            MaintenanceOptionIndex = 1446,
-            OptionIndex = 1438,
-            ProductCategory = "LBS5-KN901",
-            ProductSapShortName = "NR-LBS NSA FR1 OMA SUPL SYBEVAN"
-        };
+        public static ICmxPerformanceProduct KN901 { get; } = ProductsSuplSYBEVAN.KN901;
 
         /// <summary>
         /// KT005 sits apart from the other KC entries by name, yet it uses the same maintenance

@@ -43,6 +43,12 @@ namespace VelreFen.Contest.CommonTypes
         object CreateWriteableCopy();
     }
 
+    /// <summary>A read-only platform object whose writeable copy is a T.</summary>
+    public interface IReadOnly<out T> : IReadOnly
+    {
+        new T CreateWriteableCopy();
+    }
+
     /// <summary>A set of distinct values, as the DUT settings hold capabilities.</summary>
     public class CountableSet<T> : IEnumerable<T>
     {
@@ -65,15 +71,17 @@ namespace VelreFen.Contest.CommonTypes
     public static class StringExtensions
     {
         public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
+
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> values) => values == null || !values.Any();
     }
 
-    /// <summary>Comparisons the test plan filters write on enumeration values.</summary>
+    /// <summary>Comparisons the test plan filters write on the values they filter.</summary>
     public static class EnumExtensions
     {
-        public static bool Is<T>(this T value, T other) where T : struct, Enum => value.Equals(other);
+        public static bool Is<T>(this T value, T other) => EqualityComparer<T>.Default.Equals(value, other);
 
-        public static bool IsNot<T>(this T value, T other) where T : struct, Enum => !value.Equals(other);
+        public static bool IsNot<T>(this T value, T other) => !EqualityComparer<T>.Default.Equals(value, other);
 
-        public static bool IsOneOf<T>(this T value, params T[] values) where T : struct, Enum => values.Contains(value);
+        public static bool IsOneOf<T>(this T value, params T[] values) => values.Contains(value);
     }
 }

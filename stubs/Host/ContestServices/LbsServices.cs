@@ -71,7 +71,7 @@ namespace VelreFen.Contest.CmxPerf.Interfaces.ContestServices
 
         public Length HorizontalAccuracy { get; set; }
 
-        public uint MinimumNumberOfResiduals { get; set; }
+        public uint? MinimumNumberOfResiduals { get; set; }
 
         public Length MaximumResidual { get; set; }
 

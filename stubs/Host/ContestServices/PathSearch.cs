@@ -26,6 +26,9 @@ namespace VelreFen.Contest.CmxPerf.Interfaces.ContestServices
         IPathSwitchTable<T> GetActiveTable<T>(IEnumerable<T> cells);
 
         ITestplanConfiguration GetTestplanConfiguration();
+
+        /// <summary>Applies the calibrated path losses to the active table's levels.</summary>
+        void CompensatePathLossByCalibration();
     }
 
     public interface ITestplanSetupChannelResolver<T>

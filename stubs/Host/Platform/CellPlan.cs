@@ -19,8 +19,8 @@ namespace VelreFen.Contest.Platform
     {
         private readonly ICellScenarioConfiguratorPerCellSetup scenario;
         private readonly List<Frequency> bandwidths = new List<Frequency>();
-        private Func<LteBand, bool> lteFilter;
-        private Func<NrBand, bool> nrFilter;
+        private Predicate<LteBand> lteFilter;
+        private Predicate<NrBand> nrFilter;
         private bool rndBandFilter;
 
         internal CellPlan(int index, CellRat rat, ICellScenarioConfiguratorPerCellSetup scenario)
@@ -122,25 +122,25 @@ namespace VelreFen.Contest.Platform
             return this;
         }
 
-        public ICellConfiguratorLte FilterBands(Func<LteBand, bool> bandFilter)
+        public ICellConfiguratorLte FilterBands(Predicate<LteBand> bandFilter)
         {
             lteFilter = bandFilter;
             return this;
         }
 
-        public ICellConfiguratorNr FilterBands(Func<NrBand, bool> bandFilter)
+        public ICellConfiguratorNr FilterBands(Predicate<NrBand> bandFilter)
         {
             nrFilter = bandFilter;
             return this;
         }
 
-        IRndCellConfiguratorLte IRndCellConfiguratorLte.FilterBands(Func<LteBand, bool> bandFilter)
+        IRndCellConfiguratorLte IRndCellConfiguratorLte.FilterBands(Predicate<LteBand> bandFilter)
         {
             rndBandFilter = true;
             return this;
         }
 
-        IRndCellConfiguratorNr IRndCellConfiguratorNr.FilterBands(Func<NrBand, bool> bandFilter)
+        IRndCellConfiguratorNr IRndCellConfiguratorNr.FilterBands(Predicate<NrBand> bandFilter)
         {
             rndBandFilter = true;
             return this;

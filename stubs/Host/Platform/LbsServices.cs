@@ -104,8 +104,8 @@ namespace VelreFen.Contest.Platform
 
             var container = (LbsSettingsContainer)settings;
             IsConfigured = true;
-            return new Result(true, $"LBS server: {container.SignalingProtocol} over {container.SignalingTransport}, "
-                + $"{container.MeasurementSettings.PositioningMethod}, reference {container.ReferenceLocation}");
+            return new Result(true, $"LBS server configured: {container.SignalingProtocol} over {container.SignalingTransport}, "
+                + $"positioning {container.MeasurementSettings.PositioningMethod?.ToString() ?? "not set"}, reference {container.ReferenceLocation}");
         }
     }
 

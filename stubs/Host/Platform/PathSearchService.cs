@@ -22,6 +22,8 @@ namespace VelreFen.Contest.Platform
             this.testplan = testplan;
         }
 
+        private IReadOnlyList<CellResolution> activeCells;
+
         public LogicalDeviceRunMode RunMode { get; set; } = LogicalDeviceRunMode.Real;
 
         /// <summary>The activated table (its cells and their RF paths), or null.</summary>
@@ -39,12 +41,18 @@ namespace VelreFen.Contest.Platform
                 throw new InvalidOperationException("No path switch table is active.");
             }
 
-            var table = new PathTable<T>(this, cells);
-            table.LookupChannelsAndValidateFrequencyClashes();
-            return table;
+            return new PathTable<T>(this, cells, activeCells);
         }
 
         public ITestplanConfiguration GetTestplanConfiguration() => this;
+
+        /// <summary>Whether the calibrated path losses were applied; the simulated paths have none.</summary>
+        public bool PathLossCompensated { get; private set; }
+
+        public void CompensatePathLossByCalibration()
+        {
+            PathLossCompensated = true;
+        }
 
         public IEnumLoopConfiguration<T> EnumLoop<T>() where T : struct => new ActiveLoopValue<T>(testplan.ActiveValue<T>());
 
@@ -71,6 +79,18 @@ namespace VelreFen.Contest.Platform
                 this.cellData = cellData.ToList();
             }
 
+            /// <summary>A table of the given cells on the resolutions (bands, channels, paths) of an active table.</summary>
+            public PathTable(PathSearchService service, IEnumerable<T> cellData, IReadOnlyList<CellResolution> resolutions)
+                : this(service, cellData)
+            {
+                if (this.cellData.Count != resolutions.Count)
+                {
+                    throw new InvalidOperationException($"The active path switch table has {resolutions.Count} cells, not {this.cellData.Count}.");
+                }
+
+                cells.AddRange(resolutions.Select((x, i) => new ResolvedCell<T>(i, this.cellData[i], x)));
+            }
+
             IReadOnlyList<ICellConfigurationChannelResolved<T>> IPathSearchConfigurator<T>.Cells => cells;
 
             IReadOnlyList<ICellConfigurationWithPath<T>> IPathSwitchTable<T>.Cells => cells;
@@ -83,19 +103,19 @@ namespace VelreFen.Contest.Platform
                     var plan = service.testplan.GetCell(i)
                         ?? throw new InvalidOperationException($"Test cell {i} is not set up in the test plan.");
                     // A cell whose carrier overlaps an earlier cell's moves to another channel of its band.
-                    var cell = new[] { ChannelType.Mid, ChannelType.Low, ChannelType.High }
-                        .Select(x => new ResolvedCell<T>(i, cellData[i], plan, x))
-                        .FirstOrDefault(x => !cells.Any(x.Overlaps))
+                    var resolution = new[] { ChannelType.Mid, ChannelType.Low, ChannelType.High }
+                        .Select(x => new CellResolution(i, plan, x))
+                        .FirstOrDefault(x => !cells.Any(c => x.Overlaps(c.Resolution)))
                         ?? throw new InvalidOperationException($"Test cell {i} clashes in frequency with another test cell.");
-                    cells.Add(cell);
+                    cells.Add(new ResolvedCell<T>(i, cellData[i], resolution));
                 }
 
                 return this;
             }
 
-            public IPathSearchCellConfiguratorLte ConfigureLteCell(int cellId) => cells[cellId].Path;
+            public IPathSearchCellConfiguratorLte ConfigureLteCell(int cellId) => cells[cellId].Resolution.Path;
 
-            public IPathSearchCellConfiguratorNr ConfigureNrCell(int cellId) => cells[cellId].Path;
+            public IPathSearchCellConfiguratorNr ConfigureNrCell(int cellId) => cells[cellId].Resolution.Path;
 
             public IPathSwitchTable<T> SearchPath() => this;
 
@@ -107,6 +127,7 @@ namespace VelreFen.Contest.Platform
             public void ActivateTable()
             {
                 service.ActiveTable = this;
+                service.activeCells = cells.Select(x => x.Resolution).ToList();
             }
 
             public override string ToString() => string.Join(Environment.NewLine, cells);
@@ -116,10 +137,37 @@ namespace VelreFen.Contest.Platform
     /// <summary>A test cell with its band, bandwidth, channel and RF path.</summary>
     public class ResolvedCell<T> : ICellConfigurationWithPath<T>
     {
-        internal ResolvedCell(int cellId, T cellData, CellPlan plan, ChannelType channelType)
+        internal ResolvedCell(int cellId, T cellData, CellResolution resolution)
         {
             CellId = cellId;
             CellData = cellData;
+            Resolution = resolution;
+        }
+
+        public int CellId { get; }
+
+        public T CellData { get; }
+
+        public CellResolution Resolution { get; }
+
+        public IBand Band => Resolution.Band;
+
+        public Frequency Bandwidth => Resolution.Bandwidth;
+
+        public ChannelNumber ChannelNumber => Resolution.ChannelNumber;
+
+        public LteCellConfiguration AsLte => Resolution.AsLte;
+
+        public NrCellConfiguration AsNr => Resolution.AsNr;
+
+        public override string ToString() => $"Cell {CellId}: {Resolution}";
+    }
+
+    /// <summary>The band, bandwidth, channel and RF path a planned test cell resolves to.</summary>
+    public class CellResolution
+    {
+        internal CellResolution(int cellId, CellPlan plan, ChannelType channelType)
+        {
             Band = plan.ResolveBand();
             Bandwidth = plan.ResolveBandwidth(Band);
             if (plan.Rat == CellRat.Lte)
@@ -146,10 +194,6 @@ namespace VelreFen.Contest.Platform
             Path = new CellPath(cellId);
         }
 
-        public int CellId { get; }
-
-        public T CellData { get; }
-
         public IBand Band { get; }
 
         public Frequency Bandwidth { get; }
@@ -163,13 +207,13 @@ namespace VelreFen.Contest.Platform
         /// <summary>Centre of the downlink carrier.</summary>
         public Frequency DownlinkCentre { get; }
 
-        /// <summary>The RF path settings the path search was given for this cell.</summary>
+        /// <summary>The RF path settings the path search was given for the cell.</summary>
         public CellPath Path { get; }
 
-        internal bool Overlaps(ResolvedCell<T> other) =>
+        internal bool Overlaps(CellResolution other) =>
             Math.Abs(DownlinkCentre.Hertz - other.DownlinkCentre.Hertz) < (Bandwidth.Hertz + other.Bandwidth.Hertz) / 2;
 
-        public override string ToString() => $"Cell {CellId}: band {Band}, {Bandwidth}, channel {ChannelNumber.Ndl}/{ChannelNumber.Nul}; {Path}";
+        public override string ToString() => $"band {Band}, {Bandwidth}, channel {ChannelNumber.Ndl}/{ChannelNumber.Nul}; {Path}";
     }
 
     /// <summary>The RF path settings of one cell: antennas, levels, noise and connector hints.</summary>

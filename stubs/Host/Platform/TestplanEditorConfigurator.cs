@@ -124,14 +124,16 @@ namespace VelreFen.Contest.Platform
                 return this;
             }
 
-            public void All()
+            public IEnumLoopRnd<T> All()
             {
                 rndAll = true;
+                return this;
             }
 
-            void IEnumLoopRnd<T>.Filter(Func<T, bool> predicate)
+            IEnumLoopRnd<T> IEnumLoopRnd<T>.Filter(Func<T, bool> predicate)
             {
                 rndFilter = predicate;
+                return this;
             }
 
             public bool Passes(T value) => filter == null || filter(value);

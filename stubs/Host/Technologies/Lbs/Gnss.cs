@@ -35,11 +35,11 @@ namespace VelreFen.Contest.Technologies.Lbs
             GnssSignalId = -1;
         }
 
-        public SpaceVehicleId(GnssStandard gnss, int id, int gnssSignalId = -1)
+        public SpaceVehicleId(GnssStandard gnssStandard, int sv, int prn = -1)
         {
-            Gnss = gnss;
-            Id = id;
-            GnssSignalId = gnssSignalId;
+            Gnss = gnssStandard;
+            Id = sv;
+            GnssSignalId = prn;
         }
 
         public GnssStandard Gnss { get; set; }

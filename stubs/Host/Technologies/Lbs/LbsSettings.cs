@@ -21,7 +21,7 @@ namespace VelreFen.Contest.Technologies.Lbs
 
         public LocationEnu UeRelativeLocation { get; set; }
 
-        public SignalingTransportMethod SignalingTransport { get; set; }
+        public SignalingTransportMethod? SignalingTransport { get; set; }
 
         public SignalingProtocolType SignalingProtocol { get; set; }
 

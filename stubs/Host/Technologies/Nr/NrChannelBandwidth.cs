@@ -1,4 +1,5 @@
 // Stand-in for the test platform's NR technology definitions: channel bandwidths and subcarrier spacings.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using VelreFen.Contest.CommonTypes;
@@ -29,6 +30,33 @@ namespace VelreFen.Contest.Technologies.Nr
 
         /// <summary>The bandwidth equal to the given frequency, or null.</summary>
         public static NrChannelBandwidth FromFrequency(Frequency frequency) => All.FirstOrDefault(x => x == frequency);
+
+        /// <summary>
+        /// The maximum transmission bandwidth in resource blocks (3GPP TS 38.101-1/-2 table 5.3.2-1); the same for
+        /// uplink and downlink.
+        /// </summary>
+        public int UsableResourceBlocks(NrFrequencyRange frequencyRange, NrSubcarrierSpacing subcarrierSpacing, bool isUplink)
+        {
+            int[] blocks;
+            int index = Array.IndexOf(TableBandwidthsMHz, (int)MegaHertz);
+            if (index >= 0 && ResourceBlocks.TryGetValue((frequencyRange, subcarrierSpacing), out blocks) && blocks[index] > 0)
+            {
+                return blocks[index];
+            }
+
+            throw new ArgumentException($"{this} is no {frequencyRange} channel bandwidth at {subcarrierSpacing}.");
+        }
+
+        private static readonly int[] TableBandwidthsMHz = { 5, 10, 15, 20, 25, 30, 40, 50, 60, 80, 100, 200 };
+
+        private static readonly Dictionary<(NrFrequencyRange, NrSubcarrierSpacing), int[]> ResourceBlocks = new Dictionary<(NrFrequencyRange, NrSubcarrierSpacing), int[]>
+        {
+            { (NrFrequencyRange.Fr1, NrSubcarrierSpacing.KHz15), new[] { 25, 52, 79, 106, 133, 160, 216, 270, 0, 0, 0, 0 } },
+            { (NrFrequencyRange.Fr1, NrSubcarrierSpacing.KHz30), new[] { 11, 24, 38, 51, 65, 78, 106, 133, 162, 217, 273, 0 } },
+            { (NrFrequencyRange.Fr1, NrSubcarrierSpacing.KHz60), new[] { 0, 11, 18, 24, 31, 38, 51, 65, 79, 107, 135, 0 } },
+            { (NrFrequencyRange.Fr2, NrSubcarrierSpacing.KHz60), new[] { 0, 0, 0, 0, 0, 0, 0, 66, 0, 0, 132, 264 } },
+            { (NrFrequencyRange.Fr2, NrSubcarrierSpacing.KHz120), new[] { 0, 0, 0, 0, 0, 0, 0, 32, 0, 0, 66, 132 } },
+        };
     }
 
     public enum NrSubcarrierSpacing

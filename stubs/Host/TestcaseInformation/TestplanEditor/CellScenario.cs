@@ -43,7 +43,7 @@ namespace VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor
 
         ICellConfiguratorLte SetPreferredOrMaximumBandwidth(ChannelBandwidth bandwidth);
 
-        ICellConfiguratorLte FilterBands(Func<LteBand, bool> bandFilter);
+        ICellConfiguratorLte FilterBands(Predicate<LteBand> bandFilter);
     }
 
     public interface ICellConfiguratorNr
@@ -56,7 +56,7 @@ namespace VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor
 
         ICellConfiguratorNr SetPreferredOrMaximumBandwidth(NrChannelBandwidth bandwidth);
 
-        ICellConfiguratorNr FilterBands(Func<NrBand, bool> bandFilter);
+        ICellConfiguratorNr FilterBands(Predicate<NrBand> bandFilter);
     }
 
     /// <summary>What the R&amp;D selection of a cell may widen.</summary>
@@ -72,12 +72,12 @@ namespace VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor
 
     public interface IRndCellConfiguratorLte : ICellScenarioRnd<IRndCellConfiguratorLte>
     {
-        IRndCellConfiguratorLte FilterBands(Func<LteBand, bool> bandFilter);
+        IRndCellConfiguratorLte FilterBands(Predicate<LteBand> bandFilter);
     }
 
     public interface IRndCellConfiguratorNr : ICellScenarioRnd<IRndCellConfiguratorNr>
     {
-        IRndCellConfiguratorNr FilterBands(Func<NrBand, bool> bandFilter);
+        IRndCellConfiguratorNr FilterBands(Predicate<NrBand> bandFilter);
     }
 
     public interface IEnumLoopConfigurator<T> where T : struct
@@ -94,8 +94,8 @@ namespace VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor
     /// <summary>The values an R&amp;D test plan may loop over.</summary>
     public interface IEnumLoopRnd<T> where T : struct
     {
-        void All();
+        IEnumLoopRnd<T> All();
 
-        void Filter(Func<T, bool> predicate);
+        IEnumLoopRnd<T> Filter(Func<T, bool> predicate);
     }
 }

@@ -364,7 +364,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Cell.NR
             {
                 Riv _rivValue = new Riv()
                 {
-                    Value = (uint)CalculateLocationAndBandwidth(CellSettingsCommon.AsNr.Bandwidth, CellSettingsCommon.AsNr.AsNr.SsbScs, NrFrequencyRange.Fr1)
+                    Value = (uint)CalculateLocationAndBandwidth(CellSettingsCommon.AsNr.Bandwidth, CellSettingsCommon.AsNr.SsbScs, NrFrequencyRange.Fr1)
                 };
                 CellFrequencyBand.Types.Fr1.Types.DlCommonBwp dlBwp = new CellFrequencyBand.Types.Fr1.Types.DlCommonBwp()
                 {

@@ -72,6 +72,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails
         /// Version 0.0.0 with a prerelease tag sorts below any released version under semantic
         /// versioning.
         /// </summary>
-        public SemVersion TestcaseVersion { get; set; } = new SemVersion(0, 0, 0, "default-prerelease", "default-build");
+        public SemVersion TestcaseVersion { get; set; } = new SemVersion(0, 0, 0, new[] { "default-prerelease" }, new[] { "default-build" });
     }
 }
