@@ -33,6 +33,7 @@ namespace VelreFen.Mrt.DeviceApi.SharedLib.MddbHelper
         private readonly List<MddbNode> children = new List<MddbNode>();
         private MddbNode parent;
         private bool present;
+        private bool removed;
         private bool decodedView;
         private long number;
         private string bits;
@@ -114,6 +115,7 @@ namespace VelreFen.Mrt.DeviceApi.SharedLib.MddbHelper
             for (var node = this; node != null; node = node.parent)
             {
                 node.present = true;
+                node.removed = false;
                 if (node.parent != null && node.parent.IsChoice)
                 {
                     foreach (var sibling in node.parent.children)
@@ -127,7 +129,12 @@ namespace VelreFen.Mrt.DeviceApi.SharedLib.MddbHelper
             }
         }
 
-        public void Deactivate() => present = false;
+        /// <summary>Makes this node absent; the XML form (the MMF rule) names it as removed: active="false".</summary>
+        public void Deactivate()
+        {
+            present = false;
+            removed = true;
+        }
 
         /// <summary>The byte encoding of this node's tree: the tree of present named nodes with their values.</summary>
         public byte[] ToBytes()
@@ -427,6 +434,10 @@ namespace VelreFen.Mrt.DeviceApi.SharedLib.MddbHelper
                         {
                             element.Add(child.ToXml(child.MemberName));
                         }
+                        else if (child.HasRemoved())
+                        {
+                            element.Add(child.RemovedToXml(child.MemberName));
+                        }
                     }
 
                     break;
@@ -445,6 +456,33 @@ namespace VelreFen.Mrt.DeviceApi.SharedLib.MddbHelper
             return element;
         }
 
+        private bool HasRemoved() => removed || children.Exists(c => !c.present && c.HasRemoved());
+
+        /// <summary>Only the removed nodes below an absent node, with the path to them.</summary>
+        private XElement RemovedToXml(string name)
+        {
+            var element = new XElement(name);
+            if (removed)
+            {
+                element.SetAttributeValue("active", "false");
+                return element;
+            }
+
+            foreach (var child in children)
+            {
+                if (Kind == MddbKind.List)
+                {
+                    element.Add(child.HasRemoved() ? child.RemovedToXml("item") : new XElement("item"));
+                }
+                else if (child.HasRemoved())
+                {
+                    element.Add(child.RemovedToXml(child.MemberName));
+                }
+            }
+
+            return element;
+        }
+
         private void ReadXml(XElement element)
         {
             switch (Kind)
@@ -453,6 +491,12 @@ namespace VelreFen.Mrt.DeviceApi.SharedLib.MddbHelper
                     foreach (var childElement in element.Elements())
                     {
                         var child = Member(childElement.Name.LocalName);
+                        if ((string)childElement.Attribute("active") == "false")
+                        {
+                            child.Deactivate();
+                            continue;
+                        }
+
                         child.ReadXml(childElement);
                         MarkRead(child);
                     }
