@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-000 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "SUPL INIT delivery - OMA Push",
                 TestcaseId = new Guid(@"92800F13-56C5-4E94-BDBF-1707AE94FF55"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-000 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "SUPL INIT delivery - MT SMS - 5G EN-DC",
                 TestcaseId = new Guid(@"2C770933-0F95-40C4-B8B5-7E79251CC896"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-000 Test 2_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "SUPL INIT delivery - MT SMS - 5G SA",
                 TestcaseId = new Guid(@"FE847A08-1C86-4DFE-A27C-3C60023C36F2"),
                 RadioAccessTechnologies = @"Nr",

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-000 Test 3",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "SUPL INIT delivery - SIP Push",
                 TestcaseId = new Guid(@"D0576CE7-E848-48EE-BCA4-E08AA826CBC7"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-000 Test 4",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "SUPL INIT delivery - UDP Push - 5G EN-DC",
                 TestcaseId = new Guid(@"070D44E0-DB1E-4E02-B8E9-F91E5081F22A"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-000 Test 4_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "SUPL INIT delivery - UDP Push - 5G SA",
                 TestcaseId = new Guid(@"5C5A4520-5319-4ABB-BA5A-E06540433315"),
                 RadioAccessTechnologies = @"Nr",

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-001",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Incorrect OMA Push message content",
                 TestcaseId = new Guid(@"96A6C36E-2689-4E1B-9F84-10BA57A3BCD8"),
                 RsProductInformation = ProductsSupl.KC141,

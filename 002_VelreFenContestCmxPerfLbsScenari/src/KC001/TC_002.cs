@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-002",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Incorrect MT SMS message content",
                 TestcaseId = new Guid(@"DD4863B2-95D9-44B8-B3B0-8A885656E6CB"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-003",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Incorrect SIP Push message content",
                 TestcaseId = new Guid(@"D7BA4A81-4C02-4D3C-84F1-D9CCBA0755AA"),
                 RadioAccessTechnologies = @"Nr,Lte",

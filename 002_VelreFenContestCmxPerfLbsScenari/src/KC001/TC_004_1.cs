@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-004 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Correct Session ID - 5G EN-DC",
                 TestcaseId = new Guid(@"955C6E3D-18E3-4ACF-BE28-74751E2E5B34"),
                 RadioAccessTechnologies = @"Nr,Lte",

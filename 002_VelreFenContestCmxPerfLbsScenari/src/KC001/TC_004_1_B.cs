@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-004 Test 1_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Correct Session ID - 5G SA ",
                 TestcaseId = new Guid(@"C0692B93-2E55-4451-B54B-9B93E6D70356"),
                 RadioAccessTechnologies = @"Nr",

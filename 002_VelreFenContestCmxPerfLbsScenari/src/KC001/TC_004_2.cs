@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-004 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Correct Session ID - 5G EN-DC ",
                 TestcaseId = new Guid(@"32C16983-1B76-497E-80E0-2A973C8E2B67"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-004 Test 2_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Correct Session ID - 5G SA",
                 TestcaseId = new Guid(@"FDE3698A-8D49-477F-B386-DDA5E6239E64"),
                 RadioAccessTechnologies = @"Nr",

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-004 Test 3",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Correct Session ID - 5G EN-DC",
                 TestcaseId = new Guid(@"6DCF006B-AE18-4B0D-AE66-4C495D1429FD"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-005 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "SUPL INIT with Session ID with a plausible SET session ID - 5G EN-DC",
                 TestcaseId = new Guid(@"5043DFC8-C94A-4720-BF01-02F953593851"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-005 Test 1_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "SUPL INIT with Session ID with a plausible SET session ID - 5G SA",
                 TestcaseId = new Guid(@"6F70E2BD-2A4A-483D-BC77-39A03921C131"),
                 RadioAccessTechnologies = @"Nr",

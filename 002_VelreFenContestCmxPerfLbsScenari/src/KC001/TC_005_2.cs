@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-005 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "In SET Session ID set SET Session ID to an invalid value - 5G EN-DC",
                 TestcaseId = new Guid(@"18E8744D-DEBB-4521-B230-E6442881073F"),
                 RsProductInformation = ProductsSupl.KC141,

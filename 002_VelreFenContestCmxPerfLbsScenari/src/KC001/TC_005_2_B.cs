@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-005 Test 2_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "In SET Session ID set SET Session ID to an invalid value - 5G SA",
                 TestcaseId = new Guid(@"73FFEBCB-71A2-48B1-869D-F1ECA6CF3F84"),
                 RsProductInformation = ProductsSupl.KC141,

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-005 Test 3",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "In SET Session ID set SET ID to an invalid value - 5G EN-DC",
                 TestcaseId = new Guid(@"8F70E549-D0E6-4904-9D80-1520C3001FB5"),
                 RadioAccessTechnologies = @"Nr,Lte",

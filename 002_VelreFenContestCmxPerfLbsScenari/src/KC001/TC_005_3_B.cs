@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-005 Test 3_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "In SET Session ID set SET ID to an invalid value - 5G SA",
                 TestcaseId = new Guid(@"6D91EA79-617B-4CB5-9B4C-F965E1FD7446"),
                 RadioAccessTechnologies = @"Nr",

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-006 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Session ID with no SLP session ID - 5G EN-DC",
                 TestcaseId = new Guid(@"F7AE517E-8764-4FDF-AE81-D8AD8C99C68D"),
                 RadioAccessTechnologies = @"Nr,Lte",

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-006 Test 1_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Session ID with no SLP session ID - 5G SA",
                 TestcaseId = new Guid(@"A05571E5-CD8B-444F-BE9F-EDD65255D145"),
                 RadioAccessTechnologies = @"Nr",

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-006 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "In SLP Session ID set Session ID to an invalid value - 5G EN-DC",
                 TestcaseId = new Guid("52DFB716-18E1-4F83-8DE6-64A5663C5BCF"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-006 Test 2_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "In SLP Session ID set Session ID to an invalid value - 5G SA",
                 TestcaseId = new Guid("A45C5213-C8CA-41CC-8976-F4A8F9A14381"),
                 RadioAccessTechnologies = "Nr",

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-006 Test 3",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "In SLP Session ID set SLP ID to an invalid value - 5G EN-DC",
                 TestcaseId = new Guid("DDF810F0-F8A8-4A8F-9EB8-64DB41E9CA71"),
                 RadioAccessTechnologies = "Nr,Lte",

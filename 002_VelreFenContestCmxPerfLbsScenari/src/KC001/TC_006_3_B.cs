@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-006 Test 3_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "In SLP Session ID set SLP ID to an invalid value - 5G SA",
                 TestcaseId = new Guid("92639DB4-830E-4F79-A4A0-A1683AA9AD60"),
                 RadioAccessTechnologies = "Nr",

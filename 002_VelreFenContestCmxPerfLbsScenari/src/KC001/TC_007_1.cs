@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-007 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Alternative H-SLP Addresses - H-SLP address stored on UICC",
                 TestcaseId = new Guid("EB9E965C-10B8-4F8F-AD71-7C09973D3D56"),
                 IsVisible = false,

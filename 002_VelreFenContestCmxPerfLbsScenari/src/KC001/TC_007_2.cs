@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-007 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Alternative H-SLP Addresses - H-SLP address stored on SET/Test 2: ics_HSLP_stored_in_SET AND ics_PSK_TLS",
                 TestcaseId = new Guid("1A2D07F6-944B-4364-A500-4FEDA3658B06"),
                 IsVisible = false,

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-007 Test 3",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Alternative H-SLP Addresses - Auto configuration of H-SLP address",
                 TestcaseId = new Guid("27638AEB-3835-4B8E-A8DB-6251DE62415F"),
                 RsProductInformation = ProductsSupl.KC141,

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-007 Test 4",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Alternative H-SLP Addresses - Auto configuration of H-SLP address following authentication failure",
                 TestcaseId = new Guid("52F27C68-D185-496B-B6A7-588A7A8F3E96"),
                 RadioAccessTechnologies = "Nr,Lte",

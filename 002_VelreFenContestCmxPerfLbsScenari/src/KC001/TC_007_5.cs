@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-007 Test 5",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Alternative H-SLP Addresses - Clearing of old H-SLP address following change of IMSI",
                 TestcaseId = new Guid("84DE70F8-B9A7-44D8-B69D-22C3F9554875"),
                 RadioAccessTechnologies = "Nr,Lte",

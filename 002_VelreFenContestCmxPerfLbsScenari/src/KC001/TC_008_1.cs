@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-008 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Optional Ciphering Suites - TLS_RSA_WITH_3DES_EDE_CBC_SHA",
                 TestcaseId = new Guid("A4B07E7C-F51C-40F3-994B-C4BAA5532E68"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-008 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Optional Ciphering Suites - TLS_PSK_WITH_3DES_EDE_CBC_SHA",
                 TestcaseId = new Guid("DDC9BEF3-8F2A-4884-9E53-17CE671B8322"),
                 RadioAccessTechnologies = "Nr,Lte",

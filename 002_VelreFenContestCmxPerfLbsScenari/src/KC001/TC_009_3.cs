@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-009 Test 3",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Basic SUPL INIT protection ",
                 TestcaseId = new Guid("9DBE4D21-F275-4EAD-8FBB-3BC3DC29DB1F"),
                 RadioAccessTechnologies = "Nr,Lte",

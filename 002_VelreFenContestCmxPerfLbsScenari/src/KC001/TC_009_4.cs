@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-009 Test 4",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Basic SUPL INIT protection ",
                 TestcaseId = new Guid("A884E07E-1B48-4B0C-A86F-8829D3B71DFC"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-010 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Compatible Versions - Support for higher versions of  SUPL 2.X.X",
                 TestcaseId = new Guid("F862D66A-F4A6-44D0-985A-227AFDBA82CE"),
                 RadioAccessTechnologies = "Nr,Lte",

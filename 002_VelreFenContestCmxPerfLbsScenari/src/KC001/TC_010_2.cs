@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-010 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Compatible Versions - Support for lower versions of SUPL 2.X.X; Test 2: Support for lower versions of SUPL V2.X.X.",
                 TestcaseId = new Guid("F265B5DE-88D1-4448-99D8-11CFA449810D"),
                 RadioAccessTechnologies = "Nr,Lte",

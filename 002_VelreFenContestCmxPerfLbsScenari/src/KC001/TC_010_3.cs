@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-010 Test 3",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Compatible Versions - Correct support with SLP supporting SUPL V3.0 and V2.0",
                 TestcaseId = new Guid("77C4B13F-DE0D-4B84-A9E0-E0A2BFE2B64F"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-010 Test 4",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Compatible Versions - Correct support with SLP supporting SUPL V1.0 only. SUPL V1.0 supported by SET",
                 TestcaseId = new Guid("12A04589-7AAD-4471-8D23-A1F7AC8AB753"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-011 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Unsupported Versions. - Higher Version not supported",
                 TestcaseId = new Guid("FF6738B8-CAE9-40B4-AA02-A81E367CF8F4"),
                 RadioAccessTechnologies = "Nr,Lte",

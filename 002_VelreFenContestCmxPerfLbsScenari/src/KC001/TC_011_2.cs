@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-011 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Unsupported Versions. - Lower Version not supported.  SUPL V1.0 not supported by SET",
                 TestcaseId = new Guid("1E9C358B-2380-4514-BB81-A9A8DE59FEE6"),
                 RadioAccessTechnologies = "Nr,Lte",

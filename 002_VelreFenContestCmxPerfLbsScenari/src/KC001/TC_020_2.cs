@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-020 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "No notification and no verification",
                 TestcaseId = Guid.Parse("E91DEEE4-8C36-4BDD-AB94-7CF05DC2885A"),
                 RadioAccessTechnologies = "Nr,Lte",

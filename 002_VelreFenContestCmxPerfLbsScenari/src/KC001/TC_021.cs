@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-021",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Notification only ",
                 TestcaseId = Guid.Parse("A3F5C40C-69DB-414E-94BB-75700D79E678"),
                 RadioAccessTechnologies = "Nr,Lte",

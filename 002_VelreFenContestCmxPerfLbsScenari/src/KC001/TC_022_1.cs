@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-022 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Notification and verification ",
                 TestcaseId = Guid.Parse("7EAFEE16-5993-4D75-A996-7FD46E0991DC"),
                 RadioAccessTechnologies = "Nr,Lte",

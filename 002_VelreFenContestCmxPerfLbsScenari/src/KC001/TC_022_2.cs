@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-022 Test 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Notification and verification ",
                 TestcaseId = Guid.Parse("B4AD1D5A-4D0E-4CAB-BB56-EEC5CD376ACD"),
                 RadioAccessTechnologies = "Nr,Lte",

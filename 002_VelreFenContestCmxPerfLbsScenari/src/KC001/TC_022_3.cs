@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-022 Test 3",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Notification and verification ",
                 TestcaseId = Guid.Parse("772AC561-DD86-4878-B83E-CCD3C345DE24"),
                 RadioAccessTechnologies = "Nr,Lte",

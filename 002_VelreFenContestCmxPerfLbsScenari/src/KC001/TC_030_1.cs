@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GPS SET assisted - 5G EN-DC",
                 TestcaseId = Guid.Parse("51A42158-EF86-4FD3-8AF2-0D23BB1B270C"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 10",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - Autonomous GANSS",
                 TestcaseId = Guid.Parse("FFCEB091-1795-4395-8FF2-6BF98F1BC842"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 11 Case 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GPS Preferred methods",
                 TestcaseId = Guid.Parse("6A5FEF91-9C20-4EBB-923E-C5B5C5ABCAAD"),
                 RsProductInformation = ProductsSupl.KC141,

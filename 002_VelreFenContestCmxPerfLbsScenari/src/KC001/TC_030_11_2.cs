@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 11 Case 2",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GPS Preferred methods",
                 TestcaseId = Guid.Parse("719EA4B0-1523-400C-91C3-A7289CA33ABA"),
                 RsProductInformation = ProductsSupl.KC141,

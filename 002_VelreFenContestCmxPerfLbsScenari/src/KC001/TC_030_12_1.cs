@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 12 Case 1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GANSS Preferred methods",
                 TestcaseId = Guid.Parse("72143F0D-60A5-4595-BDFC-31578B0E7662"),
                 RsProductInformation = ProductsSupl.KC141,

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 18",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GANSS SET based – Beidou",
                 TestcaseId = new Guid("EB75EC91-9A35-45ED-8294-7D2481EB5A89"),
                 RsProductInformation = ProductsSupl.KC141,

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 19",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GANSS SET assisted – GPS and Beidou",
                 TestcaseId = new Guid("E3CCEC9B-B167-4DD6-9AFC-E4F5250D4053"),
                 RadioAccessTechnologies = "Nr,Lte", 

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 1_B",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GPS SET assisted - 5G SA",
                 TestcaseId = new Guid("8D5F0C98-215E-4FCA-9408-8A0A883E3EF9"),
                 RadioAccessTechnologies = "Nr", 

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 2",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GPS SET based - 5G EN-DC",
                 TestcaseId = new Guid("7CC2615B-6071-49FA-A5D9-2CA6D123D427"),
                 RadioAccessTechnologies = "Nr,Lte", 

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-030 Test 20",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Positioning method - A-GANSS SET based – GPS and Beidou",
                 TestcaseId = new Guid("DE5C6999-2745-4DC9-9C86-5DFC494240BB"),
                 RadioAccessTechnologies = "Nr,Lte", 

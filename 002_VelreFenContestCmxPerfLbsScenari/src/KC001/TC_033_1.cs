@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-033 Test 1",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Emergency Services Location Requests (E-SLP)",
                 TestcaseId = new Guid("ED561DA0-846B-4949-8F17-DD5A02730CE3"),
                 RadioAccessTechnologies = "Nr,Lte",

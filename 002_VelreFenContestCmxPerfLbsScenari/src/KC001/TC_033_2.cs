@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-033 Test 2",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Emergency Services Location Requests (H-SLP)",
                 TestcaseId = new Guid("67B6398A-DE3B-480D-99B7-9C84E8106D84"),
                 RadioAccessTechnologies = "Nr,Lte", 

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-033 Test 3",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Emergency Services Location Requests (default E-SLP)",
                 TestcaseId = new Guid("8438776C-0323-4351-9742-F05D1823C9BC"),
                 RadioAccessTechnologies = "Nr,Lte", 

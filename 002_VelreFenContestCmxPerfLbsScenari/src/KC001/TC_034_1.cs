@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-033 Test 1",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Emergency Services Locations Request - Interaction with normal SUPL session (Emergency during Normal)",
                 TestcaseId = new Guid("52A81917-A2DD-4CAB-9EBC-6E05529AD08D"),
                 RadioAccessTechnologies = "Nr,Lte", 

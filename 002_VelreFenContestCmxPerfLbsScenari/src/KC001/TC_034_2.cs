@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-034 Test 2",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Emergency Services Locations Request - Interaction with normal SUPL session (Normal during Emergency)",
                 TestcaseId = new Guid("FCA1DDC3-19B0-4204-9684-99DEF0920AF9"),
                 RadioAccessTechnologies = "Nr,Lte", 

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-040 Test 1",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Real Time reporting - A-GPS SET assisted",
                 TestcaseId = new Guid("00302A3E-F4BA-4F21-AF15-51D8D592B5B9"),
                 RadioAccessTechnologies = "Nr,Lte", 

@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-040 Test 2",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Real Time reporting - A-GPS SET based",
                 TestcaseId = new Guid("66654055-339C-4CDC-BA30-8AA1716C7E84"),
                 RadioAccessTechnologies = "Nr,Lte", 

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-041 Test 2",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Basic Quasi Real Time reporting - A-GPS SET based",
                 TestcaseId = new Guid("B53FF65A-2DCB-4D36-96E6-6EE7E8BC4F13"),
                 RadioAccessTechnologies = "Nr,Lte", 

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "SUPL-2.0-con-042 Test 2 Case 1",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Basic Batch reporting - A-GPS SET based",
                 TestcaseId = new Guid("44B21FD0-644C-44DB-99CB-645A004B7159"),
                 RadioAccessTechnologies = "Nr,Lte", 

@@ -18,7 +18,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-110 Test 20",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Positioning method - A-GANSS SET based – GPS and Beidou",
                 TestcaseId = new Guid("B340728F-4221-488A-936E-24C8E54071F2"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-110 Test 26",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Positioning method - autonomous MBS SET assisted",
                 TestcaseId = new Guid("8A1C7134-3B69-4B11-ADE2-A8553D49488D"),
                 RadioAccessTechnologies = "Nr,Lte",

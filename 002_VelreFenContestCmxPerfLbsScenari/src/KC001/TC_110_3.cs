@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-110 Test 3",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Positioning method - Autonomous GPS - 5G EN-DC",
                 TestcaseId = new Guid("2C80F894-C8B6-4A89-8357-06DE1EFD8EF4"),
                 RadioAccessTechnologies = "Nr,Lte",

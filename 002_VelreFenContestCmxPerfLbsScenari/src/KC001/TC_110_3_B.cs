@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-110 Test 3_B",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Positioning method - Autonomous GPS - 5G SA",
                 TestcaseId = new Guid("648E83BD-CFEA-44F2-928F-4CD3C8221EC3"),
                 RadioAccessTechnologies = "Nr",

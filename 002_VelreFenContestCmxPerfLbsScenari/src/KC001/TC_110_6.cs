@@ -18,7 +18,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-110 Test 6",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Positioning method - A-GANSS SET assisted – Galileo",
                 TestcaseId = new Guid("09A89821-29A5-4113-B3BD-B38FA81B8866"),
                 RadioAccessTechnologies = "Nr,Lte",

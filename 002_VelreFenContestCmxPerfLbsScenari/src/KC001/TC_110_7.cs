@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-110 Test 7",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Positioning method - A-GANSS SET assisted – GLONASS",
                 TestcaseId = new Guid("ECD993A7-52F7-4BE2-B4B4-E3C1538D80E8"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-110 Test 8",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Positioning method - A-GANSS SET based – Galileo",
                 TestcaseId = new Guid("A91942E6-42FB-4863-B213-55A57C8408DE"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-140 Test 1",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Timeout UT1 - Immediate session",
                 TestcaseId = new Guid("46763184-340E-4E6A-A04D-679AEA4BD47E"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-140 Test 2",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Timeout UT1 - Triggered session",
                 TestcaseId = new Guid("C23AEB28-E779-4685-A677-C93F1CD03BD7"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-141 Test 1",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Timeout UT2 - SUPL POS session (Immediate session)",
                 TestcaseId = new Guid("A0891829-DE2A-4F08-B9AD-FB98EA675F9A"),
                 RadioAccessTechnologies = "Nr,Lte",

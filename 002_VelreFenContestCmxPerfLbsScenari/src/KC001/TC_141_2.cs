@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-141 Test 2",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Timeout UT2 - SUPL POS session (Triggered session)",
                 TestcaseId = new Guid("A5335CF8-F5BB-4B47-918F-8AD5CABEA22D"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-141 Test 3",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Timeout UT2 - No SUPL POS session (Immediate session)",
                 TestcaseId = new Guid("47BA41BB-D2DB-4AEC-B5A1-935AFF4FF299"),
                 RadioAccessTechnologies = "Nr,Lte",

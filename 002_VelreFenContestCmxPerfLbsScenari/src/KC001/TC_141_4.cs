@@ -17,7 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "SUPL-2.0-con-141 Test 4",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "Timeout UT2 - No SUPL POS session (Triggered session)",
                 TestcaseId = new Guid("D368118A-E243-436B-8CDE-E533AFC86665"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.2.1-1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Sensitivity Coarse time assistance EN-DC Fr1 CPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.2-1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 
 
                 TestcaseDescription = "A-GPS L1 C/A Sensitivity Fine time assistance EN-DC Fr1 CPlane",

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-1",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Nominal Accuracy EN-DC Fr1 CPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -39,7 +39,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.4-1",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Dynamic Range EN-DC Fr1 CPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

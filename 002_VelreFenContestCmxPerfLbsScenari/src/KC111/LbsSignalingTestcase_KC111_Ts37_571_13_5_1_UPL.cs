@@ -40,7 +40,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-1_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Multi Path EN-DC Fr1 UPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

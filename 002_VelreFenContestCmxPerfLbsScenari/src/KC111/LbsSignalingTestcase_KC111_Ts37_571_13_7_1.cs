@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.7-1",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Moving scenario and periodic update EN-DC FR1 (Rel-14 Onwards) Cplane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
 		  Metadata = new TestMetadata
 			  {
 				  TestcaseNumber = "13.3-1_UPL",
-				  TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				  TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				  TestcaseDescription = "A-GPS L1 C/A Nominal Accuracy EN-DC Fr1 UPlane",
 				  TestcaseId = id,
 				  RadioAccessTechnologies = "Lte,Nr",

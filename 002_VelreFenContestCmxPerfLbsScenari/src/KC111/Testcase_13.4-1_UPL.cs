@@ -37,7 +37,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-1_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Dynamic Range EN-DC Fr1 UPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -36,7 +36,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-8_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Nominal Accuracy EN-DC Fr2 UPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

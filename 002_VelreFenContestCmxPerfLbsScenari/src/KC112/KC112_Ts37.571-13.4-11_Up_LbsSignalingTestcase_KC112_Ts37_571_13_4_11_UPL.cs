@@ -35,7 +35,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-11_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGLO & A-BDS Dynamic Range EN-DC Fr1 UPlane",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Lte,Nr",

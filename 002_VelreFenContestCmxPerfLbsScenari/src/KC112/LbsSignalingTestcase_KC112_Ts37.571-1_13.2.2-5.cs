@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.TestMetadata()
             {
                 TestcaseNumber = "13.2.2-5",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Sensitivity Fine time assistance EN-DC Fr1 CPlane",
                 TestcaseId = testCaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-4",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Sensitivity Coarse time assistance EN-DC Fr1 CPlane",
                 TestcaseId = new Guid("6176D337-85F2-48D7-AE62-1F559F67D212"),
                 RadioAccessTechnologies = "Lte,Nr",

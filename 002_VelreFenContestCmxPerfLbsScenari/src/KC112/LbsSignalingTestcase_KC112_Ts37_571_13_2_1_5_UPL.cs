@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-5_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Sensitivity Coarse time assistance EN-DC Fr1 UPlane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
          Metadata = new TestMetadata
          {
             TestcaseNumber =  "13.2.1-8",
-            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription =  "A-GPS & A-GAL Sensitivity Coarse time assistance EN-DC Fr1 CPlane",
             TestcaseId = changeTrackGuid,
             RadioAccessTechnologies = "Lte,Nr", 

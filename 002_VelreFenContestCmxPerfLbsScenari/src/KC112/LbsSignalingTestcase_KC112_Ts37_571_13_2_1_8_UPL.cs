@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 this.Metadata = new TestMetadata
                 {
                     TestcaseNumber = "13.2.1-8_UPL",
-                    TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                    TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                     TestcaseDescription = "A-GPS & A-GAL Sensitivity Coarse time assistance EN-DC Fr1 UPlane",
                     TestcaseId = testcaseId,
                     RadioAccessTechnologies = "Lte,Nr",

@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber          = "13.2.2-10",
-                TestcaseVersion         = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion         = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription     = "A-GPS & A-BDS Sensitivity Fine time assistance" + " " + "EN-DC Fr1 CPlane",
                 TestcaseId              = guid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -21,7 +21,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112 {
 			var testcaseId = new Guid ("A4AD83D2-B1FA-4C62-BB10-1FAECC5A1AF2");
 			this.Metadata = new TestMetadata {
 				TestcaseNumber = "13.2.2-11",
-				TestcaseVersion = Semver.SemVersion.Parse (GitVersionInformation.SemVer, true),
+				TestcaseVersion = Semver.SemVersion.Parse (GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & AGLO & A-BDS Sensitivity Fine time assistance EN-DC Fr1 CPlane",
 				TestcaseId = testcaseId,
 				RadioAccessTechnologies = "Lte,Nr",

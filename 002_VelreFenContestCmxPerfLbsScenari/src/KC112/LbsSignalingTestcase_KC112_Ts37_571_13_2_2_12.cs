@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.2.2-12",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Sensitivity Fine time assistance EN-DC Fr1 CPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.2-13",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & A-BDS Sensitivity Fine time assistance EN-DC Fr1 CPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

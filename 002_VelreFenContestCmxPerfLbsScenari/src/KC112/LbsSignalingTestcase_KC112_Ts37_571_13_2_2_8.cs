@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.2-8",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Sensitivity Fine time assistance EN-DC Fr1 CPlane",
                 TestcaseId = TestcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-11",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGLO & A-BDS Nominal Accuracy EN-DC Fr1 CPlane",
                 TestcaseId = _TestcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

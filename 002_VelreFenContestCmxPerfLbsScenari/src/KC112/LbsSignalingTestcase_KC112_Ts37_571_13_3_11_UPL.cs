@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             {
                 // Testcase information
                 TestcaseNumber = "13.3-11_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGLO & A-BDS Nominal Accuracy EN-DC Fr1 UPlane",
                 TestcaseId = testCaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-12",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Nominal Accuracy EN-DC Fr1 CPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

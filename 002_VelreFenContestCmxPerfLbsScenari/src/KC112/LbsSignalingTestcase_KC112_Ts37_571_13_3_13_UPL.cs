@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = @"13.3-13_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = @"A-GPS & AGAL & A-BDS Nominal Accuracy EN-DC Fr1 UPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = @"Lte,Nr",

@@ -36,7 +36,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-4", // of TS 37.571-1 Version 3.14.0 Release 17
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Nominal Accuracy EN-DC Fr1 CPlane", // of TS 37.571-1 Version 3.14.0 Release 17 Chapter 13.3.1.4
                 TestcaseId = newGuid, /* DO NOT MODIFY! persistent, self-created ids. */
                 RadioAccessTechnologies = $"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}",

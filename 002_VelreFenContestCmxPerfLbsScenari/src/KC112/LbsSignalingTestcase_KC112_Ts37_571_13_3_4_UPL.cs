@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.3-4_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Nominal Accuracy EN-DC Fr1 UPlane",
                 TestcaseId = testCaseGUID,
                 RadioAccessTechnologies = "Lte,Nr",

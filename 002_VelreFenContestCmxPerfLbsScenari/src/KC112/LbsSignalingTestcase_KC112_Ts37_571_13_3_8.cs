@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
       Metadata = new TestMetadata
       {
         TestcaseNumber = "13.3-8",
-        TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+        TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
         TestcaseDescription = "A-GPS & A-GAL Nominal Accuracy EN-DC Fr1 CPlane",
         TestcaseId = testcaseGuid,
         RadioAccessTechnologies = "Lte,Nr",

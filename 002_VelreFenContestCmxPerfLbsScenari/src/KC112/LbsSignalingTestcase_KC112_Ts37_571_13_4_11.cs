@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.4-11",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & AGLO & A-BDS Dynamic Range EN-DC Fr1 CPlane",
 				TestcaseId = testCaseId,
 				RadioAccessTechnologies = "Lte,Nr",

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = $"13.4-13_UPL",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = $"A-GPS & AGAL & A-BDS Dynamic Range EN-DC Fr1 UPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

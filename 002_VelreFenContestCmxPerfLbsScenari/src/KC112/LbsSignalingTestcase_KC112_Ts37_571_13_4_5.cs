@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-5",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Dynamic Range EN-DC Fr1 CPlane",
                 TestcaseId = tcId,
                 RadioAccessTechnologies = Technologies.Lbs.RadioAccessTechnology.Lte.ToString() + "," + Technologies.Lbs.RadioAccessTechnology.Nr.ToString(),

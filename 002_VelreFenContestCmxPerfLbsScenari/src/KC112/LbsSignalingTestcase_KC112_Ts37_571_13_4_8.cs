@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-8",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Dynamic Range EN-DC Fr1 CPlane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.5-12",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Multi Path EN-DC Fr1 CPlane",
                 TestcaseId = ID,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestcaseDetails.TestMetadata
             {
                 TestcaseNumber = "13.5-12_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer,true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer,SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Multi Path EN-DC Fr1 UPlane",
                 TestcaseId = testcaseGuid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -47,7 +47,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
                        {
                            TestcaseNumber = "13.5-13",
-                           TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, strict: true),
+                           TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                            TestcaseDescription = "A-GPS & AGAL & A-BDS Multi Path EN-DC Fr1 CPlane",
                            TestcaseId = testcaseId,
                            RadioAccessTechnologies = "Lte,Nr",

@@ -26,7 +26,7 @@ public sealed class LbsSignalingTestcase_KC112_Ts37_571_13_5_13_UPL : LbsGnssSig
         Metadata = new TestMetadata
         {
             TestcaseNumber = "13.5-13_UPL",
-            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS & AGAL & A-BDS Multi Path EN-DC Fr1 UPlane",
             TestcaseId = guid,
             RadioAccessTechnologies = "Lte,Nr",

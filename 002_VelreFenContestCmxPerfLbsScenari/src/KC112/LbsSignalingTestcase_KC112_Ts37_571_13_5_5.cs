@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = @"13.5-5",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = @"A-GPS & A-GLO Multi Path EN-DC Fr1 CPlane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = @"Lte,Nr",

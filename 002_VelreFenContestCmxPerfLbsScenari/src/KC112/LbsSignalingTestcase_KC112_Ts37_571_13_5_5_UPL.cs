@@ -44,7 +44,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = @"13.5-5_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Multi Path EN-DC Fr1 UPlane",
                 //! Please use only test IDs stated in KC112 UNT UE test plan
                 TestcaseId = testId,

@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.5-8",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Multi Path EN-DC Fr1 CPlane",
                 TestcaseId = tcGuid,
                 RadioAccessTechnologies = $"{MobileRadioAccessTechnology.Lte},{MobileRadioAccessTechnology.Nr}",

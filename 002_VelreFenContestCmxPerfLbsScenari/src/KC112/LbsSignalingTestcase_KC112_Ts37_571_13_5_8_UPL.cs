@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 				TestcaseNumber = "13.5-8_UPL",
 
 				//Version of the testcase resp. the commit tag
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 
 				//Description of the testcase. Can be identical to TestcaseNumber
 				TestcaseDescription = "A-GPS & A-GAL Multi Path EN-DC Fr1 UPlane",

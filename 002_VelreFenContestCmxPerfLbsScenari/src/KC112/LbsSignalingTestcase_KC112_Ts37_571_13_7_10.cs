@@ -16,6 +16,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
+    using Semver;
 
     /// <summary>
     /// Testclass for LBS A-GNSS (A-GPS) signaling group for Capture and evaluate KC112.
@@ -34,7 +35,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
                        {
                            TestcaseNumber = "13.7-10",
-                           TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                           TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                            TestcaseDescription = "A-GPS & A-BDS Moving scenario and periodic update EN-DC Fr1 CPlane",
                            TestcaseId = testcaseId,
                            RadioAccessTechnologies = RadioTechnology.Lte + RadioCategory.Separator + RadioTechnology.Nr,

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.7-11",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGLO & A-BDS Moving scenario and periodic update EN-DC Fr1 CPlane",
                 TestcaseId = TestcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "13.7-13",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & AGAL & A-BDS Moving scenario and periodic update EN-DC Fr1 CPlane",
 				TestcaseId = testcaseId,
 				RadioAccessTechnologies = "Lte,Nr",

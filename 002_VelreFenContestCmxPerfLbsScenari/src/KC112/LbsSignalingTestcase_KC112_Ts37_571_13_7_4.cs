@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestcaseDetails.TestMetadata
             {
                 TestcaseNumber = "13.7-4",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Moving scenario and periodic update EN-DC Fr1 CPlane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",

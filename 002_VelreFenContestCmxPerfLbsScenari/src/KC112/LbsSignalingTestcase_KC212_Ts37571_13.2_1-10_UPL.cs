@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new Scenario.TestcaseDetails.TestMetadata()
             {
                 TestcaseNumber = "13.2.1-10_UPL", // as defined by 3GPP
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-BDS Sensitivity Coarse time assistance EN-DC Fr2 UPlane", // as defined by 3GPP
                 TestcaseId = testID,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
            Metadata = new TestMetadata
            {
                TestcaseNumber = "13.2.1-13_UPL",
-               TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+               TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                TestcaseDescription = "A-GPS & AGAL & A-BDS Sensitivity Coarse time assistance EN-DC Fr2 UPlane",
                TestcaseId = testcaseId,
                RadioAccessTechnologies = nameof(Technologies.Technology.Lte) + "," + nameof(Technologies.Technology.Nr),

@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "13.2.1-4_UPL",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & Modernized Gps Sensitivity Coarse time assistance EN-DC Fr2 UPlane",
 				TestcaseId = id,
 				RadioAccessTechnologies = $"{Interfaces.Common.RadioAccessTechnology.Lte},{Interfaces.Common.RadioAccessTechnology.Nr}",

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.TestMetadata
             {
                 TestcaseNumber          = "13.2.2-10",
-                TestcaseVersion         = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion         = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription     = "A-GPS & A-BDS Sensitivity Fine time assistance EN-DC Fr2 CPlane",
                 TestcaseId              = id,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             {
             
             	TestcaseNumber = "13.2.2-12",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             	TestcaseDescription = "A-GPS & AGAL & AGLO Sensitivity Fine time assistance EN-DC Fr2 CPlane",
             	TestcaseId = guid,
             	RadioAccessTechnologies = "Lte,Nr",

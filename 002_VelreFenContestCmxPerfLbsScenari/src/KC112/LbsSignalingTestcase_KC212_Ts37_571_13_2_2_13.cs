@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "13.2.2-13",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & AGAL & A-BDS Sensitivity Fine time assistance EN-DC Fr2 CPlane",
 				TestcaseId = new Guid("72B65D27-D713-46BB-932B-5B1E52FAD036"),
 				RadioAccessTechnologies = "" + nameof(RadioAccessTechnology.Lte) + "," + nameof(RadioAccessTechnology.Nr) + "",

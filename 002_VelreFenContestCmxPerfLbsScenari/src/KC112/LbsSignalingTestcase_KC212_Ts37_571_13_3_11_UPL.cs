@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
                             {
                                 TestcaseNumber = "13.3-11_UPL",
-                                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                                 TestcaseDescription = "A-GPS & AGLO & A-BDS Nominal Accuracy EN-DC Fr2 UPlane",
                                 TestcaseId = testcaseId,
                                 RadioAccessTechnologies = "Lte,Nr",

@@ -28,7 +28,7 @@ public sealed class LbsSignalingTestcase_KC212_Ts37_571_13_3_12_UPL : LbsGnssSig
         Metadata = new TestMetadata
                    {
                        TestcaseNumber = "13.3-12_UPL",
-                       TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                       TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                        TestcaseDescription = "A-GPS & AGAL & AGLO Nominal Accuracy EN-DC Fr2 UPlane",
                        TestcaseId = id,
                        RadioAccessTechnologies = "Lte,Nr",

@@ -37,7 +37,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                                TestcaseVersion =
                                    SemVersion.Parse(
                                        GitVersionInformation.SemVer,
-                                       true),
+                                       SemVersionStyles.Strict),
                                TestcaseDescription = @"A-GPS & AGAL & A-BDS Nominal Accuracy EN-DC Fr2 UPlane",
                                TestcaseId = id,
                                RadioAccessTechnologies = @"Lte,Nr",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			Metadata = new TestMetadata()
 			{
 				TestcaseNumber = "13.3-4",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & Modernized Gps Nominal Accuracy EN-DC Fr2 CPlane",
 				TestcaseId = guid,
 				RadioAccessTechnologies = "Lte,Nr",

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 new TestMetadata
                 {
                     TestcaseNumber = "13.3-5",
-                    TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                    TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                     TestcaseDescription = @"A-GPS & A-GLO Nominal Accuracy EN-DC Fr2 CPlane",
                     TestcaseId = guid,
                     RadioAccessTechnologies = "Lte,Nr",

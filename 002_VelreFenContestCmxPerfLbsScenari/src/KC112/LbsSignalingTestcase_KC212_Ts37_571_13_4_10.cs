@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
                                 {
                                     TestcaseNumber = "13.4-10",
-                                    TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                                    TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                                     TestcaseDescription = "A-GPS & A-BDS Dynamic Range EN-DC Fr2 CPlane",
                                     TestcaseId = testcaseId,
                                     RadioAccessTechnologies = "Lte,Nr",

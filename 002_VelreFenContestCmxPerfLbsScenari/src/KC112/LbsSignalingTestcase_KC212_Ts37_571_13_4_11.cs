@@ -29,7 +29,7 @@ public sealed class LbsSignalingTestcase_KC212_Ts37_571_13_4_11 : LbsGnssSignali
         Metadata = new TestMetadata
         {
             TestcaseNumber = "13.4-11",
-            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS & AGLO & A-BDS Dynamic Range EN-DC Fr2 CPlane",
             TestcaseId = testcaseIdentification,
             RadioAccessTechnologies = "Lte,Nr",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			this.Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.4-11_UPL",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & AGLO & A-BDS Dynamic Range EN-DC Fr2 UPlane",
 				TestcaseId = testcaseId,
 				RadioAccessTechnologies = "Lte,Nr",

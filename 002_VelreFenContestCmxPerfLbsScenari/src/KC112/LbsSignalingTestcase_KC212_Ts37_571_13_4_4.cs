@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new Scenario.TestcaseDetails.TestMetadata
             {
                 TestcaseNumber = "13.4-4",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Dynamic Range EN-DC Fr2 CPlane",
                 TestcaseId = uuid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 new TestMetadata
                     {
                         TestcaseNumber = "13.4-4_UPL",
-                        TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                        TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                         TestcaseDescription = "A-GPS & Modernized Gps Dynamic Range EN-DC Fr2 UPlane",
                         TestcaseId = testcaseId,
                         RadioAccessTechnologies = "Lte,Nr",

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseNumber = "13.5-11",
                 TestcaseVersion = Semver.SemVersion.Parse(
                     GitVersionInformation.SemVer,
-                    true),
+                    Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGLO & A-BDS Multi Path EN-DC Fr2 CPlane",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Lte,Nr",

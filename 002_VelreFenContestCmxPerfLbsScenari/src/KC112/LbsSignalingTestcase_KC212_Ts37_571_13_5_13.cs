@@ -26,7 +26,7 @@ public sealed class LbsSignalingTestcase_KC212_Ts37_571_13_5_13 : LbsGnssSignali
         this.Metadata = new TestMetadata
         {
             TestcaseNumber = "13.5-13",
-            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS & AGAL & A-BDS Multi Path EN-DC Fr2 CPlane",
             TestcaseId = testcaseId,
             RadioAccessTechnologies = $"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}",

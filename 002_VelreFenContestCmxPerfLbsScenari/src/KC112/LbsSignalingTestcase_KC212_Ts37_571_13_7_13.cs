@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
       Metadata = new TestMetadata
       {
         TestcaseNumber = testcaseNumber,
-        TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+        TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
         TestcaseDescription = "A-GPS & AGAL & A-BDS Moving scenario and periodic update EN-DC Fr2 CPlane",
         TestcaseId = testcaseId,
         RadioAccessTechnologies = $"{nameof(SupportedTechnologies.Lte)},{nameof(SupportedTechnologies.Nr)}",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.7-5",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Moving scenario and periodic update EN-DC Fr2 CPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

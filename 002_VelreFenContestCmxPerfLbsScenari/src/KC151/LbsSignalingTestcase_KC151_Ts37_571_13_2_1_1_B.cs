@@ -25,6 +25,7 @@ using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Mrt.DeviceApi.ServiceProvider;
 using VelreFen.Mrt.Log;
 using Rs.Gpmlib;
+using Semver;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
 {
@@ -39,7 +40,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             {
                 // ~TESTCASE_PROPERTIES_BEGIN~
                 TestcaseNumber = "13.2.1-1_B", // TTTT.SS.ff-nn_x
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Sensitivity Coarse time assistance SA FR1 Cplane",
 
                 // Unique identifier for each test case

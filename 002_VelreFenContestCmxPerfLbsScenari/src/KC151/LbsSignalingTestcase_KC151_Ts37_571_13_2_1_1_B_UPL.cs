@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-1_B_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Sensitivity Coarse time assistance SA FR1 Uplane",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Nr",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.3-1_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Nominal Accuracy SA FR1 Cplane",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Nr", 

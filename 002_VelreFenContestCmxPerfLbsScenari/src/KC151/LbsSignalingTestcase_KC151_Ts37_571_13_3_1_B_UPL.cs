@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-1_B_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Nominal Accuracy SA FR1 Uplane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Nr",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
         public LbsSignalingTestcase_KC151_Ts37_571_13_4_1_B() => Metadata = new TestMetadata()
         {
             TestcaseNumber = "13.4-1_B",
-            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS L1 C/A Dynamic Range SA FR1 Cplane",
             TestcaseId = new Guid("A6E1682C-9040-45D8-B5F4-9FD1F1074D84"),
             RadioAccessTechnologies = "Nr",

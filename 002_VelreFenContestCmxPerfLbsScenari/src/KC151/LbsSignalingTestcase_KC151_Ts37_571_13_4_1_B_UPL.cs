@@ -38,7 +38,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-1_B_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Dynamic Range SA FR1 Uplane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Nr",

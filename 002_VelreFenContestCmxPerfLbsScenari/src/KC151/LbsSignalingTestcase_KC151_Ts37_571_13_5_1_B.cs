@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-1_B",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Multi-Path SA FR1 Cplane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Nr",

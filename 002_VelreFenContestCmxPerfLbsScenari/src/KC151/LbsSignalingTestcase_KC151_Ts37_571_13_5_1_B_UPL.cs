@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151 {
             Guid guid = new Guid(g: "CCE05C88-D193-479B-9458-E4E72F289587");
             this.Metadata = new TestMetadata {
                 TestcaseNumber = "13.5-1_B_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Multi-Path SA FR1 Uplane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Nr",

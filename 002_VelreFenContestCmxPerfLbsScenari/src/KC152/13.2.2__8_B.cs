@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.2-8_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Sensitivity Fine time assistance SA FR1 Cplane",
 				TestcaseId = testIdentifier,
                 RadioAccessTechnologies = "Nr",

@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new Scenario.TestcaseDetails.TestMetadata
             {
                 TestcaseNumber = "13.5-13_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-BDS Multi-Path SA FR1 Cplane",
                 TestcaseId = Testcase13_5_13_B_ID,
                 RadioAccessTechnologies = "Nr",

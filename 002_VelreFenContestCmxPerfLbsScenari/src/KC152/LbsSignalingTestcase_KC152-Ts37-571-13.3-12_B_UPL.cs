@@ -47,7 +47,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-12_B_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-GLO Nominal Accuracy SA FR1 Uplane",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Nr",

@@ -27,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-8_B_UPL",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Multi-Path SA FR1 Uplane",
                 TestcaseId = testCaseGuid,
                 RadioAccessTechnologies = "Nr",

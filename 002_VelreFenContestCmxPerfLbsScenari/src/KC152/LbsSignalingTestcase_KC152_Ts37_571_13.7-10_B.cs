@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.7-10_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-BDS Moving scenario and periodic update SA FR1 (Rel-14 Onwards) Cplane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Nr",

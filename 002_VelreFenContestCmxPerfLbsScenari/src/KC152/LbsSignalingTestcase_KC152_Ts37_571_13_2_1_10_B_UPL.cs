@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
       new TestMetadata
       {
         TestcaseNumber = "13.2.1-10_B_UPL",
-        TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+        TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
         TestcaseDescription = "A-GPS & A-BDS Sensitivity Coarse time assistance SA FR1 Uplane",
         TestcaseId = testcaseId,
         RadioAccessTechnologies = "Nr",

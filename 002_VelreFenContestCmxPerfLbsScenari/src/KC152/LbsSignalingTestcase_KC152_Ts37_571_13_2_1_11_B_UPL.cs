@@ -26,7 +26,7 @@ public sealed class LbsSignalingTestcase_KC152_Ts37_571_13_2_1_11_B_UPL : LbsGns
         Metadata = new TestMetadata
         {
             TestcaseNumber = "13.2.1-11_B_UPL",
-            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS & A-GLO & A-BDS Sensitivity Coarse time assistance SA FR1 Uplane",
             TestcaseId = idGuid,
             RadioAccessTechnologies = "Nr",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-12_B_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-GLO Sensitivity Coarse time assistance SA FR1 Uplane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Nr",

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-4_B",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Sensitivity Coarse time assistance SA FR1 Cplane",
                 TestcaseId = testCaseGuid,
                 RadioAccessTechnologies = "Nr",

@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.2.1-5_B",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 
 				TestcaseDescription = "A-GPS & A-GLO Sensitivity Coarse time assistance SA FR1 Cplane",
 				TestcaseId = guid,

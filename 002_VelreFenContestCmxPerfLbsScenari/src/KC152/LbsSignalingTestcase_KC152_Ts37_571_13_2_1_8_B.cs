@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-8_B",
-                TestcaseVersion =Semver.SemVersion.Parse(GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion =Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Sensitivity Coarse time assistance SA FR1 Cplane",
                 TestcaseId = testCaseId,
                 RadioAccessTechnologies = "Nr",

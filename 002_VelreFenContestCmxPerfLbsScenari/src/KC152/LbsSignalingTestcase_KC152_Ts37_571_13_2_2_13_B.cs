@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.2.2-13_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-BDS Sensitivity Fine time assistance SA FR1 Cplane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = CellTechnology.Nr.ToString(),

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
       Metadata = new TestMetadata
       {
         TestcaseNumber = "13.3-11_B_UPL",
-        TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+        TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
         TestcaseDescription = "A-GPS & A-GLO & A-BDS Nominal Accuracy SA FR1 Uplane",
         TestcaseId = id,
         RadioAccessTechnologies = "Nr",

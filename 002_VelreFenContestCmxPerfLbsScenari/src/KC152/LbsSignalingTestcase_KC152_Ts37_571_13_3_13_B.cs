@@ -35,7 +35,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             {
                 // mandatory information
                 TestcaseNumber = "13.3-13_B",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-BDS Nominal Accuracy SA FR1 Cplane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Nr",

@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
         new TestMetadata
         {
           TestcaseNumber = "13.3-4_B",
-          TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+          TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
           TestcaseDescription = "A-GPS & Modernized Gps Nominal Accuracy SA FR1 Cplane",
           TestcaseId = testId,
           RadioAccessTechnologies = RadioAccessTechnologies.Nr,

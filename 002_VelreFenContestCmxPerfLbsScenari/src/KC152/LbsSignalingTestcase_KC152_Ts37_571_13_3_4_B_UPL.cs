@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.3-4_B_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Nominal Accuracy SA FR1 Uplane",
                 TestcaseId = new Guid("EAD7185D-7B41-49EA-A2BB-2DCE8E71E4ED"),
                 RadioAccessTechnologies = "Nr",

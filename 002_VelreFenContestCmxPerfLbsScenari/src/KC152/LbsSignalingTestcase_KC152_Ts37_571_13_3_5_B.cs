@@ -32,7 +32,7 @@ public sealed class LbsSignalingTestcase_KC152_Ts37_571_13_3_5_B
         Metadata = new TestMetadata()
         {
             TestcaseNumber = "13.3-5_B",
-            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS & A-GLO Nominal Accuracy SA FR1 Cplane",
             TestcaseId = testcaseId,
             RadioAccessTechnologies = "Nr",

@@ -25,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.4-11_B",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & A-GLO & A-BDS Dynamic Range SA FR1 Cplane",
 				TestcaseId = id,
 				RadioAccessTechnologies = "Nr",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             {
                 // Required fields
                 TestcaseNumber = "13.4-11_B_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO & A-BDS Dynamic Range SA FR1 Uplane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Nr",

@@ -35,7 +35,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                  // user editable test case data, auto-filled, if not stated here
                  //---------------------------------------------------------------
                  TestcaseNumber = "13.4-4_B",
-                 TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                 TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                  TestcaseDescription = "A-GPS & Modernized Gps Dynamic Range SA FR1 Cplane",
                  TestcaseId = testcaseId,
                  RadioAccessTechnologies = "Nr",

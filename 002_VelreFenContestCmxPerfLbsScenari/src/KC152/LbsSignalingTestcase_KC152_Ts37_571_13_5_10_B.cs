@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			this.Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.5-10_B",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true), 
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict), 
 				TestcaseDescription = "A-GPS & A-BDS Multi-Path SA FR1 Cplane",
 TestcaseId = id,
 RadioAccessTechnologies = "Nr",

@@ -36,7 +36,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
                            {
                                TestcaseNumber = "13.5-11_B",
-                               TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                               TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                                TestcaseDescription = "A-GPS & A-GLO & A-BDS Multi-Path SA FR1 Cplane",
                                TestcaseId = InternalTestcaseId,
                                RadioAccessTechnologies = "Nr",

@@ -39,7 +39,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             {
                 // versioned according to 2.9.1 controlling documents
                 TestcaseNumber = "13.5-11_B_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO & A-BDS Multi-Path SA FR1 Uplane",
                 TestcaseId = testcaseId,
 

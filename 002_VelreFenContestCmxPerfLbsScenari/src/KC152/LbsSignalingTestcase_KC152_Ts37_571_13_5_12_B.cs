@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
       this.Metadata = new TestMetadata()
       {
         TestcaseNumber = "13.5-12_B",
-        TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+        TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
         TestcaseDescription = "A-GPS & A-GAL & A-GLO Multi-Path SA FR1 Cplane",
         TestcaseId = testcaseGuid,
         RadioAccessTechnologies = "Nr",

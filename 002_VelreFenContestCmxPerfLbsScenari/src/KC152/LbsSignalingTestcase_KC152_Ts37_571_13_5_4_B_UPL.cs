@@ -45,7 +45,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			Metadata = new TestMetadata
 						   {
 							   TestcaseNumber         = "13.5-4_B_UPL",
-							   TestcaseVersion        = SemVersion.Parse(GitVersionInformation.SemVer, true),
+							   TestcaseVersion        = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 							   TestcaseDescription    = "A-GPS & Modernized Gps Multi-Path SA FR1 Uplane",
 							   TestcaseId             = testcaseId,
 							   RadioAccessTechnologies = "Nr",

@@ -51,7 +51,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			Metadata = new TestMetadata // use instance initializer, because also testScenario.Metadata will have to be changed with each testcase
 			{
 					TestcaseNumber												  = "13.7-5_B",
-					TestcaseVersion												  = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+					TestcaseVersion												  = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
 					TestcaseDescription 										  = "A-GPS & A-GLO Moving scenario and periodic update SA FR1 (Rel-14 Onwards) Cplane",
 					TestcaseId													  = guid,
 					RadioAccessTechnologies										  = "Nr",

@@ -27,7 +27,7 @@ public sealed class LbsSignalingTestcase_KC211_Ts37_571_13_2_1_1 : LbsGnssSignal
         Metadata = new TestMetadata
         {
             TestcaseNumber = "13.2.1-1",
-            TestcaseVersion = SemVersion.Parse(value: GitVersionInformation.SemVer, strict: true),
+            TestcaseVersion = SemVersion.Parse(version: GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS L1 C/A Sensitivity Coarse time assistance EN-DC Fr2 CPlane",
             TestcaseId = testCaseId,
             RadioAccessTechnologies = "Lte,Nr",

@@ -36,7 +36,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-1_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Sensitivity Coarse time assistance EN-DC Fr2 UPlane",
                 TestcaseId = _TestcaseGuid,
                 RadioAccessTechnologies = "Lte,Nr",

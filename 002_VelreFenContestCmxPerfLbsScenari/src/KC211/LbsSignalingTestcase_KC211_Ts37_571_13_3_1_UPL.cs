@@ -35,7 +35,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-1_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Nominal Accuracy EN-DC Fr2 UPlane",
                 TestcaseId = testkey,
                 RadioAccessTechnologies = "Lte,Nr",

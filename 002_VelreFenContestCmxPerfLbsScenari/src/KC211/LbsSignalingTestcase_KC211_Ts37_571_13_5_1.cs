@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.5-1",
-                TestcaseVersion        = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion        = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription    = "A-GPS L1 C/A Multi Path EN-DC Fr2 CPlane",
                 TestcaseId             = testcaseId,
                 RadioAccessTechnologies= "Lte,Nr",

@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8601",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Nominal Accuracy - LTE Band 66 Control Plane & 5G Band n5",
                 TestcaseId = id,
                 RadioAccessTechnologies = RATSet.Lte | RATSet.Nr,

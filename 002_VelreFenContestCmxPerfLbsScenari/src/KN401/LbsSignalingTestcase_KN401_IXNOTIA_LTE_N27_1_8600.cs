@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             Metadata = new TestMetadata
             {
                 TestcaseNumber = @"LTE-N27-1-8600",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = @"37.571-1-Sec 7 Coarse Time Sensitivity - LTE Band 66 Control Plane & 5G Band n5",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",

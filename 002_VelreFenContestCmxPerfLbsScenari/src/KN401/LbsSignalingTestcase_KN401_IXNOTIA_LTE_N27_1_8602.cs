@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8602",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Dynamic Range - LTE Band 66 Control Plane & 5G Band n5",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Lte,Nr",

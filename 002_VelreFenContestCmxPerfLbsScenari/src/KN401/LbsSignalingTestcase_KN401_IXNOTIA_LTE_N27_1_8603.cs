@@ -37,7 +37,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             {
                 // metadata information as displayed in user interface
                 TestcaseNumber = "LTE-N27-1-8603",
-                TestcaseVersion = Semver.SemVersion.Parse( GitVersionInformation.SemVer, true ),
+                TestcaseVersion = Semver.SemVersion.Parse( GitVersionInformation.SemVer, SemVersionStyles.Strict ),
                 TestcaseDescription = @"37.571-1-Sec 7 Multi-Path scenario - LTE Band 66 Control Plane & 5G Band n5",
 
                 TestcaseId = currentGuid,

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
 			this.Metadata = new TestMetadata
 			{
 				TestcaseNumber = "LTE-N27-1-8605",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "37.571-1-Sec 7 Nominal Accuracy - LTE Band 2 User Plane (SUPL 2.0) & 5G Band n5",
 				TestcaseId = testId,
 				RadioAccessTechnologies = "Lte,Nr",

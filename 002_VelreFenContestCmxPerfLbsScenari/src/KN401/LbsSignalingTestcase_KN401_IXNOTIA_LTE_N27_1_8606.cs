@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8606",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Dynamic Range - LTE Band 2 User Plane (SUPL 2.0) & 5G Band n5",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr", 

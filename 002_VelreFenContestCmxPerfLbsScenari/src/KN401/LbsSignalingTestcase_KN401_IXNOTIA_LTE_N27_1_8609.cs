@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8609",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "VoLTE E911 MS-Based Nominal Accuracy with valid UICC - Band 2 & 5G Band n5",
                 TestcaseId = guid,
                 RadioAccessTechnologies = $"{AccessTechnology.Lte},{AccessTechnology.Nr}",

@@ -41,7 +41,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
                 Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8610",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call, Answer, UE Release followed by 2nd 911 Call LTE Band 2 and Band n5",
                 TestcaseId = uuid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -42,7 +42,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8612",
-                TestcaseVersion = global::Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = global::Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call followed by L2M Call (PSAP Callback) LTE Band 2 and Band n5",
                 TestcaseId = TestcaseGuidId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -38,7 +38,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 			{
 				// Variable Data
 				TestcaseNumber = "LTE-N27-1-8615",
-				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "37.571-1-Sec 7 Nominal Accuracy - LTE Band 12 Control Plane & 5G Band n2",
                 TestcaseId = testCaseId,
 				RadioAccessTechnologies = "Lte,Nr",

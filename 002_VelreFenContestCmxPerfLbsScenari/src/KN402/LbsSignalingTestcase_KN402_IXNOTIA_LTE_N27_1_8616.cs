@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "LTE-N27-1-8616",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Dynamic Range - LTE Band 12 Control Plane & 5G Band n2",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = "LTE-N27-1-8617",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Multi-Path scenario - LTE Band 12 Control Plane & 5G Band n2",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = CellularTechnology.Lte | CellularTechnology.Nr,

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8618",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "VoLTE E911 MS-Assisted Nominal Accuracy with valid UICC - Band 12 & 5G Band n2",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -38,7 +38,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 			Metadata = new TestMetadata
 			{
 				TestcaseNumber = "LTE-N27-1-8620",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "911 Call, Answer, UE Release followed by 2nd 911 Call LTE Band 12 and Band n2",
 				TestcaseId = testcaseId,
 				RadioAccessTechnologies = nameof(RadioAccessTechnology.Lte) + "," + nameof(RadioAccessTechnology.Nr),

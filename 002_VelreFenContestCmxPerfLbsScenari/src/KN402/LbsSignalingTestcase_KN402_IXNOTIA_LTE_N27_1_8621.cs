@@ -44,7 +44,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             var testMetadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8621",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call followed by L2M Call (PSAP Callback) LTE Band 12 and Band n2",
                 RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KN402,

@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8622",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "37.271-1-Sec 7 Coarse Time Sensitivity - LTE Band 12 Control Plane & 5G Band n66",
                 TestcaseId = tcId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8624",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, strict: true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Dynamic Range - LTE Band 12 Control Plane & 5G Band n66",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8625",
-                TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Multi-Path scenario - LTE Band 12 Control Plane & 5G Band n66",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -34,7 +34,7 @@ public sealed class LbsSignalingTestcase_KN402_IXNOTIA_LTE_N27_1_8627 : LbsGnssS
         {
             TestcaseNumber = "LTE-N27-1-8627",
             TestcaseDescription = "VoLTE E911 MS-Based Nominal Accuracy with valid UICC - Band 12 & 5G Band n66",
-            TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+            TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseId = testcaseId,
             RadioAccessTechnologies = $"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}",
             RsProductInformation = Products.KN402,

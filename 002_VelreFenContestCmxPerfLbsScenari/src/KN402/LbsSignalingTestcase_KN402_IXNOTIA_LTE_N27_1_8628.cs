@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8628",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call, Answer, UE Release followed by 2nd 911 Call LTE Band 12 and Band n66",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

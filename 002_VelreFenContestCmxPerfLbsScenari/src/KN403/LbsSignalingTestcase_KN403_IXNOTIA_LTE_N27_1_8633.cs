@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN403
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8633",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call, Device attached to 5G SA Option 2 network and follows EPS "
                                       + "fallback proceedure from N5 to B12",
                 TestcaseId = id,

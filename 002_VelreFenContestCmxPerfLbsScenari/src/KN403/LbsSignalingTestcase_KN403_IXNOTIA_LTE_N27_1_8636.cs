@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN403
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8636",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call, Device attached to 5G SA Option 2 network and follows EPS fallback proceedure from N66 to B5",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Nr,Lte",

@@ -45,7 +45,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN403
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8638",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call on 5G SA Option 2 N5 network follows Emergency fallback, PSAP Answer, and UE Release followed by 2nd 911 Call",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Nr,Lte",

@@ -37,7 +37,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN403
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8639",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "5G SA SIMless 911 call, selects VoLTE and places E911 Call\u00A0with positioning N5 & B12.",
                 TestcaseId = testCaseId,
                 RadioAccessTechnologies = "Lte",

@@ -35,7 +35,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "61409",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Sec 13.2.1-1 Sensitivity Coarse Time Assistance",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "61410",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Sec 13.3-1 Nominal Accuracy",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "61411",
-                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Sec 13.4-1 Dynamic Range",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "61412",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "Sec 13.5-1 Multi-Path scenario",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

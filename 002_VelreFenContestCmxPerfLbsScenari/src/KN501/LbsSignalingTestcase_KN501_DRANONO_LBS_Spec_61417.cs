@@ -26,7 +26,7 @@ public sealed class LbsSignalingTestcase_KN501_DRANONO_LBS_Spec_61417 : LbsGnssS
         Metadata = new TestMetadata
         {
             TestcaseNumber = "61417",
-            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = "Sec 13.7-1 Moving scenario_1",
             TestcaseId = testcaseId,
             RadioAccessTechnologies = "Lte,Nr",

@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "62152",
-                            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                             TestcaseDescription = "AGPS_O3x_1 LTE NR MSB LPP CP",
                             TestcaseId = testcaseId,
                             RadioAccessTechnologies = "Lte,Nr",

@@ -33,7 +33,7 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
              var id = new Guid("824D7688-913D-4A64-BC67-FBDED57C5C93"); Metadata = new TestcaseDetails.TestMetadata
                 {
                     TestcaseNumber = "62153",
-                    TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                    TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                     TestcaseDescription = "AGPS_O3x_3 LTE NR MSB LPPe CP",
                     TestcaseId = id,
                     RadioAccessTechnologies = "Lte,Nr",

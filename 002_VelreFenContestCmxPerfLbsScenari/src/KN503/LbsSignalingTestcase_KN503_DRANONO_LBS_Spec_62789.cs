@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             Metadata = new TestMetadata
             {
                  TestcaseNumber          = "62789",
-                 TestcaseVersion         = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                 TestcaseVersion         = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription     = "AGPS_EPSFB_MSB_LPP_UP (N71 - B4)",
                 TestcaseId              = testcaseId,
                 RadioAccessTechnologies = "Nr,Lte",

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             Metadata = new TestMetadata
             {
                 TestcaseNumber            = "62790",
-                TestcaseVersion           = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion           = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription       = "AGPS_EPSFB_MSB_LPPe_CP (N71 - B2)",
                 TestcaseId                = testId,
                 RadioAccessTechnologies   = "Nr,Lte",

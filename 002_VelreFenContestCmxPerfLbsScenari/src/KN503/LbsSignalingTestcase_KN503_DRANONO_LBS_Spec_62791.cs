@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "62791",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "AGPS_EPSFB_MSB_LPPe_UP (N41 - B4)",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Nr,Lte",

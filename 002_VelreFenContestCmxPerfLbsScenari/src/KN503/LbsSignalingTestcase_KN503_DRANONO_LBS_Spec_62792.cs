@@ -39,7 +39,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             Metadata = new TestMetadata
             {
                 TestcaseNumber = TestNumber,
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "AGPS_EPSFB_MSB_Sensitivity Coarse Time Assistance (N41 - B2)",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Nr,Lte",

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "62793",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "AGPS_EPSFB_MSB_Nominal Accuracy (N71 - B4)",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Nr,Lte",

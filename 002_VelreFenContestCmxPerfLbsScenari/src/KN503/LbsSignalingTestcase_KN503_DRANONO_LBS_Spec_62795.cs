@@ -31,7 +31,7 @@ public sealed class LbsSignalingTestcase_KN503_DRANONO_LBS_Spec_62795 : LbsGnssS
         Metadata = new TestMetadata
         {
             TestcaseNumber = "62795",
-            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = $"AGPS_EPSFB_MSB_Moving Scenario (N71 - B2)",
             TestcaseId = testcaseId,
             RadioAccessTechnologies = $"{nameof(RatType.Nr)},{nameof(RatType.Lte)}",

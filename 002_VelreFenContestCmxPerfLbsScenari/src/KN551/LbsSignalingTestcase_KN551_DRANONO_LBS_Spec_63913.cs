@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
             Metadata = new VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.TestMetadata
             {
               TestcaseNumber = "63913",
-              TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+              TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
               TestcaseDescription = "AGPS_FR2_MSB_LPP_CP (B2-N261)",
               TestcaseId = testCaseId,
               RadioAccessTechnologies = "Lte,Nr",

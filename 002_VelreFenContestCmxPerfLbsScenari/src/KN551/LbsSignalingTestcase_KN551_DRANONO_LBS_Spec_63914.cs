@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "63914",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "AGPS_FR2_MSB_LPP_UP (B2-N261)",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",

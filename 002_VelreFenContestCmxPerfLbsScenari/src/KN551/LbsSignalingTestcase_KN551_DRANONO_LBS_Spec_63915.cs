@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "63915",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "AGPS_FR2_MSB_LPPe_CP (B66-N261)",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
             var guidTestCase = new Guid("79FC9F84-2552-4103-9C25-72AFE2DE2A06");
             Metadata = new TestMetadata
             {
-                TestcaseNumber = "63916", TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true), TestcaseDescription = "AGPS_FR2_MSB_LPPe_UP (B66-N261)",
+                TestcaseNumber = "63916", TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict), TestcaseDescription = "AGPS_FR2_MSB_LPPe_UP (B66-N261)",
                 TestcaseId = guidTestCase, RadioAccessTechnologies = "Lte,Nr", RsProductInformation = Products.KN551,
                 SpecificationData = Specifications.DRANONO_LBS_Spec_1, IsVisible = ReleaseDefinition.IsInRelease(guidTestCase),
                 RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(24), TimeSpan.FromMinutes(3)),

@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN901
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "LBS-03-02-09",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = $"Emergency Service Location Requests - Normal VoLTE MO Calling during SUPL sequence",
                 TestcaseId = new Guid("a47aa70b-6547-4843-8088-281de01d9f00"),
                 RadioAccessTechnologies = "Nr,Lte",

@@ -37,7 +37,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KT005
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "LBS RnD NSA_CPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "LBS Generic R&D NSA Test Case CPL",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KT005
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LBS RnD NSA_UPL",
-                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, true),
+                TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "LBS Generic R&D NSA Test Case UPL",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
