@@ -205,19 +205,18 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
                 // If DutAttach is created, proceed with DetachProcedure.
                 if (this.DutAttachProcessHandler != null)
                 {
-                    // Release runs only for states at or above DutAttachedNormal, so this depends
+                    // Release runs only for states at or above DutAttachedLte, so this depends
                     // on the numeric order of the AttachProcessState values. Reordering the enum
                     // changes which states are released.
-                    if (this.DutAttachProcessHandler.State >= AttachProcessState.DutAttachedNormal)
+                    if (this.DutAttachProcessHandler.State >= AttachProcessState.DutAttachedLte)
                     {
                         // If an emergency call is active hangup the call first
                         if (this.DutAttachProcessHandler.State == AttachProcessState.DutAttachedEmergency)
                         {
                             this.CommonServiceProvider.PeerMsgListener.OnEsmDeactivateEpsBearerContextRequest -= this.DutAttachProcessHandler.ErrorHandler.HandleDeactivateEpsBearer;
-                            // The timeout is TimeSpan.MaxValue and ignoreStatus is set, so the AT
-                            // command waits for the operator prompt to be acknowledged and never
-                            // fails on the response status.
-                            this.CommonServiceProvider.AutomationService.SendAtCommand(new AtCommandRequest(command: "ATH", ignoreStatus: true, timeout: TimeSpan.MaxValue, "Hangup the Call and press Ok"));
+                            // The timeout is TimeSpan.MaxValue and a response is expected, so the AT
+                            // command waits for the operator prompt to be acknowledged.
+                            this.CommonServiceProvider.AutomationService.SendAtCommand(new AtCommandRequest(command: "ATH", expectResponse: true, timeout: TimeSpan.MaxValue, "Hangup the Call and press Ok"));
                             DslReport.Information("Drop the call");
                             this.CommonServiceProvider.DispatcherSleep(1000);
                         }
@@ -699,8 +698,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
                 this.CommonServiceProvider.MmfConfigurator.ActivateRule(new DefaultLteSib2(this.DutAttachProcessHandler));
                 this.CommonServiceProvider.MmfConfigurator.ActivateRule(
                     new RrcXmlFactory(
-                        fileName: "Lte_SystemInformationBlockType3.xml",
-                        applyon: Rs.Mrt.Testenvironment.Signaling.Sri.Mmf.Config.CreateRuleRequest.Types.MmrApplyOn.NotApplicable));
+                        xmlfile: "Lte_SystemInformationBlockType3.xml",
+                        mmrApplyOn: Rs.Mrt.Testenvironment.Signaling.Sri.Mmf.Config.CreateRuleRequest.Types.MmrApplyOn.NotApplicable));
 
                 // for lte only
                 this.CommonServiceProvider.MmfConfigurator.ActivateRule(new DefaultRrcConnectionSetup(this.DutAttachProcessHandler));

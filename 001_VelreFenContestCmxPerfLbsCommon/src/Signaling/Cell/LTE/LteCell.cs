@@ -47,7 +47,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Cell.LTE
         }
 
         /// <summary>
-        /// Returns Passed only when the tester reports Ok. Any other result code becomes Error
+        /// Returns Passed only when the tester reports Ok. Any other result code becomes Failed
         /// rather than an exception, so callers must check the verdict.
         /// </summary>
         public LbsVerdict RrcRelease(
@@ -59,7 +59,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Cell.LTE
 
             DslReport.Information($"RRC Connection Release - ErrorCode {errorCode.Code.Value}");
 
-            return errorCode.Code.Value.Equals(Result.Types.Type.Ok) ? LbsVerdict.Passed : LbsVerdict.Error;
+            return errorCode.Code.Value.Equals(Result.Types.Type.Ok) ? LbsVerdict.Passed : LbsVerdict.Failed;
         }
 
         /// <summary>

@@ -74,6 +74,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Cell.NR
             }
         }
 
+        public void ConfigureResourceSchedulerDl()
+        {
+        }
+
         public void ConfigureResourceSchedulerUl()
         {
             // The scheduler service is read from NrCellServiceConfigurator, so this must only run
