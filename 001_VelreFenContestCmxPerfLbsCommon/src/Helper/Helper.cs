@@ -1,0 +1,3 @@
+namespace VelreFen.Contest.CmxPerf.Lbs.Common.Helper
+{
+}
