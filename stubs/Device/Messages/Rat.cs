@@ -404,8 +404,6 @@ namespace Rs.Mrt.Testenvironment.Signaling.Sri.Rat.Nr.Pubsub
                             {
                                 Enum15khz = 0,
                                 Enum30khz = 1,
-                                Enum60khz = 2,
-                                Enum120khz = 3,
                             }
                         }
                     }
@@ -444,10 +442,7 @@ namespace Rs.Mrt.Testenvironment.Signaling.Sri.Rat.Nr.Config
         {
             public enum Enum
             {
-                N15 = 15,
-                N30 = 30,
                 N60 = 60,
-                N120 = 120,
             }
         }
     }
@@ -659,11 +654,7 @@ namespace Rs.Mrt.Testenvironment.Signaling.Sri.Rat.Nr.Config
         {
             public enum Enum
             {
-                N1 = 1,
-                N2 = 2,
                 N4 = 4,
-                N8 = 8,
-                N16 = 16,
             }
         }
     }

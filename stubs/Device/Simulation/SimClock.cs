@@ -29,6 +29,9 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
 
         public void After(double seconds, string what, Action action) => After(TimeSpan.FromSeconds(seconds), what, action);
 
+        /// <summary>Lets time pass without running events (a call that blocks); events falling due run at the next dispatch.</summary>
+        public void Advance(TimeSpan duration) => Now += duration;
+
         /// <summary>Drops every event not yet run.</summary>
         public void Clear() => queue.Clear();
 

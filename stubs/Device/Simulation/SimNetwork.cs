@@ -416,7 +416,10 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
 
         protected SimulatedInstrument Instrument { get; }
 
-        /// <summary>Starts transmitting; fails when the network emulation is not running or the cell was removed.</summary>
+        /// <summary>How long starting the cell takes on the instrument.</summary>
+        protected abstract TimeSpan StartDuration { get; }
+
+        /// <summary>Starts transmitting; fails when the network emulation is not running, the cell was removed or the start outlasts the call timeout.</summary>
         protected string Start()
         {
             if (Removed)
@@ -427,6 +430,11 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
             if (!Instrument.Network.EmulationRunning)
             {
                 return "network emulation is not running";
+            }
+
+            if (!Instrument.Spend(StartDuration))
+            {
+                return $"cell start takes {StartDuration.TotalSeconds} s, more than the call timeout";
             }
 
             Started = true;
@@ -456,6 +464,8 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         public uint DlEarfcn => Request.Band?.Fdd?.DlEarfcn?.Value ?? Request.Band?.Tdd?.Earfcn?.Value ?? 0;
 
         public override double ReferencePower => Request.Power?.Dl?.TxConfig?.RsEpre?.Value ?? -85;
+
+        protected override TimeSpan StartDuration => TimeSpan.FromSeconds(3);
 
         public ILteCellService LteCellService => this;
 
@@ -491,6 +501,8 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         public override double ReferencePower => CreatedCellReq.Power?.Dl?.TxConfig?.SsbEpre?.Value ?? -85;
 
         public bool IsStandalone => TrackingArea.IsFivegs;
+
+        protected override TimeSpan StartDuration => TimeSpan.FromSeconds(25);
 
         public ErrorCode StartCell()
         {

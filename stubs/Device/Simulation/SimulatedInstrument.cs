@@ -64,11 +64,6 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         /// <summary>Instrument time since it was created; advances only while events are dispatched.</summary>
         public TimeSpan Now => Clock.Now;
 
-        /// <summary>The DAPI call timeout in force (milliseconds).</summary>
-        public int CallTimeout => timeouts.Peek();
-
-        public bool UePowered => Ue.Powered;
-
         /// <summary>Whether the UE is registered with the network (EPS attach or 5GS registration).</summary>
         public bool UeRegistered => Ue.EmmRegistered || Ue.MmRegistered;
 
@@ -93,6 +88,9 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         public IReadOnlyList<string> SignallingLog => signallingLog.ToList();
 
         internal SimClock Clock { get; }
+
+        /// <summary>The DAPI call timeout in force (milliseconds).</summary>
+        internal int CallTimeout => timeouts.Peek();
 
         internal SimNetwork Network { get; }
 
@@ -168,9 +166,6 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         /// <summary>The network deactivates the bearer of the emergency call (the call drops): at once, or a few seconds after the next emergency call connects.</summary>
         public void InjectEmergencyBearerDeactivation() => Ue.Arm(SimFault.EmergencyBearerDeactivation);
 
-        /// <summary>The host names the DNS server answers with; in Internal mode, its primary addresses.</summary>
-        public IReadOnlyList<string> ResolveHostName(string hostName) => ((SimDns)Dns).Resolve(hostName);
-
         public ISfaAccess GetSfaAccess(bool reset)
         {
             if (sfa != null && !sfa.Disposed && !reset)
@@ -244,6 +239,19 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
                 default:
                     throw new ArgumentException($"{handle.GetType().Name} is not a handle of the simulated instrument", nameof(handle));
             }
+        }
+
+        /// <summary>An instrument call that blocks for <paramref name="duration"/>; false (nothing done) when that exceeds the call timeout in force.</summary>
+        internal bool Spend(TimeSpan duration)
+        {
+            if (duration.TotalMilliseconds > CallTimeout)
+            {
+                Log($"call timed out after {CallTimeout} ms");
+                return false;
+            }
+
+            Clock.Advance(duration);
+            return true;
         }
 
         internal void Log(string line)
@@ -460,16 +468,6 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
             PrimaryIpv4Address = new StringUtf8Value { Value = addresses.Value.V4 },
             PrimaryIpv6Address = new StringUtf8Value { Value = addresses.Value.V6 },
         };
-
-        public IReadOnlyList<string> Resolve(string hostName)
-        {
-            if (!Running || Mode != ServerMode.Types.Enum.Internal || string.IsNullOrWhiteSpace(hostName))
-            {
-                return Array.Empty<string>();
-            }
-
-            return new[] { addresses.Value.V4, addresses.Value.V6 };
-        }
 
         /// <summary>This machine's first IPv4 and IPv6 unicast addresses (loopback if it has none); never the 172.22.1.x test net.</summary>
         private static (string, string) LocalAddresses()
