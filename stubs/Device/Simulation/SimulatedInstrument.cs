@@ -35,6 +35,10 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         internal bool StopApplication(string path) => throw new NotImplementedException();
 
         internal string WriteSignallingLog(string directory) => throw new NotImplementedException();
+
+        public void PowerUe(bool on) { }
+
+        public string SendAtCommand(string command) { return "OK"; }
     }
 
     internal abstract class SimIms : SharedLib.DataServices.Dfa.Ims.IImsConfigurator
