@@ -15,6 +15,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
     using VelreFen.Mrt.DeviceApi.SharedLib.SignalingCore.As.Lte;
     using VelreFen.Mrt.DeviceApi.SharedLib.SignalingCore.As.Nr;
     using Rs.Mrt.Testenvironment.Signaling.Sri.Common;
+    using Result = Rs.Mrt.Testenvironment.Signaling.Sri.Common.Result;
     using Rs.Mrt.Testenvironment.Signaling.Sri.Nas.Eps.Pubsub;
     using Litseners;
     using VelreFen.Mrt.DeviceApi.ServiceProvider;

@@ -59,14 +59,24 @@ namespace VelreFen.Contest.CmxPerf.Interfaces.ContestServices
         ChannelNumber ChannelNumber { get; }
     }
 
+    /// <summary>A test cell as the test plan configures it.</summary>
+    public interface ITestplanCellConfiguration<T>
+    {
+        NrCellConfiguration AsNr { get; }
+    }
+
+    /// <summary>The NR part of a test cell's test plan configuration.</summary>
+    public interface INrCellConfigurationTestplan
+    {
+        NrBand Band { get; }
+    }
+
     /// <summary>A test cell with its channel and its RF path.</summary>
-    public interface ICellConfigurationWithPath<T> : ICellConfigurationChannelResolved<T>
+    public interface ICellConfigurationWithPath<T> : ICellConfigurationChannelResolved<T>, ITestplanCellConfiguration<T>
     {
         Frequency Bandwidth { get; }
 
         LteCellConfiguration AsLte { get; }
-
-        NrCellConfiguration AsNr { get; }
     }
 
     public class LteCellConfiguration
@@ -78,7 +88,7 @@ namespace VelreFen.Contest.CmxPerf.Interfaces.ContestServices
         public ChannelType ChannelType { get; set; }
     }
 
-    public class NrCellConfiguration
+    public class NrCellConfiguration : INrCellConfigurationTestplan
     {
         public NrBand Band { get; set; }
 

@@ -85,19 +85,12 @@ namespace VelreFen.Contest.Technologies.Lbs
         public Frequency MultipathDopplerShift { get; set; }
 
         public double MultipathPhaseShift { get; set; }
-
-        internal GnssSatellite Copy() => (GnssSatellite)MemberwiseClone();
     }
 
     /// <summary>The satellites of a scenario. A satellite that is set or looked up and not yet there is added.</summary>
     public class SatelliteCollection
     {
-        private readonly List<GnssSatellite> satellites;
-
-        public SatelliteCollection(IEnumerable<GnssSatellite> satellites)
-        {
-            this.satellites = satellites.ToList();
-        }
+        private readonly List<GnssSatellite> satellites = new List<GnssSatellite>();
 
         public GnssSatellite this[SpaceVehicleId satId] => Find(satId);
 
@@ -112,9 +105,6 @@ namespace VelreFen.Contest.Technologies.Lbs
         {
             Find(satId).Power = power;
         }
-
-        /// <summary>A copy with copies of every satellite, for writeable scenario copies.</summary>
-        public SatelliteCollection Clone() => new SatelliteCollection(satellites.Select(x => x.Copy()));
 
         private GnssSatellite Find(SpaceVehicleId satId)
         {
@@ -134,11 +124,13 @@ namespace VelreFen.Contest.Technologies.Lbs
     {
         public const int DaySeconds = 86400;
 
-        public GnssTime(int gpsWeek, double gpsTimeOfWeek)
+        private GnssTime(int gpsWeek, double gpsTimeOfWeek)
         {
             GpsWeek = gpsWeek;
             GpsTimeOfWeek = gpsTimeOfWeek;
         }
+
+        public static GnssTime FromGpsWeekAndTimeOfWeek(int gpsWeek, double gpsTimeOfWeek) => new GnssTime(gpsWeek, gpsTimeOfWeek);
 
         public int GpsWeek { get; }
 

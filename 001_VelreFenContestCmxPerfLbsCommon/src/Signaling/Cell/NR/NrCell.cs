@@ -2,6 +2,7 @@ using System;
 using mddb_eps_nas_all;
 using Rs.Mrt.Common;
 using Rs.Mrt.Testenvironment.Signaling.Sri.Common;
+using Result = Rs.Mrt.Testenvironment.Signaling.Sri.Common.Result;
 using Rs.Mrt.Testenvironment.Signaling.Sri.Nas.Common;
 using Rs.Mrt.Testenvironment.Signaling.Sri.Nas.Fivegs;
 using Rs.Mrt.Testenvironment.Signaling.Sri.Nas.Fivegs.Config;
