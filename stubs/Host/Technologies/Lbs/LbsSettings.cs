@@ -148,7 +148,7 @@ namespace VelreFen.Contest.Technologies.Lbs
 
         public GnssTime ScenarioDateTime { get; set; }
 
-        public TimeSpan TimeOfDay { get; set; }
+        public TimeSpan? TimeOfDay { get; set; }
 
         /// <summary>Start of the scenario in instrument system time; a negative value selects the IP trigger.</summary>
         public double CmwSystemTimeOfScenarioStart { get; set; }
@@ -159,7 +159,7 @@ namespace VelreFen.Contest.Technologies.Lbs
 
         public int HorizontalAccuracyLppQoSie { get; set; }
 
-        public TimeSpan ResponseTimeLppQoSIe { get; set; }
+        public TimeSpan? ResponseTimeLppQoSIe { get; set; }
 
         public GnssTimeAssistanceType TimeAssistanceType { get; set; }
 
