@@ -2,6 +2,7 @@ using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Nr;
+using Rs.Mrt.Testenvironment.Signaling.Sri.Rat.Lte.Config.Tdd.Types;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
 {
@@ -47,6 +48,16 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
 
         public TddUlDlPattern UlDlPattern { get; set; }
         public TddSsfPattern SsfPattern { get; set; }
+
+        /// <summary>
+        /// The TDD configuration of the cell as the instrument takes it, from the patterns above.
+        /// </summary>
+        public TddConfigSignaling LteCellTddConfiguration => new TddConfigSignaling
+        {
+            SubframeAssignment = (SubframeAssignment)(int)UlDlPattern,
+            SpecialSubframePattern = (SpecialSubframePattern)(int)SsfPattern,
+        };
+
         public SmbElementEnum<EnbEnDcConfiguration> EnDcConfiguration { get; set; }
     }
 

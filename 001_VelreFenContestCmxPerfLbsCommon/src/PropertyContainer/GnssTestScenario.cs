@@ -39,21 +39,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
 
         private static readonly GnssStandard[] AllConstellations = { GnssStandard.Gps, GnssStandard.Galileo, GnssStandard.Glonass, GnssStandard.Beidou };
 
-        private readonly int scenario;
-        private readonly int subclause;
-        private readonly int subtest;
-
         private GnssTestScenario(string name, int scenario, int subclause, int subtest)
         {
-            this.scenario = scenario;
-            this.subclause = subclause;
-            this.subtest = subtest;
             Name = name;
             Description = subclause == 0
                 ? $"Performance test scenario {scenario} ({string.Join(", ", SimulatedConstellations(subtest))})"
                 : $"Performance test scenario {scenario}, subclause {subclause}, subtest {subtest} ({string.Join(", ", SimulatedConstellations(subtest))})";
             // Scenario n starts on day n of the week at 10:00 GPS time.
-            NominalStartTime = GnssTime.FromGpsWeekAndTimeOfWeek(GpsWeek, (scenario * 86400) + (10 * 3600));
+            NominalStartTime = new GnssTime(GpsWeek, (scenario * GnssTime.DaySeconds) + (10 * 3600));
             DefaultReferencePosition = new LocationSpherical(new DoubleContest(48.0 - (12.0 * scenario)), new DoubleContest(11.5 + (20.0 * scenario)), Length.FromMeters(100.0 * (scenario + 1)));
             ViableRunningTimeToMaintainHdop = TimeSpan.FromHours(1);
             SatellitesCollection = CreateSatellites(scenario, subtest);
@@ -105,11 +98,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
         public SatelliteCollection SatellitesCollection { get; set; }
 
         /// <summary>
-        /// Creates a writable copy of the scenario as it is defined by its name.
+        /// Creates a writable copy of the scenario with copies of its satellites.
         /// </summary>
         public GnssTestScenario CreateWriteableCopy()
         {
-            return new GnssTestScenario(Name, scenario, subclause, subtest);
+            var copy = (GnssTestScenario)MemberwiseClone();
+            copy.SatellitesCollection = SatellitesCollection.Clone();
+            return copy;
         }
 
         object IReadOnly.CreateWriteableCopy()
@@ -156,7 +151,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
         private static SatelliteCollection CreateSatellites(int scenario, int subtest)
         {
             var simulated = SimulatedConstellations(subtest).ToList();
-            var satellites = new SatelliteCollection();
+            var satellites = new List<GnssSatellite>();
             foreach (var standard in AllConstellations)
             {
                 int count = NumberOfSatellites[standard];
@@ -166,13 +161,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
                     .ToList();
                 for (int id = 1; id <= count; id++)
                 {
-                    var svid = new SpaceVehicleId(standard, id, -1);
-                    satellites.SetSatellitePower(svid, new PowerLog(DefaultPowerDbm[standard]));
-                    satellites[svid].IsSimulated = simulated.Contains(standard) && visible.Contains(id);
+                    satellites.Add(new GnssSatellite(new SpaceVehicleId(standard, id), new PowerLog(DefaultPowerDbm[standard]))
+                    {
+                        IsSimulated = simulated.Contains(standard) && visible.Contains(id),
+                    });
                 }
             }
 
-            return satellites;
+            return new SatelliteCollection(satellites);
         }
     }
 }

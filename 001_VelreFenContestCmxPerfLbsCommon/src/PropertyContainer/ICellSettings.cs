@@ -1,6 +1,7 @@
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Nr;
+using Rs.Mrt.Testenvironment.Signaling.Sri.Rat.Lte.Config.Tdd.Types;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
 {
@@ -31,6 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
     /// </summary>
     public interface ICellSettingsLte : ICellSettingsCommon, ITimeStepCellSettings
     {
+        TddConfigSignaling LteCellTddConfiguration { get; }
         int LteCellBeamformingNumOfAntPorts { get; }
         int LteDlIqDataStreams { get; }
     }
