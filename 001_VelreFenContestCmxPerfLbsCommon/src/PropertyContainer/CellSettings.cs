@@ -54,8 +54,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
         /// </summary>
         public TddConfigSignaling LteCellTddConfiguration => new TddConfigSignaling
         {
-            SubframeAssignment = (SubframeAssignment)(int)UlDlPattern,
-            SpecialSubframePattern = (SpecialSubframePattern)(int)SsfPattern,
+            // PatternA is subframe assignment 0, PatternB 1, and so on.
+            SubframeAssignment = (SubframeAssignment)(UlDlPattern.ToString()["Pattern".Length] - 'A'),
+            // PatternSSF7 is special subframe pattern 7.
+            SpecialSubframePattern = (SpecialSubframePattern)int.Parse(SsfPattern.ToString().Substring("PatternSSF".Length)),
         };
 
         public SmbElementEnum<EnbEnDcConfiguration> EnDcConfiguration { get; set; }

@@ -39,14 +39,19 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
 
         private static readonly GnssStandard[] AllConstellations = { GnssStandard.Gps, GnssStandard.Galileo, GnssStandard.Glonass, GnssStandard.Beidou };
 
+        private readonly int scenario;
+        private readonly int subtest;
+
         private GnssTestScenario(string name, int scenario, int subclause, int subtest)
         {
+            this.scenario = scenario;
+            this.subtest = subtest;
             Name = name;
             Description = subclause == 0
                 ? $"Performance test scenario {scenario} ({string.Join(", ", SimulatedConstellations(subtest))})"
                 : $"Performance test scenario {scenario}, subclause {subclause}, subtest {subtest} ({string.Join(", ", SimulatedConstellations(subtest))})";
             // Scenario n starts on day n of the week at 10:00 GPS time.
-            NominalStartTime = new GnssTime(GpsWeek, (scenario * GnssTime.DaySeconds) + (10 * 3600));
+            NominalStartTime = GnssTime.FromGpsWeekAndTimeOfWeek(GpsWeek, (scenario * GnssTime.DaySeconds) + (10 * 3600));
             DefaultReferencePosition = new LocationSpherical(new DoubleContest(48.0 - (12.0 * scenario)), new DoubleContest(11.5 + (20.0 * scenario)), Length.FromMeters(100.0 * (scenario + 1)));
             ViableRunningTimeToMaintainHdop = TimeSpan.FromHours(1);
             SatellitesCollection = CreateSatellites(scenario, subtest);
@@ -98,12 +103,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
         public SatelliteCollection SatellitesCollection { get; set; }
 
         /// <summary>
-        /// Creates a writable copy of the scenario with copies of its satellites.
+        /// Creates a writable copy of the scenario; its satellites are created anew as the
+        /// scenario defines them.
         /// </summary>
         public GnssTestScenario CreateWriteableCopy()
         {
             var copy = (GnssTestScenario)MemberwiseClone();
-            copy.SatellitesCollection = SatellitesCollection.Clone();
+            copy.SatellitesCollection = CreateSatellites(scenario, subtest);
             return copy;
         }
 
@@ -151,7 +157,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
         private static SatelliteCollection CreateSatellites(int scenario, int subtest)
         {
             var simulated = SimulatedConstellations(subtest).ToList();
-            var satellites = new List<GnssSatellite>();
+            var satellites = new SatelliteCollection();
             foreach (var standard in AllConstellations)
             {
                 int count = NumberOfSatellites[standard];
@@ -161,14 +167,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
                     .ToList();
                 for (int id = 1; id <= count; id++)
                 {
-                    satellites.Add(new GnssSatellite(new SpaceVehicleId(standard, id), new PowerLog(DefaultPowerDbm[standard]))
-                    {
-                        IsSimulated = simulated.Contains(standard) && visible.Contains(id),
-                    });
+                    var svid = new SpaceVehicleId(standard, id);
+                    satellites.SetSatellitePower(svid, new PowerLog(DefaultPowerDbm[standard]));
+                    satellites[svid].IsSimulated = simulated.Contains(standard) && visible.Contains(id);
                 }
             }
 
-            return new SatelliteCollection(satellites);
+            return satellites;
         }
     }
 }
