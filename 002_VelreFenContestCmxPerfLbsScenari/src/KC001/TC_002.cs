@@ -5,9 +5,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using Semver;
 
-using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.BusinessLogic.Messages.Response.Info.NetworkRegistrationStateChanged;
-using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.BusinessLogic.Messages.Response.Info.SessionStateChanged;
-using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.BusinessLogic.Messages.Request.Actions.UeActions;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
 {

@@ -1,4 +1,3 @@
-using VelreFen.COMMON.Technologies.ProductsSupl;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;

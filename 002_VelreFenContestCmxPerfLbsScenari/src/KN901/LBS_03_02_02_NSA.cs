@@ -1,4 +1,5 @@
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
+using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
