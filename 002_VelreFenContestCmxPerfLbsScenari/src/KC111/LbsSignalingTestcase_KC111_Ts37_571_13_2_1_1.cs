@@ -300,7 +300,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             
             // This must run last, after all LbsSettings are filled in, so the container starts
             // from the final values.
-            LbsConformanceContainer.InitializeDefaultContianer(config.LbsSettings);
+            LbsContainerGnssSupport.InitializeDefaultContianer(config.LbsSettings);
         }
         #endregion // Overridden Methods from Base
     }

@@ -13,7 +13,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CommonTypes.EnvironmentVerification;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
@@ -46,7 +45,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
                     RadioAccessTechnologies = "Lte,Nr",
                     RsProductInformation = Products.KC111,
                     SpecificationData = Specifications.Ts37_571_1,
-                    IsVisible = KC111.ReleaseDefinition.IsInRelease (testCaseId),
+                    IsVisible = ReleaseDefinition.IsInRelease (testCaseId),
                     RuntimeInfo = new RuntimeInfo (TimeSpan.FromMinutes (40), TimeSpan.FromMinutes (5)),
                     IsVisibleWhenLicenseMissing = true
                 };

@@ -42,8 +42,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(id),
                 RuntimeInfo = new RuntimeInfo(
-                    testSetup: TimeSpan.FromMinutes(40),
-                    testRun: TimeSpan.FromMinutes(5)),
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true,
             };
         }

@@ -5,25 +5,15 @@ using System.Threading;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.ExpectedResults;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Parameters;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.Limits.Tables.Tables;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.Limits.Specifications;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.Technologies.Wlan;
-using VelreFen.Contest.Technologies.Bt;
-using VelreFen.Contest.Technologies.Gsm;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.Technologies.Technology;
-using Range = VelreFen.Contest.CmxPerf.Interfaces.ContestServices.Range;
 
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
@@ -39,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.4-1",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Dynamic Range EN-DC Fr1 CPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

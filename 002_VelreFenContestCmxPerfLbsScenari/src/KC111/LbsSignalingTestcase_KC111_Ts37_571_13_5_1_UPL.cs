@@ -5,7 +5,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
     using System.Linq;
     using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-    using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.Enumerables;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
     using VelreFen.Contest.CmxPerf.Lbs.Common;
     using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
@@ -71,8 +70,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             var commonCells = configurator.SetupCellScenario(numberOfCells: 2);
 
             ICellScenarioConfiguratorCarrierAggregationFilterEndc carrierAggregationEndc =
-                (ICellScenarioConfiguratorCarrierAggregationFilterEndc)commonCells.SetupEnDc(masterCellIndex: 1,
-                    slaveCellIndex: 1);
+                (ICellScenarioConfiguratorCarrierAggregationFilterEndc)commonCells.SetupEnDc(numberOfLteCells: 1,
+                    numberOfNrCells: 1);
             carrierAggregationEndc
                 .SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
@@ -80,7 +79,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             carrierAggregationEndc
                 .SetupNrCell(1)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
-                .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && (AutoOperators)x != (AutoOperators)NrBand.None);
+                .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
             // The extra bandwidth and low/mid/high channel options are offered only when R&D
             // availability is reported for this test case.

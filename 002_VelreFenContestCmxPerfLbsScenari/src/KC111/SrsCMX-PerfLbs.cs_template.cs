@@ -6,10 +6,8 @@ using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Enumerations;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.TestData;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
@@ -38,7 +36,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
 				  RsProductInformation = Products.KC111,
 				  SpecificationData = Specification.Specifications.Ts37_571_1,
 				  IsVisible = ReleaseDefinition.IsInRelease(id),
-				  RuntimeInfo = new RuntimeInfo(estimatedRunTime: TimeSpan.FromMinutes(40), averageSimulationTime: TimeSpan.FromMinutes(5)),
+				  RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
 				  IsVisibleWhenLicenseMissing = true
 			};
 		}

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-using VelreFen.Contest.CmxPerf.Interfaces.ContestServices.Cmw;
-using VelreFen.Contest.CmxPerf.Interfaces.ContestServices.Network;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -43,7 +41,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
                 RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC111,
                 SpecificationData = Specifications.Ts37_571_1,
-                IsVisible = testcaseId.IsInRelease(),
+                IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
                 RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };

@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
 			Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.2.2-1_B",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS L1 C/A Sensitivity Fine time assistance SA FR1 Cplane",
 				TestcaseId = testcaseGuid,
 				RadioAccessTechnologies = "Nr",

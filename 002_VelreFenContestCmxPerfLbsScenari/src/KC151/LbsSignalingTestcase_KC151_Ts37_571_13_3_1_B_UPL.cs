@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using VelreFen.ADbuildinfo;
 
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
@@ -33,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-1_B_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Nominal Accuracy SA FR1 Uplane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Nr",
@@ -57,7 +56,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
                 throw new ArgumentNullException(nameof(configurator), $"{nameof(configurator)} is null in {nameof(ConfigureTestplanEditor)}");
             }
 
-            var cell = configurator.SetupCellScenario(numOfDlCells: 1);
+            var cell = configurator.SetupCellScenario(numberOfCells: 1);
             // Only FR1 bands are offered, and NrBand.None is excluded explicitly.
             cell.SetupNrCell(0)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())

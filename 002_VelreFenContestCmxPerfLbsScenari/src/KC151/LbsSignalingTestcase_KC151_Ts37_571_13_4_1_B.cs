@@ -1,13 +1,11 @@
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
-using VelreFen.Contest.CmxPerf.Lbs.Defaults;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151.KC151Utils;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151.KC151Utils.LocationSimulationConfig;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
@@ -31,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
         public LbsSignalingTestcase_KC151_Ts37_571_13_4_1_B() => Metadata = new TestMetadata()
         {
             TestcaseNumber = "13.4-1_B",
-            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS L1 C/A Dynamic Range SA FR1 Cplane",
             TestcaseId = new Guid("A6E1682C-9040-45D8-B5F4-9FD1F1074D84"),
             RadioAccessTechnologies = "Nr",

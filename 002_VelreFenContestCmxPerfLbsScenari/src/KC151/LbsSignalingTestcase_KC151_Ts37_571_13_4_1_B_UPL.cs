@@ -3,7 +3,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using VelreFen.Contest.CmxPerf.CmxPerfRelease;
     using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;

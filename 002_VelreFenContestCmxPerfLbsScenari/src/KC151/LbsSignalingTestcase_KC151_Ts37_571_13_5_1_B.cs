@@ -1,4 +1,3 @@
-using GitVersionInformation = global::GitVersionInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using System;
 using System.Collections.Generic;
@@ -29,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-1_B",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Multi-Path SA FR1 Cplane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Nr",
@@ -54,16 +53,16 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
 
             // One test plan is made for each simultaneous cell count, and this case sets up only
             // cell index 0.
-            ICellScenarioConfigurator scenario = configurator.SetupCellScenario(testplansPerSimultaneousCellCount: 1);
-            scenario.SetupNrCell(index: 0)
+            ICellScenarioConfigurator scenario = configurator.SetupCellScenario(numberOfCells: 1);
+            scenario.SetupNrCell(cellIndex: 0)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
-                .FilterBands(bandSelectingCondition: x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
+                .FilterBands(bandFilter: x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
             // These extra bandwidth and channel options are added to the same cell only when the
             // R&D availability check passes.
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                scenario.SetupNrCell(index: 0).Rnd
+                scenario.SetupNrCell(cellIndex: 0).Rnd
                     .EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .Nop();
@@ -94,8 +93,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
                 new NrCellSettings
                 {
                     PhysicalCellId = 0,
-                    DownlinkAntennaSystem = Enumerations.AntennaSystem.Siso,
-                    UplinkAntennaSystem = Enumerations.AntennaSystem.Siso,
+                    DownlinkAntennaSystem = CommonTypes.Enumerations.AntennaSystem.Siso,
+                    UplinkAntennaSystem = CommonTypes.Enumerations.AntennaSystem.Siso,
                     NoiseEnabled = false, // also known as "additive white gaussian noise"
                     DownlinkPower = DoubleExtensions.dBm(85) * -1
                 }

@@ -27,14 +27,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151 {
             Guid guid = new Guid(g: "CCE05C88-D193-479B-9458-E4E72F289587");
             this.Metadata = new TestMetadata {
                 TestcaseNumber = "13.5-1_B_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Multi-Path SA FR1 Uplane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Nr",
                 RsProductInformation = Products.KC151,
                 SpecificationData = Specification.Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(guid),
-                RuntimeInfo = new RuntimeInfo(cst: TimeSpan.FromMinutes(40), est: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true,
             };
         }
@@ -57,19 +57,19 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151 {
             }
 
             // A single carrier component is configured, and the NR cell below uses id 0 within it.
-            ICellScenarioConfigurator iceConf1 = configurator.SetupCellScenario(numberOfCarrierComponents: 1);
+            ICellScenarioConfigurator iceConf1 = configurator.SetupCellScenario(numberOfCells: 1);
 
             // These are the main settings per cell (LTE- & NR-specific).
             _ = iceConf1
-                .SetupNrCell(id: 0)
-                .SetBandwidthPerBand(bandwidthPerBandProvider: new NrBandwidthPerCellProvider())
-                .FilterBands(bandPredicate: (x) => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
+                .SetupNrCell(cellIndex: 0)
+                .SetBandwidthPerBand(bandwidthPerBand: new NrBandwidthPerCellProvider())
+                .FilterBands(bandFilter: (x) => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
             // The Rnd block adds all bandwidths and the low/mid/high channel choices only when R&D
             // availability is reported for this test case.
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase()) {
                 _ = iceConf1
-                    .SetupNrCell(id: 0)
+                    .SetupNrCell(cellIndex: 0)
                     .Rnd
                     .EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
@@ -198,7 +198,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151 {
 
             // Scenario 1 goes into slot 0 and scenario 2 into slot 1. GetTestScenario(0) and
             // ActiveScenario rely on these positions.
-            _ = this.Settings.LbsSettings.GnssSettings.InsertTestScenario(0, tmpScenario);
+            this.Settings.LbsSettings.GnssSettings.InsertTestScenario(0, tmpScenario);
 
             // The second scenario is built the same way. Satellites 1 and 7 have no multipath,
             // while 8, 17 and 27 get the same -136.2 level, 0.5 chip delay and -0.1 Hz Doppler
@@ -242,7 +242,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151 {
             satillites[satId].MultipathTimeShift = 0.5;// 0.5, 1.5, 3.5, 5.5, 9 chips
             satillites[satId].MultipathDopplerShift = Frequency.FromHertz(-0.1);
 
-            _ = this.Settings.LbsSettings.GnssSettings.InsertTestScenario(1, tmpScenario);
+            this.Settings.LbsSettings.GnssSettings.InsertTestScenario(1, tmpScenario);
 
             // The scenario index comes from the enum value cast to int, so it must match the slot
             // used by InsertTestScenario for scenario 2. The measurement start time and time of

@@ -8,12 +8,10 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Base;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.Technologies.Shared;
 using Semver;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
@@ -34,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
                 RadioAccessTechnologies = "Nr",
                 RsProductInformation = Products.KC151,
                 SpecificationData = Specifications.Ts37_571_1,
-                IsVisible = id.IsInRelease(),
+                IsVisible = ReleaseDefinition.IsInRelease(id),
                 RuntimeInfo = new RuntimeInfo(
                     TimeSpan.FromMinutes(20),
                     TimeSpan.FromMinutes(5)),
@@ -131,9 +129,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             container.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(
-                    Latitude: 0.0,
-                    Longitude: 0.0,
-                    Altitude: 0.0.Meters()),
+                    latitude: 0.0,
+                    longitude: 0.0,
+                    altitude: 0.0.Meters()),
                 SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Degree
             };

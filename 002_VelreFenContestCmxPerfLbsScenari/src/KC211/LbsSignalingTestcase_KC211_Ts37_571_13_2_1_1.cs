@@ -36,8 +36,8 @@ public sealed class LbsSignalingTestcase_KC211_Ts37_571_13_2_1_1 : LbsGnssSignal
             SpecificationData = Specifications.Ts37_571_1,
             IsVisible = ReleaseDefinition.IsInRelease(testCaseId),
             RuntimeInfo = new RuntimeInfo(
-                APUDurarion: TimeSpan.FromMinutes(40),
-                teststepDuration: TimeSpan.FromMinutes(5)),
+                averageRuntime: TimeSpan.FromMinutes(40),
+                runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
             IsVisibleWhenLicenseMissing = true,
         };
     }
@@ -61,16 +61,16 @@ public sealed class LbsSignalingTestcase_KC211_Ts37_571_13_2_1_1 : LbsGnssSignal
         // EN-DC joins the LTE cell and the NR cell into one connection, so cell 0 must be LTE and
         // cell 1 must be NR, matching the order in CellSettings.
         var cellScenarioCa = cellScenario.SetupEnDc(
-            lteReportedModes: 1,
-            nasReportedModes: 1);
+            numberOfLteCells: 1,
+            numberOfNrCells: 1);
 
-        cellScenarioCa.SetupLteCell(number: 0)  //MCC
+        cellScenarioCa.SetupLteCell(cellIndex: 0)  //MCC
             .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
 
         // Only FR2 bands are allowed, and NrBand.None is excluded explicitly in case it appears
         // among the FR2 values.
-        cellScenarioCa.SetupNrCell(number: 1)   //SCC1
-            .SetBandwidthPerBand(provider: new NrBandwidthPerCellProvider())
+        cellScenarioCa.SetupNrCell(cellIndex: 1)   //SCC1
+            .SetBandwidthPerBand(bandwidthPerBand: new NrBandwidthPerCellProvider())
             .FilterBands(band => NrBandExtensions.EnumValuesFr2.Contains(band) && band != NrBand.None);
 
         // The extra bandwidth and channel variants are offered only when RnD products are

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.2-1",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS L1 C/A Sensitivity Fine time assistance EN-DC Fr2 CPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -58,8 +58,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
 
             // Two cell groups are set up: LTE at index 0 and NR at index 1, forming the EN-DC
             // pair. Both later calls to SetupLteCell and SetupNrCell rely on these indices.
-            var cellScenario = configurator.SetupCellScenario(numberOfCellGroups: 2)
-                                            .SetupEnDc(masterCellGroupIndex: 1, secondaryCellGroupIndex: 1);
+            var cellScenario = configurator.SetupCellScenario(numberOfCells: 2)
+                                            .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             cellScenario.SetupLteCell(cellIndex: 0)
                             .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // Only FR2 bands are allowed. NrBand.None is excluded explicitly, in case it appears

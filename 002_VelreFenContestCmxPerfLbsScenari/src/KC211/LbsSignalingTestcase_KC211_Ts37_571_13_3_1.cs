@@ -13,7 +13,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CommonTypes;
     using VelreFen.Contest.CommonTypes.Enumerations;
-    using VelreFen.Contest.Core.Interfaces;
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
     using Semver;
@@ -64,13 +63,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
                 .SetupEnDc(1, 1);
 
              cellConfigurator
-                .SetupLteCell(cell: 0)
+                .SetupLteCell(cellIndex: 0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
 
             // Only FR2 bands are offered for the NR cell, and NrBand.None is explicitly excluded
             // from the list.
             cellConfigurator
-                .SetupNrCell(cell: 1)
+                .SetupNrCell(cellIndex: 1)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
                 .FilterBands(x => NrBandExtensions.EnumValuesFr2.Contains(x) && x != NrBand.None);
 
@@ -79,14 +78,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
             if (this.RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
                 cellConfigurator
-                .SetupLteCell(cell: 0)
+                .SetupLteCell(cellIndex: 0)
                 .Rnd
                 .EnableAllBandwidths()
                 .SetChannelTypeLowMidHigh()
                 .Nop();
 
                 cellConfigurator
-                    .SetupNrCell(cell: 1)
+                    .SetupNrCell(cellIndex: 1)
                     .Rnd
                     .EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()

@@ -201,7 +201,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
                 Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = gnssTestScenario.NominalStartTime;
                 // Time of day is the GPS time of week reduced modulo one day. For example, 100000
                 // s into the week gives 100000 − 86400 = 13600 s, which is about 03:46:40.
-                Settings.LbsSettings.MeasurementSettings.TimeOfDay        = TimeSpan.FromSeconds( gnssTestScenario.NominalStartTime.GpsTimeOfWeek % Constants.NoOfSecondsADay );
+                Settings.LbsSettings.MeasurementSettings.TimeOfDay        = TimeSpan.FromSeconds( gnssTestScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds );
                 Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0.0;
 
             // The reference location is taken from scenario 0 even though scenario 1 is active.

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.7-1",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS L1 C/A Moving scenario and periodic update EN-DC Fr2 CPlane",
                 TestcaseId = Id,
 				RadioAccessTechnologies = "Lte,Nr",

@@ -11,10 +11,7 @@ using VelreFen.Contest.Technologies;
 using Config = VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using PropertyForTest = VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.CmxPerf.Interfaces.Test.ContestLayer;
-using VelreFen.Contest.SystemInformation.Kpis;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
@@ -71,7 +68,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KT005
             // Sets up two cells with EN-DC. The LTE cell is configured at index 0 and the NR cell
             // at index 1.
             var cellScenarioSetup = configurator.SetupCellScenario(2)
-                .SetupEnDc(mcgIndex: 1, scgIndex: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenarioSetup
                 .SetupLteCell(0)

@@ -22,6 +22,8 @@ namespace VelreFen.Contest.CommonTypes
 
         public static PowerLog operator -(PowerLog power) => new PowerLog(-power.Value);
 
+        public static PowerLog operator *(PowerLog power, double factor) => new PowerLog(power.Value * factor);
+
         public static PowerLog operator +(PowerLog power, RatioLog ratio) => new PowerLog(power.Value + ratio.Value);
 
         public static PowerLog operator -(PowerLog power, RatioLog ratio) => new PowerLog(power.Value - ratio.Value);
