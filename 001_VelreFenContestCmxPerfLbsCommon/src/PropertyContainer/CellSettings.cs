@@ -39,7 +39,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
     /// </summary>
     public class LteCellSettings : TimeStepCellSettings, ICellSettingsLte
     {
-        public int LteCellBeamformingNumOfAntPorts { get; set; } = 1;
+        /// <summary>
+        /// Number of beamforming antenna ports; 0 is no beamforming.
+        /// </summary>
+        public int LteCellBeamformingNumOfAntPorts { get; set; }
 
         /// <summary>
         /// Number of downlink IQ data streams; 0 leaves the instrument's default.
