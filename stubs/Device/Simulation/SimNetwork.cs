@@ -27,7 +27,10 @@ using NwFeature = Rs.Mrt.Testenvironment.Signaling.Sri.Nas.Fivegs.FivegsNwFeatur
 
 namespace VelreFen.Mrt.DeviceApi.Simulation
 {
-    /// <summary>The signalling front end handle; closing it tears the emulated network down.</summary>
+    /// <summary>
+    /// The signalling front end handle. Closing it tears the emulated network down; like every handle of the
+    /// instrument it names the front end, so a closed handle still reaches it.
+    /// </summary>
     internal sealed class SimSfaAccess : ISfaAccess
     {
         public SimSfaAccess(SimulatedInstrument instrument) => Instrument = instrument;
@@ -36,17 +39,9 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
 
         public bool Disposed { get; private set; }
 
-        public void StartNetworkEmulation()
-        {
-            Check();
-            Instrument.Network.StartEmulation();
-        }
+        public void StartNetworkEmulation() => Instrument.Network.StartEmulation();
 
-        public void StopNetworkEmulation()
-        {
-            Check();
-            Instrument.Network.StopEmulation();
-        }
+        public void StopNetworkEmulation() => Instrument.Network.StopEmulation();
 
         public void Dispose()
         {
@@ -54,14 +49,6 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
             {
                 Disposed = true;
                 Instrument.Network.Reset("SFA closed");
-            }
-        }
-
-        private void Check()
-        {
-            if (Disposed)
-            {
-                throw new ObjectDisposedException(nameof(ISfaAccess), "The SFA access was closed");
             }
         }
     }
@@ -73,6 +60,7 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         private readonly SimulatedInstrument instrument;
         private EpsNasDefaultBehavior epsDefaultBehavior = new EpsNasDefaultBehavior();
         private int cellCount;
+        private int plmnCount;
 
         public SimNetwork(SimulatedInstrument instrument) => this.instrument = instrument;
 
@@ -149,6 +137,7 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         {
             EmulationRunning = false;
             Plmns.Clear();
+            plmnCount = 0;
             Subscribers.Clear();
             FivegsBehaviors.Clear();
             epsDefaultBehavior = new EpsNasDefaultBehavior();
@@ -161,7 +150,7 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
 
         public IPlmnConfigurator AddPlmn(CreatePlmnRequest request)
         {
-            var plmn = new SimPlmn(instrument, request.Mcc?.Value, request.Mnc?.Value);
+            var plmn = new SimPlmn(instrument, $"plmn/{plmnCount++}", request.Mcc?.Value, request.Mnc?.Value);
             Plmns.Add(plmn);
             instrument.Log($"PLMN {plmn.Mcc}-{plmn.Mnc} added");
             return plmn;
@@ -206,6 +195,7 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         public void Dispose()
         {
             Plmns.Clear();
+            plmnCount = 0;
             Subscribers.Clear();
             FivegsBehaviors.Clear();
             epsDefaultBehavior = new EpsNasDefaultBehavior();
@@ -259,16 +249,23 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         public string Imsi { get; }
     }
 
+    /// <summary>
+    /// A PLMN of the core network, addressed by its resource name: after the network is set up again, a handle of
+    /// the earlier PLMN reaches the PLMN now holding that name.
+    /// </summary>
     internal sealed class SimPlmn : IPlmnConfigurator
     {
         private readonly SimulatedInstrument instrument;
 
-        public SimPlmn(SimulatedInstrument instrument, string mcc, string mnc)
+        public SimPlmn(SimulatedInstrument instrument, string name, string mcc, string mnc)
         {
             this.instrument = instrument;
+            Name = name;
             Mcc = mcc;
             Mnc = mnc;
         }
+
+        public string Name { get; }
 
         public string Mcc { get; }
 
@@ -292,23 +289,26 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
 
         public bool InterworkingWithoutN26 => InterworkingWithoutN26Interface == NwFeature.InterworkingWithoutN26.NwFeatureOneOfOneofCase.Supported;
 
+        /// <summary>The PLMN that holds this name now (this one, unless the network was set up again).</summary>
+        private SimPlmn Live => instrument.Network.Plmns.FirstOrDefault(p => p.Name == Name) ?? this;
+
         public IEpsTrackingAreaConfigurator AddEpsTrackingArea(CreateEpsTrackingAreaRequest request)
         {
             var area = new SimEpsTrackingArea(instrument, request.Tac?.Value ?? 1);
-            TrackingAreas.Add(area);
+            Live.TrackingAreas.Add(area);
             return area;
         }
 
         public IFiveGsTrackingAreaConfigurator Add5GsTrackingArea(Create5gsTrackingAreaRequest request)
         {
             var area = new SimFivegsTrackingArea(instrument, request.Tac?.Value ?? 1);
-            TrackingAreas.Add(area);
+            Live.TrackingAreas.Add(area);
             return area;
         }
 
-        public void RemoveTrackingArea(IEpsTrackingAreaConfigurator trackingArea) => Remove((SimTrackingArea)trackingArea);
+        public void RemoveTrackingArea(IEpsTrackingAreaConfigurator trackingArea) => Live.Remove((SimTrackingArea)trackingArea);
 
-        public void RemoveTrackingArea(IFiveGsTrackingAreaConfigurator trackingArea) => Remove((SimTrackingArea)trackingArea);
+        public void RemoveTrackingArea(IFiveGsTrackingAreaConfigurator trackingArea) => Live.Remove((SimTrackingArea)trackingArea);
 
         private void Remove(SimTrackingArea area)
         {

@@ -221,18 +221,8 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
                 case SimulatedInstrument instrument:
                     return instrument;
                 case SimSfaAccess sfaAccess:
-                    if (sfaAccess.Disposed)
-                    {
-                        throw new ObjectDisposedException(nameof(ISfaAccess), "The SFA access was closed");
-                    }
-
                     return sfaAccess.Instrument;
                 case SimDfaAccess dfaAccess:
-                    if (dfaAccess.Disposed)
-                    {
-                        throw new ObjectDisposedException(nameof(IDfaAccess), "The DFA access was closed");
-                    }
-
                     return dfaAccess.Instrument;
                 case null:
                     throw new ArgumentNullException(nameof(handle));
