@@ -25,8 +25,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common
         /// </summary>
         private static string lastobservation = string.Empty;
         /// <summary>
-        /// Starts as PASS, and only a reported verdict other than PASS or an "unknown ERROR" line
-        /// changes it.
+        /// Set to PASS at the start of each run, and only a reported verdict other than PASS or an
+        /// "unknown ERROR" line changes it.
         /// </summary>
         private static string finalverdict = "PASS";
         private static Process processTestCase = new Process();
@@ -38,6 +38,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common
             string TTCNFw, string TcName, string workingDirectory, out string finalobservation)
         {
             string file = "C:\\PROGRAM FILES (X86)\\VELREFEN\\ATE-JRE\\1.7.06\\BIN\\JAVA.EXE";
+            finalverdict = "PASS";
+            lastobservation = string.Empty;
             string arguments = "-Xms256m -Xmx256m -XX:MaxPermSize=256m -Djava.security.policy=./config/permission.policy -Dtestmanager.testsystem=\"TS-290\" -Dtestmanager.module=" +
                                TcModule + " -jar \"" + TTCNFw + "\" " + TcName;
             processTestCase = new Process
@@ -73,12 +75,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common
                 DslReport.Error("NulL Ref Exception with StartTestCase: " + ex.Message);
             }
 
-            // Blocks the caller, polling every 100 ms, until the Java process has exited. The
-            // verdict is complete only after that.
+            // Blocks the caller, polling every 100 ms, until the Java process has exited; the wait
+            // without a timeout then lets the output reader finish. The verdict is complete only after that.
             do
             {
                 processTestCase.WaitForExit(100);
             } while (!processTestCase.HasExited);
+            processTestCase.WaitForExit();
 
             processTestCase.Close();
             // These values are whatever PrintTTCNLog last stored during this run.
