@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
+using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.Platform;
 
@@ -77,6 +78,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Example
             Console.WriteLine($"Runtime {m.RuntimeInfo.AverageRuntime} +- {m.RuntimeInfo.RuntimeUncertaintyRange}, visible {m.IsVisible}");
 
             Console.WriteLine("== Run");
+            if (testcase is SuplSignalingTestcaseBase)
+            {
+                platform.LayOutSuplPackages();
+            }
+
             try
             {
                 testcase.Execute(platform);

@@ -1,8 +1,9 @@
 // Stand-in for the external TTCN-3 test framework that runs one SUPL test case of an installed test package.
 // Started as `java ... -Dtestmanager.module=<module> -jar "<package>\lib\TTCN3Framework.jar" <test case>` with the
 // package folder as its working folder; it reads the PIXIT values the test wrote into the package's testsuite.tsp and
-// prints its log with one tliSetVerdict line per checked step.
+// prints its log with one tliSetVerdict line per checked step; the log is also kept in the log folder C:\temp\atelog\.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -11,12 +12,14 @@ namespace VelreFen.Stubs.TtcnFramework
 {
     public static class Program
     {
+        private static readonly List<string> log = new List<string>();
+
         public static int Main(string[] args)
         {
             int jar = Array.IndexOf(args, "-jar");
             if (jar < 0 || jar + 2 >= args.Length)
             {
-                Console.WriteLine("unknown ERROR: usage: -jar <framework jar> <test case>");
+                Print("unknown ERROR: usage: -jar <framework jar> <test case>");
                 return 1;
             }
 
@@ -26,10 +29,10 @@ namespace VelreFen.Stubs.TtcnFramework
             // and the files beside it carry the package path in their names.
             string package = args[jar + 1].Replace("\\lib\\TTCN3Framework.jar", string.Empty);
             string pixit = new[] { Path.Combine("..", package + "\\testsuite.tsp"), "testsuite.tsp" }.FirstOrDefault(File.Exists);
-            Console.WriteLine($"loading test suite {module} for {testCase}");
+            Print($"loading test suite {module} for {testCase}");
             if (pixit == null)
             {
-                Console.WriteLine("unknown ERROR: testsuite.tsp not found");
+                Print("unknown ERROR: testsuite.tsp not found");
                 return 1;
             }
 
@@ -37,21 +40,33 @@ namespace VelreFen.Stubs.TtcnFramework
             string transport = Ixit(text, "ixit_MTTransport");
             string protocol = Ixit(text, "ixit_PositioningProtocol");
             string slp = Ixit(text, "ixit_H_SLP_FQDN");
-            Console.WriteLine($"loaded {testCase}: MTTransport={transport} PositioningProtocol={protocol} H_SLP_FQDN={slp}");
+            Print($"loaded {testCase}: MTTransport={transport} PositioningProtocol={protocol} H_SLP_FQDN={slp}");
 
             Verdict(slp.Length > 0, $"H-SLP {slp} addressed", "no H-SLP FQDN in the PIXIT");
             Verdict(new[] { "WAP_Push_Connectionless", "MT_SMS", "UDP" }.Contains(transport), $"SUPL INIT delivered over {transport}", "no SUPL INIT transport the SET supports");
             if (protocol == "LPP" || protocol == "RRLP")
             {
-                Console.WriteLine($"tliSetVerdict: PASS - \"SUPL POS session with {protocol} completed\"");
+                Print($"tliSetVerdict: PASS - \"SUPL POS session with {protocol} completed\"");
             }
             else
             {
-                Console.WriteLine($"tliSetVerdict: INCONC - \"positioning protocol '{protocol}' not configured\"");
+                Print($"tliSetVerdict: INCONC - \"positioning protocol '{protocol}' not configured\"");
             }
 
-            Console.WriteLine($"{testCase} finished");
+            Print($"{testCase} finished");
+            string logFolder = Path.Combine("..", "C:\\temp\\atelog\\");
+            if (Directory.Exists(logFolder))
+            {
+                File.WriteAllLines(Path.Combine(logFolder, testCase + ".log"), log);
+            }
+
             return 0;
+        }
+
+        private static void Print(string line)
+        {
+            log.Add(line);
+            Console.WriteLine(line);
         }
 
         private static string Ixit(string pixit, string name)
@@ -62,7 +77,7 @@ namespace VelreFen.Stubs.TtcnFramework
 
         private static void Verdict(bool pass, string passText, string failText)
         {
-            Console.WriteLine(pass ? $"tliSetVerdict: PASS - \"{passText}\"" : $"tliSetVerdict: FAIL - \"{failText}\"");
+            Print(pass ? $"tliSetVerdict: PASS - \"{passText}\"" : $"tliSetVerdict: FAIL - \"{failText}\"");
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the test platform itself: it holds the services a test case reaches through GetService<T>() and the
-// simulated instrument, and hands them out.
+// simulated instrument, and hands them out; it also lays out the installed SUPL test packages and the Java launcher.
 using System;
+using System.IO;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Mrt.DeviceApi.ServiceProvider;
 using VelreFen.Mrt.DeviceApi.Simulation;
@@ -56,6 +57,35 @@ namespace VelreFen.Contest.Platform
 
         /// <summary>Give this to the test case's InitializeSettings.</summary>
         public IOptionKeyCheckService OptionKeyCheck { get; } = new OptionKeyCheckService();
+
+        /// <summary>
+        /// Lays out what the SUPL test cases reach through their fixed Windows paths (the Java launcher, the installed
+        /// test packages and the log folder) in a new scratch folder and makes it the current folder. On this machine
+        /// each such path is a plain name in the current folder, and the launcher runs the stand-in TTCN-3 framework.
+        /// </summary>
+        /// <returns>The scratch folder.</returns>
+        public string LayOutSuplPackages()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lbs-supl-" + Guid.NewGuid().ToString("N"))).FullName;
+            Directory.SetCurrentDirectory(folder);
+            string java = @"C:\PROGRAM FILES (X86)\VELREFEN\ATE-JRE\1.7.06\BIN\JAVA.EXE";
+            File.WriteAllText(java, "#!/bin/sh\nexec dotnet \"" + typeof(Stubs.TtcnFramework.Program).Assembly.Location + "\" \"$@\"\n");
+            File.SetUnixFileMode(java, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Directory.CreateDirectory(@"C:\temp\atelog\");
+            foreach (string package in new[] { "KAC12", "KAF96" })
+            {
+                string packageDir = Directory.CreateDirectory(@"C:\VelreFen\ATE\SUPL_TC\CMW-" + package + @"\5.70").Name;
+                File.WriteAllText(packageDir + @"\config\taconfig.xml",
+                    "<testadapter>\n  <port>\n    <plugin id=\"UDPGeneralPortPlugin\" />\n    <parameter value=\"SUPL_Configuration.UpuPort\" />\n" +
+                    "    <parameter id=\"taParams\">\n      <taParam id=\"UPU_IP\" value=\"127.0.0.1\" />\n    </parameter>\n  </port>\n</testadapter>\n");
+                File.WriteAllText(packageDir + @"\testsuite.tsp",
+                    "<testsuite>\n<ixit_MTTransport value=\"\" />\n<ixit_PositioningProtocol value=\"\" />\n<ixit_H_SLP_FQDN value=\"\" />\n</testsuite>\n");
+                // The package folder lists its test suite file as the Windows package folder would.
+                File.CreateSymbolicLink(Path.Combine(packageDir, "testsuite.tsp"), Path.Combine("..", packageDir + @"\testsuite.tsp"));
+            }
+
+            return folder;
+        }
 
         public T GetService<T>() where T : class
         {
