@@ -3,8 +3,15 @@ using Xunit;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Tests
 {
+    /// <summary>The test-case configuration file beside the assembly (this test's copy: LbsTcConfiguration.cfg).</summary>
     public class TcConfigurationReaderTests
     {
+        [Fact]
+        public void ValueIsTheTextAfterTheEqualsSignOfTheFirstLineWithoutHash()
+        {
+            Assert.Equal("12.60.1", TcConfigurationReader.GetParameterValue("LriVersion"));
+        }
+
         [Fact]
         public void UnknownParameterGivesEmptyString()
         {
