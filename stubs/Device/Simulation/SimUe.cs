@@ -900,7 +900,7 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
                         instrument.Log($"{(emergency ? "emergency " : string.Empty)}call connected");
                         if (emergency)
                         {
-                            Fire(SimFault.EmergencyBearerDeactivation, 5.0);
+                            Fire(SimFault.EmergencyBearerDeactivation, 0.5);
                         }
                     });
                 });

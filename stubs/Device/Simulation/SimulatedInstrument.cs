@@ -163,7 +163,7 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         /// <summary>The UE detaches from the EPS: at once, or after its next LTE attach.</summary>
         public void InjectUeDetachRequest() => Ue.Arm(SimFault.UeDetach);
 
-        /// <summary>The network deactivates the bearer of the emergency call (the call drops): at once, or a few seconds after the next emergency call connects.</summary>
+        /// <summary>The network deactivates the bearer of the emergency call (the call drops): at once, or just after the next emergency call connects.</summary>
         public void InjectEmergencyBearerDeactivation() => Ue.Arm(SimFault.EmergencyBearerDeactivation);
 
         public ISfaAccess GetSfaAccess(bool reset)
