@@ -158,10 +158,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
             this.CommonServiceProvider.AutomationService.PowerDut(false);
 
             // create common stuff
-            if (this.DutAttachProcessHandler == null)
-            {
-                this.DutAttachProcessHandler = new DutAttachProcessHandler(this.coreNetworkConfigurator, this.CommonServiceProvider, this.ExecutionCellSettings, this.settings);
-            }
+            this.DutAttachProcessHandler = new DutAttachProcessHandler(this.coreNetworkConfigurator, this.CommonServiceProvider, this.ExecutionCellSettings, this.settings);
             this.DutAttachProcessHandler.CreateCellorCells();
 
             // configure mmf
