@@ -10,7 +10,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 	using VelreFen.Contest.CmxPerf.Lbs.Common;
 	using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 	using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
-	using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.Extensions;
 	using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 	using VelreFen.Contest.CommonTypes;
 	using VelreFen.Contest.CommonTypes.Enumerations;

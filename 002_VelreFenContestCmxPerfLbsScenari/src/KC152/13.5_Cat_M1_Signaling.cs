@@ -9,11 +9,9 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.LteTestplanConfiguration;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.EnvironmentVerificationLib;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Contest.Technologies.Lbs;
 
@@ -47,8 +45,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 throw new ArgumentNullException("configurator", "configurator is null in " + nameof(ConfigureTestplanEditor));
 
             // One antenna front-end module; the NR cell below sits on index 0 of that module.
-            var testplanConfigurator = configurator.SetupCellScenario(afmCount: 1);
-            testplanConfigurator.SetupNrCell(antennaFrontendModuleIndex: 0)
+            var testplanConfigurator = configurator.SetupCellScenario(numberOfCells: 1);
+            testplanConfigurator.SetupNrCell(cellIndex: 0)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
                 .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
@@ -56,7 +54,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             // check passes.
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                testplanConfigurator.SetupNrCell(antennaFrontendModuleIndex: 0)
+                testplanConfigurator.SetupNrCell(cellIndex: 0)
                         .Rnd
                         .EnableAllBandwidths()
                         .SetChannelTypeLowMidHigh()

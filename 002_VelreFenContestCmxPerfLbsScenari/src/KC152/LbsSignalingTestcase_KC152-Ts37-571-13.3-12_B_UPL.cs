@@ -7,26 +7,16 @@ using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Helper;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.NetDevices;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Test;
 using VelreFen.Contest.EnvironmentVerificationLib;
-using VelreFen.Contest.EnvironmentVerificationLib.Base;
-using VelreFen.Contest.EnvironmentVerificationLib.Cmw;
-using VelreFen.Contest.CmxPerf.Interfaces.ContestServices.LteLpp;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies;
-using VelreFen.Contest.Technologies.Benchmark;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Mrt.DeviceApi.CMW.MessageApi.NrNsa;
-using Rs.SharedLib.LogHelper;
 using Semver;
-using VelreFen.Mrt.DeviceApi.CxmServiceProvider;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 {
@@ -35,7 +25,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 	/// This class will create an instance of testcase "KC152-Ts37-571-13.3-12_B_UPL".
 	/// Use this instance to configure testcase- or runner-specific properties, i.e. set adapter setup.
 	/// </summary>
-	[Testcase]
 	public sealed class LbsSignalingTestcase_KC152_Ts37_571_13_3_12_B_UPL : LbsGnssSignalingTestcaseBase
     {
         /// <summary>

@@ -6,9 +6,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
     using Common;
     using PropertyContainer;
     using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-    using VelreFen.Contest.CmxPerf.Interfaces.ContestServices.Interfaces;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-    using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestParameter;
     using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;

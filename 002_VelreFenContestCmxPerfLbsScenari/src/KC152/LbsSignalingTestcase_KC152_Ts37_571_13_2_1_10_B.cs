@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             this.Metadata = new TestcaseDetails.TestMetadata
             {
                 TestcaseNumber = "13.2.1-10_B",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-BDS Sensitivity Coarse time assistance SA FR1 Cplane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Nr",

@@ -14,7 +14,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
   using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
   using VelreFen.Contest.CommonTypes.Enumerations;
   using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
-  using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.LbsMobiles;
   using VelreFen.Contest.CommonTypes;
 
     public sealed class LbsSignalingTestcase_KC152_Ts37_571_13_2_1_10_B_UPL : LbsGnssSignalingTestcaseBase
@@ -36,7 +35,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
         RsProductInformation = Products.KC152,
         SpecificationData = Specifications.Ts37_571_1,
         IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
-        RuntimeInfo = new RuntimeInfo(runtime: TimeSpan.FromMinutes(40), estimationTimePerTestplanRun: TimeSpan.FromMinutes(5)),
+        RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
         IsVisibleWhenLicenseMissing = true,
       };
     }
@@ -56,7 +55,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
       // Only FR1 bands are offered, and NrBand.None is removed from the list.
       cellScenario.SetupNrCell(0)
         .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
-        .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && (AutoOperators)x != (AutoOperators)NrBand.None);
+        .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
       // These extra bandwidth and channel options appear only when R&D availability is reported
       // for this test case.
@@ -74,8 +73,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
       configurator
         .EnumLoop<EnvironmentalCondition>()
         .Filter(
-          x => ((AutoOperators)x == (AutoOperators)EnvironmentalCondition.Nn || (AutoOperators)x == (AutoOperators)EnvironmentalCondition.Ll || (AutoOperators)x == (AutoOperators)EnvironmentalCondition.Ln) ||
-               (AutoOperators)x == (AutoOperators)EnvironmentalCondition.Lh)
+          x => (x == EnvironmentalCondition.Nn || x == EnvironmentalCondition.Ll || x == EnvironmentalCondition.Ln) ||
+               x == EnvironmentalCondition.Lh)
         .Rnd
         .All();
 

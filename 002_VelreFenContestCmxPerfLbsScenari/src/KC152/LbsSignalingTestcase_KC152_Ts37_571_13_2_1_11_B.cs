@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 
-using VelreFen.Contest.CmxPerf.CmxInterface.ContestInterface;
-using VelreFen.Contest.CmxPerf.CmxInterface.ContestInterface.EnvironmentVerification;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
@@ -28,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.2.1-11_B",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO & A-BDS Sensitivity Coarse time assistance SA FR1 Cplane",
                 TestcaseId = TestCaseId,
                 RadioAccessTechnologies = "Nr",
@@ -36,8 +34,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(TestCaseId),
                 RuntimeInfo = new RuntimeInfo(
-            expectedRuntime: TimeSpan.FromMinutes(40),
-            maximumRuntimePerStepAfterTimeout: TimeSpan.FromMinutes(5)
+            averageRuntime: TimeSpan.FromMinutes(40),
+            runtimeUncertaintyRange: TimeSpan.FromMinutes(5)
             ),
                 IsVisibleWhenLicenseMissing = true
             };
@@ -101,8 +99,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 new NrCellSettings
                 {
                  PhysicalCellId = 0, // to allow change in time step settings
-                 DownlinkAntennaSystem = Enumerations.AntennaSystem.Siso, // to allow change in time step settings
-                 UplinkAntennaSystem = Enumerations.AntennaSystem.Siso, // to allow change in time step settings
+                 DownlinkAntennaSystem = CommonTypes.Enumerations.AntennaSystem.Siso, // to allow change in time step settings
+                 UplinkAntennaSystem = CommonTypes.Enumerations.AntennaSystem.Siso, // to allow change in time step settings
                  NoiseEnabled = false, // to allow change in time step settings
                  DownlinkPower = -85.0.dBm() // to allow change in time step settings
                 }

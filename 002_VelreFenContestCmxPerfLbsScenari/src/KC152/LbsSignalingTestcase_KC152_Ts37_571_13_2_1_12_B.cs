@@ -40,8 +40,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(guid),
                 RuntimeInfo = new RuntimeInfo(
-                    estimatedTestcaseDuration: TimeSpan.FromMinutes(40),
-                    outputPadding: TimeSpan.FromMinutes(5)
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)
                 ),
                 IsVisibleWhenLicenseMissing = true
             };

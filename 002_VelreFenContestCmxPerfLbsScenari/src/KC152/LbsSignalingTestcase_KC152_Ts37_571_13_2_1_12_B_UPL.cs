@@ -4,8 +4,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
     using System.Linq;
     using CommonTypes;
     using Common;
+    using Common.Config;
     using CommonTypes.Enumerations;
-    using InteractiveMsg;
+    using Interfaces.ContestServices;
     using Interfaces.TestcaseInformation;
     using Interfaces.TestcaseInformation.TestplanEditor;
     using PropertyContainer;

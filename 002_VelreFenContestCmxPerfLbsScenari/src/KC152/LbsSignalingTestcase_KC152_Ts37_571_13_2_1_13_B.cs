@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-13_B",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-BDS Sensitivity Coarse time assistance SA FR1 Cplane",
                 TestcaseId = testcaseServerId,
                 RadioAccessTechnologies = "Nr",

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.2.1-13_B_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-BDS Sensitivity Coarse time assistance SA FR1 Uplane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Nr",
@@ -134,7 +134,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
             // The scenario is changed through a writeable copy, so the shared predefined scenario
             // is never changed. Only the copy is inserted into the settings.
-            var scenario = ((IWriteable<IGnssTestScenario>)VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest13).CreateWriteableCopy();
+            var scenario = ((IReadOnly<IGnssTestScenario>)VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest13).CreateWriteableCopy();
             var scenarioSats = scenario.SatellitesCollection;
 
             // All satellites are deactivated first, so only the six satellites set below are
@@ -168,7 +168,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             container.LbsSettings.GnssSettings.InsertTestScenario(0, scenario);
             // The second scenario uses the same pattern as the first with a different satellite
             // set, again two GPS, two Galileo and two BeiDou satellites.
-            var scenario1 = ((IWriteable<IGnssTestScenario>)VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest13).CreateWriteableCopy();
+            var scenario1 = ((IReadOnly<IGnssTestScenario>)VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest13).CreateWriteableCopy();
             var scenarios1Sats = scenario1.SatellitesCollection;
 
             scenarios1Sats.DeactivateAllSatellites();

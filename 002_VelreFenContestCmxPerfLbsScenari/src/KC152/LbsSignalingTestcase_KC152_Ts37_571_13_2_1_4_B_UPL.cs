@@ -6,6 +6,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
     using VelreFen.Contest.Technologies;
     using VelreFen.Contest.CommonTypes;
+    using VelreFen.Contest.CommonTypes.Enumerations;
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
 
@@ -32,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
             {                
                 TestcaseNumber = "13.2.1-4_B_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Sensitivity Coarse time assistance SA FR1 Uplane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Nr",

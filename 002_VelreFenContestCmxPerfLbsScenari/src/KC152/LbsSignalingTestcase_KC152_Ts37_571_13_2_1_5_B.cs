@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.2.1-5_B",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 
 				TestcaseDescription = "A-GPS & A-GLO Sensitivity Coarse time assistance SA FR1 Cplane",
 				TestcaseId = guid,
@@ -40,7 +40,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 				RsProductInformation = Products.KC152,
 				SpecificationData = Specifications.Ts37_571_1,
 				IsVisible = ReleaseDefinition.IsInRelease(guid),
-				RuntimeInfo = new RuntimeInfo(totalRuntime: TimeSpan.FromMinutes(40.0), jobRuntime: TimeSpan.FromMinutes(5.0)),
+				RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40.0), runtimeUncertaintyRange: TimeSpan.FromMinutes(5.0)),
 				IsVisibleWhenLicenseMissing = true,
 			};
 		}
@@ -58,7 +58,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			var cellScenario = configurator.SetupCellScenario(numberOfCells: 1);
 			// FR1 bands only, and NrBand.None is excluded so that it can never be picked as a
 			// band.
-			cellScenario.SetupNrCell(carrierCount: 0)
+			cellScenario.SetupNrCell(cellIndex: 0)
 						.SetBandwidthPerBand(new NrBandwidthPerCellProvider())
 						.FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 

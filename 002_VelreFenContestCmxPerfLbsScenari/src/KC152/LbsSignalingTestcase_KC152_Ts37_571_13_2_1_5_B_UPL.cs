@@ -1,12 +1,8 @@
-using VelreFen.Contest.Diagnostics.Environment;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Contest.Interfaces;
-using VelreFen.Contest.Application.Metadata.Version;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.CmxPerf.Interfaces.Cellular;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;

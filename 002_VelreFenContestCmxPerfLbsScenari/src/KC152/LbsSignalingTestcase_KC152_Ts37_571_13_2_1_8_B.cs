@@ -5,15 +5,14 @@ using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.Enumerations;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
+using VelreFen.Contest.CommonTypes;
 using DoubleExtensions = VelreFen.Contest.CommonTypes.DoubleExtensions;
 using EnvironmentalCondition = VelreFen.Contest.CommonTypes.EnvironmentalCondition;
 using CommonTypesEnumerations = VelreFen.Contest.CommonTypes.Enumerations;
@@ -29,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-8_B",
-                TestcaseVersion =Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
+                TestcaseVersion =Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Sensitivity Coarse time assistance SA FR1 Cplane",
                 TestcaseId = testCaseId,
                 RadioAccessTechnologies = "Nr",

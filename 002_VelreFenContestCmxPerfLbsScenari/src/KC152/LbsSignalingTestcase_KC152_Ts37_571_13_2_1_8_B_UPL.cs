@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                                 {
                                     TestcaseNumber =  "13.2.1-8_B_UPL" ,
                                     TestcaseVersion =
-                                        Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                                        Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                                     TestcaseDescription =
                                         @"A-GPS & A-GAL Sensitivity Coarse time assistance SA FR1 Uplane",
                                     TestcaseId = guid,

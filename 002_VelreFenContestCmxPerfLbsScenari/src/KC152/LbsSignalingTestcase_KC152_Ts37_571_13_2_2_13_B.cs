@@ -3,6 +3,7 @@ using System.Linq;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
+using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.Technologies.Lbs;
@@ -28,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-BDS Sensitivity Fine time assistance SA FR1 Cplane",
                 TestcaseId = testcaseId,
-                RadioAccessTechnologies = CellTechnology.Nr.ToString(),
+                RadioAccessTechnologies = "Nr",
                 RsProductInformation = Products.KC152,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
@@ -138,24 +139,24 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             // transmitted in this scenario. Each one needs both a power value and IsSimulated set
             // to true.
             satsCollectionEutraPerformance1Subclause7Subtest13.DeactivateAllSatellites();
-            var testSignalSV1GpsEutraPerf = new SpaceVehicleId(GnssStandard.Gps, 20, id: -1);
+            var testSignalSV1GpsEutraPerf = new SpaceVehicleId(GnssStandard.Gps, 20, prn: -1);
             satsCollectionEutraPerformance1Subclause7Subtest13.SetSatellitePower(testSignalSV1GpsEutraPerf, -146.dBw());
             satsCollectionEutraPerformance1Subclause7Subtest13[testSignalSV1GpsEutraPerf].IsSimulated = true;
-            var testSignalSV2GpsEutraPerf = new SpaceVehicleId(GnssStandard.Gps, 32, id: -1);
+            var testSignalSV2GpsEutraPerf = new SpaceVehicleId(GnssStandard.Gps, 32, prn: -1);
             satsCollectionEutraPerformance1Subclause7Subtest13.SetSatellitePower(testSignalSV2GpsEutraPerf, -146.dBw());
             satsCollectionEutraPerformance1Subclause7Subtest13[testSignalSV2GpsEutraPerf].IsSimulated = true;
-            var testSignalSV1GalEutraPerf = new SpaceVehicleId(GnssStandard.Galileo, 5, id: -1);
+            var testSignalSV1GalEutraPerf = new SpaceVehicleId(GnssStandard.Galileo, 5, prn: -1);
             satsCollectionEutraPerformance1Subclause7Subtest13.SetSatellitePower(testSignalSV1GalEutraPerf, -146.dBw());
             satsCollectionEutraPerformance1Subclause7Subtest13[testSignalSV1GalEutraPerf].IsSimulated = true;
-            var testSignalSV2GalEutraPerf = new SpaceVehicleId(GnssStandard.Galileo, 18, id: -1);
+            var testSignalSV2GalEutraPerf = new SpaceVehicleId(GnssStandard.Galileo, 18, prn: -1);
             satsCollectionEutraPerformance1Subclause7Subtest13.SetSatellitePower(testSignalSV2GalEutraPerf, -146.dBw());
             satsCollectionEutraPerformance1Subclause7Subtest13[testSignalSV2GalEutraPerf].IsSimulated = true;
-            var testSignalSV1BdsEutraPerf = new SpaceVehicleId(GnssStandard.Beidou, 1, id: -1);
+            var testSignalSV1BdsEutraPerf = new SpaceVehicleId(GnssStandard.Beidou, 1, prn: -1);
             // This Beidou satellite is set 5 dB higher (-141 dBW) than all the other satellites in
             // both scenarios, which are at -146 dBW.
             satsCollectionEutraPerformance1Subclause7Subtest13.SetSatellitePower(testSignalSV1BdsEutraPerf, -141.dBw());
             satsCollectionEutraPerformance1Subclause7Subtest13[testSignalSV1BdsEutraPerf].IsSimulated = true;
-            var testSignalSV2BdsEutraPerf = new SpaceVehicleId(GnssStandard.Beidou, 7, id: -1);
+            var testSignalSV2BdsEutraPerf = new SpaceVehicleId(GnssStandard.Beidou, 7, prn: -1);
             satsCollectionEutraPerformance1Subclause7Subtest13.SetSatellitePower(testSignalSV2BdsEutraPerf, -146.dBw());
             satsCollectionEutraPerformance1Subclause7Subtest13[testSignalSV2BdsEutraPerf].IsSimulated = true;
 
@@ -169,22 +170,22 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             // As in the first scenario, everything is deactivated first, and then exactly two GPS,
             // two Galileo and two Beidou satellites are enabled, each at -146 dBW.
             satsCollectionGnssCP.DeactivateAllSatellites();
-            var testSignalSV1GpsCP = new SpaceVehicleId(GnssStandard.Gps, 1, id: -1);
+            var testSignalSV1GpsCP = new SpaceVehicleId(GnssStandard.Gps, 1, prn: -1);
             satsCollectionGnssCP.SetSatellitePower(testSignalSV1GpsCP, -146.dBw());
             satsCollectionGnssCP[testSignalSV1GpsCP].IsSimulated = true;
-            var testSignalSV2GpsCP = new SpaceVehicleId(GnssStandard.Gps, 8, id: -1);
+            var testSignalSV2GpsCP = new SpaceVehicleId(GnssStandard.Gps, 8, prn: -1);
             satsCollectionGnssCP.SetSatellitePower(testSignalSV2GpsCP, -146.dBw());
             satsCollectionGnssCP[testSignalSV2GpsCP].IsSimulated = true;
-            var testSignalSV1GalCP = new SpaceVehicleId(GnssStandard.Galileo, 26, id: -1);
+            var testSignalSV1GalCP = new SpaceVehicleId(GnssStandard.Galileo, 26, prn: -1);
             satsCollectionGnssCP.SetSatellitePower(testSignalSV1GalCP, -146.dBw());
             satsCollectionGnssCP[testSignalSV1GalCP].IsSimulated = true;
-            var testSignalSV2GalCP = new SpaceVehicleId(GnssStandard.Galileo, 30, id: -1);
+            var testSignalSV2GalCP = new SpaceVehicleId(GnssStandard.Galileo, 30, prn: -1);
             satsCollectionGnssCP.SetSatellitePower(testSignalSV2GalCP, -146.dBw());
             satsCollectionGnssCP[testSignalSV2GalCP].IsSimulated = true;
-            var testSignalSV1BdsCP = new SpaceVehicleId(GnssStandard.Beidou, 25, id: -1);
+            var testSignalSV1BdsCP = new SpaceVehicleId(GnssStandard.Beidou, 25, prn: -1);
             satsCollectionGnssCP.SetSatellitePower(testSignalSV1BdsCP, -146.dBw());
             satsCollectionGnssCP[testSignalSV1BdsCP].IsSimulated = true;
-            var testSignalSV2BdsCP = new SpaceVehicleId(GnssStandard.Beidou, 27, id: -1);
+            var testSignalSV2BdsCP = new SpaceVehicleId(GnssStandard.Beidou, 27, prn: -1);
             satsCollectionGnssCP.SetSatellitePower(testSignalSV2BdsCP, -146.dBw());
             satsCollectionGnssCP[testSignalSV2BdsCP].IsSimulated = true;
 

@@ -101,9 +101,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
         {
             var prop = Settings;
-            prop.LbsConformanceContainer = new LbsConformanceContainer
-                                           {
-                                               CellSettings = new ICellSettingsCommon[]
+            prop.CellSettings = new ICellSettingsCommon[]
                                                               {
                                                                   new NrCellSettings
                                                                   {
@@ -113,7 +111,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                                                                       NoiseEnabled = false,
                                                                       DownlinkPower = -85d.dBm()
                                                                   }
-                                                              }
                                            };
 
             // Option2 means a standalone NR deployment, and EPS fallback is disabled.
@@ -125,7 +122,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
             // There is one subtest with one time step, and the 60 s timeout covers that whole
             // step.
-            prop.LbsConformanceContainer.SubTests = new SubTestContainer[]
+            prop.SubTests = new SubTestContainer[]
                                                     {
                                                         new SubTestContainer
                                                         {

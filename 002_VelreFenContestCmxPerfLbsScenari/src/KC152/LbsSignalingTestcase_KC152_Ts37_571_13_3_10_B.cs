@@ -14,7 +14,7 @@ using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
 using GnssTestScenario = VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.GnssTestScenario;
-using ReleaseDefinition = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.ReleaseDefinition;
+using ReleaseDefinition = VelreFen.Contest.CmxPerf.Lbs.Scenario.ReleaseDefinition;
 using Specifications = VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Specifications;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152

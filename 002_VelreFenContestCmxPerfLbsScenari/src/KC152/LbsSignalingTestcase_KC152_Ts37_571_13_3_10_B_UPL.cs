@@ -61,7 +61,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 throw new ArgumentNullException(nameof(configurator), $"{nameof(configurator)} is null in ConfigureTestplanEditor");
             }
 
-            var cellConfigurator = configurator.SetupCellScenario(cellNr: 1);
+            var cellConfigurator = configurator.SetupCellScenario(numberOfCells: 1);
 
             // Offers only FR1 bands and drops the NrBand.None placeholder, which matches a
             // standalone FR1 test.

@@ -24,10 +24,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
                        {
                            TestcaseNumber = "13.3-13_B_UPL",
-                           TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                           TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                            TestcaseDescription = "A-GPS & A-GAL & A-BDS Nominal Accuracy SA FR1 Uplane",
                            TestcaseId = id,
-                           RadioAccessTechnologies = RATAvailable.Nr,
+                           RadioAccessTechnologies = "Nr",
                            RsProductInformation = Products.KC152,
                            SpecificationData = Specifications.Ts37_571_1,
                            IsVisible = ReleaseDefinition.IsInRelease(id),
@@ -222,8 +222,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             settings.LbsSettings.MeasurementSettings.ScenarioDateTime = activeScenario.NominalStartTime;
             // Reduces the scenario's GPS time of week to seconds into the day, so a start at
             // 200000 s of week gives 200000 % 86400 = 26800 s, about 07:26:40.
-            settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(activeScenario.NominalStartTime.GpsTimeOfWeek % GnssConstants.SecondsPerDay);
-            settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = GnssConstants.EmptyCmwSystemTimeOfScenarioStartValue;
+            settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(activeScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
+            settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = -1;
 
             // Replaces the zero reference location set in the LBS container above with the default
             // reference position of scenario 0, even though scenario 1 is the active one.

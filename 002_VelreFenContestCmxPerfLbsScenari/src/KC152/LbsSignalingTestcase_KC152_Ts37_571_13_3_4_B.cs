@@ -24,10 +24,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
         new TestMetadata
         {
           TestcaseNumber = "13.3-4_B",
-          TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+          TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
           TestcaseDescription = "A-GPS & Modernized Gps Nominal Accuracy SA FR1 Cplane",
           TestcaseId = testId,
-          RadioAccessTechnologies = RadioAccessTechnologies.Nr,
+          RadioAccessTechnologies = "Nr",
           RsProductInformation = Products.KC152,
           SpecificationData = Specification.Specifications.Ts37_571_1,
           IsVisible = ReleaseDefinition.IsInRelease(testId),

@@ -235,11 +235,11 @@ public sealed class LbsSignalingTestcase_KC152_Ts37_571_13_3_5_B
         VesselID_Scenario2.SetSatellitePower(VesselIDGLN_SV8, new PowerLog(-131));
         VesselID_Scenario2[VesselIDGLN_SV8].IsSimulated = true;
 
-        SpaceVehicleId VesselIDGLN_SV10 = new SpaceVehicleId(GnssStandard.Glonass, 10, -1);
+        VesselIDGLN_SV10 = new SpaceVehicleId(GnssStandard.Glonass, 10, -1);
         VesselID_Scenario2.SetSatellitePower(VesselIDGLN_SV10, new PowerLog(-131));
         VesselID_Scenario2[VesselIDGLN_SV10].IsSimulated = true;
 
-        SpaceVehicleId VesselIDGLN_SV20 = new SpaceVehicleId(GnssStandard.Glonass, 20, -1);
+        VesselIDGLN_SV20 = new SpaceVehicleId(GnssStandard.Glonass, 20, -1);
         VesselID_Scenario2.SetSatellitePower(VesselIDGLN_SV20, new PowerLog(-131));
         VesselID_Scenario2[VesselIDGLN_SV20].IsSimulated = true;
 

@@ -13,7 +13,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Constants;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.Technologies.Lbs;
@@ -61,7 +60,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 throw new ArgumentNullException(nameof(configurator), $"{nameof(configurator)} is null in {nameof(ConfigureTestplanEditor)}");
             }
 
-            var paramCellSetup = configurator.SetupCellScenario(minCells: 1);
+            var paramCellSetup = configurator.SetupCellScenario(numberOfCells: 1);
             paramCellSetup.SetupNrCell()
             .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
             .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);              

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.3-8_B",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Nominal Accuracy SA FR1 Cplane",
                 TestcaseId = testcaseGuid,
                 RadioAccessTechnologies = "Nr",
@@ -57,7 +57,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             }
 
             // Exactly one cell is configured, so the cell index used below is always 0.
-            ICellScenarioConfigurator cellConfigurator = configurator.SetupCellScenario(cellCount: 1);
+            ICellScenarioConfigurator cellConfigurator = configurator.SetupCellScenario(numberOfCells: 1);
 
             cellConfigurator
                 .SetupNrCell(0)

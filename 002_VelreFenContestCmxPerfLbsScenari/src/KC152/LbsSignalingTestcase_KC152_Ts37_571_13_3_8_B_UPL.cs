@@ -13,7 +13,7 @@ using VelreFen.Contest.Technologies.Nr;
 using Semver;
 using TimeSpan = System.TimeSpan;
 
-using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.Products;
+using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products;
 using Specifications = VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Specifications;
 using EnvironmentalCondition = VelreFen.Contest.CommonTypes.EnvironmentalCondition;
 using IGnssTestScenario = VelreFen.Contest.Technologies.Lbs.IGnssTestScenario;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VelreFen.Contest.Common.MmfLib.PropertyContainer.Interfaces;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Contest.CmxPerf.Lbs.Common;

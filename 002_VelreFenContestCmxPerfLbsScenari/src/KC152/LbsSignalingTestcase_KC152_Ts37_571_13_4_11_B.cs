@@ -13,7 +13,7 @@ using VelreFen.Contest.Technologies.Nr;
 using System;
 using System.Linq;
 using Semver;
-using static VelreFen.Contest.CmxPerf.Lbs.Scenario.Products;
+using static VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 {
@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 				TestcaseDescription = "A-GPS & A-GLO & A-BDS Dynamic Range SA FR1 Cplane",
 				TestcaseId = id,
 				RadioAccessTechnologies = "Nr",
-				RsProductInformation = KC152,
+				RsProductInformation = Products.KC152,
 				SpecificationData = Specifications.Ts37_571_1,
 				IsVisible = ReleaseDefinition.IsInRelease(id),
 				RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)),
@@ -184,7 +184,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			lbsConfig.LbsSettings.MeasurementSettings.ScenarioDateTime = testScenario.NominalStartTime;
 			// Time of day is the scenario's GPS time of week reduced modulo one day, so a start
 			// 100000 s into the week gives 100000 - 86400 = 13600 s.
-			lbsConfig.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(testScenario.NominalStartTime.GpsTimeOfWeek % Gnss.GpsUtility.SecondsPerDay);
+			lbsConfig.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(testScenario.NominalStartTime.GpsTimeOfWeek % Gnss.GnssTime.DaySeconds);
 			// A value of -1 is passed as the scenario start system time.
 			lbsConfig.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = -1;
 			// The reference location set in the settings container above is replaced here with

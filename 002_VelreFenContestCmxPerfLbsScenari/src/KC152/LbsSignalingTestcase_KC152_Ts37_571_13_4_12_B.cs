@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-GLO Dynamic Range SA FR1 Cplane",
                 TestcaseId = id,
-                RadioAccessTechnologies = Technology.Nr.ToString(),
+                RadioAccessTechnologies = "Nr",
                 RsProductInformation = Products.KC152,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(id),

@@ -136,7 +136,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             // The predefined scenario is cast to IReadOnly and a writeable copy is made from it,
             // so the power and simulation changes below go to that copy and not to the shared
             // predefined scenario.
-            var modGpsA = ((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest4).CreateWriteableCopy();
+            var modGpsA = ((IReadOnly<IGnssTestScenario>)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest4).CreateWriteableCopy();
             var scenarioSatellites = modGpsA.SatellitesCollection;
             // Every satellite is switched off first, so only the six set below are simulated. Two
             // of them get -128.2 and four get -146, which spreads the satellites over the wide
@@ -163,7 +163,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
             settings.LbsSettings.GnssSettings.InsertTestScenario(0, modGpsA);
 
-            var modGpsB = ((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest4).CreateWriteableCopy();
+            var modGpsB = ((IReadOnly<IGnssTestScenario>)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest4).CreateWriteableCopy();
             var scenarioSatellitesB = modGpsB.SatellitesCollection;
             // Scenario B follows the same pattern as scenario A with a different set of
             // satellites: all are switched off, then two are set to -128.2 and four to -146.

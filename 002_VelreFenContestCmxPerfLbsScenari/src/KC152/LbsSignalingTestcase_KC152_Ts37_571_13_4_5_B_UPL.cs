@@ -17,7 +17,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
     using VelreFen.Contest.CmxPerf.Lbs.Common;
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
-    using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Common;
     using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.Technologies;
@@ -42,7 +41,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 RadioAccessTechnologies = "Nr",
                 RsProductInformation = Products.KC152,
                 SpecificationData = Specifications.Ts37_571_1,
-                IsVisible = id.IsInRelease(),
+                IsVisible = ReleaseDefinition.IsInRelease(id),
                 RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };

@@ -4,7 +4,6 @@ using System.Linq;
 using VelreFen.Contest.EnvironmentVerificationLib;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.LibManager.Enums;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
@@ -13,8 +12,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.Technologies.Lte;
-using VelreFen.Contest.Technologies.Gsm;
 using VelreFen.Contest.CommonTypes.Enumerations;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
@@ -29,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.4-8_B",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & A-GAL Dynamic Range SA FR1 Cplane",
 				TestcaseId = testcaseGuid,
 				RadioAccessTechnologies = "Nr",
@@ -54,7 +51,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
 
 			var cell = configurator.SetupCellScenario(1);
-			cell.SetupNrCell(index: 0)
+			cell.SetupNrCell(cellIndex: 0)
 				.SetBandwidthPerBand(new NrBandwidthPerCellProvider())
 				.FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
@@ -62,7 +59,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			// channels, and only applies when the R&D availability check passes.
 			if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
 			{
-				cell.SetupNrCell(index: 0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+				cell.SetupNrCell(cellIndex: 0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
 			}
 			configurator.EnumLoop<EnvironmentalCondition>().Filter(x => x == EnvironmentalCondition.Nn || x == EnvironmentalCondition.Ll || x == EnvironmentalCondition.Ln || x == EnvironmentalCondition.Lh).Rnd.All();
 
@@ -171,7 +168,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			satelliteCollection2[galSatelitte30].IsSimulated = true;
 			// Scenario 0 is inserted before scenario 1, and ActiveScenario below refers to these
 			// positions.
-			settings.LbsSettings.GnssSettings.InsertTestScenario(scenariosToReplace: 1, gnss: gnssSettings2);
+			settings.LbsSettings.GnssSettings.InsertTestScenario(index: 1, testScenario: gnssSettings2);
 
 			// The active scenario must be chosen before GetActiveScenario is read, because the
 			// start time and time of day below are taken from whichever scenario is active here,

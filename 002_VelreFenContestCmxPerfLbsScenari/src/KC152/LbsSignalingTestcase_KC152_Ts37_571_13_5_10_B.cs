@@ -7,8 +7,6 @@ using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.FilterDefinitions;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.FilterDefinitions.GnssConformance;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
@@ -37,7 +35,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 				TestcaseDescription = "A-GPS & A-BDS Multi-Path SA FR1 Cplane",
 TestcaseId = id,
 RadioAccessTechnologies = "Nr",
-RsProductInformation = VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.Products.KC152,
+RsProductInformation = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products.KC152,
 SpecificationData = Specifications.Ts37_571_1, IsVisible = ReleaseDefinition.IsInRelease(id), RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)), IsVisibleWhenLicenseMissing = true,
 };
 }

@@ -49,8 +49,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
 
                 RuntimeInfo = new RuntimeInfo(
-                    estimatedRuntime: TimeSpan.FromMinutes(40),
-                    overheadPerStep: TimeSpan.FromMinutes(5)),
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };
         }

@@ -14,7 +14,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
   using VelreFen.Contest.Technologies.Lbs;
   using VelreFen.Contest.Technologies.Nr;
 
-  using Product = VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.Products;
+  using Product = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products;
 
   public sealed class LbsSignalingTestcase_KC152_Ts37_571_13_5_12_B : LbsGnssSignalingTestcaseBase
   {
@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
       this.Metadata = new TestMetadata()
       {
         TestcaseNumber = "13.5-12_B",
-        TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+        TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
         TestcaseDescription = "A-GPS & A-GAL & A-GLO Multi-Path SA FR1 Cplane",
         TestcaseId = testcaseGuid,
         RadioAccessTechnologies = "Nr",

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -37,7 +38,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL & A-BDS Multi-Path SA FR1 Uplane",
                 TestcaseId = testcaseId,
-                RadioAccessTechnologies = Technology.Nr,
+                RadioAccessTechnologies = "Nr",
                 RsProductInformation = Products.KC152,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
@@ -119,7 +120,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                     DownlinkAntennaSystem = AntennaSystem.Siso,
                     UplinkAntennaSystem = AntennaSystem.Siso,
 
-                    DownlinkPower = base.DefaultDownPowerLevelNr_FR1,
+                    DownlinkPower = -85.0.dBm(),
                     NoiseEnabled = false,
                 },
             };

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using JetBrains.Annotations;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
@@ -17,7 +18,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 {
-    [VerifyEnvironment]
     [UsedImplicitly]
     public sealed class LbsSignalingTestcase_KC152_Ts37_571_13_5_4_B : LbsGnssSignalingTestcaseBase
     {
@@ -28,10 +28,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-4_B",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Multi-Path SA FR1 Cplane",
                 TestcaseId = id,
-                RadioAccessTechnologies = RadioAccessTechnologies.Nr,
+                RadioAccessTechnologies = "Nr",
                 RsProductInformation = Products.KC152,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(id),
@@ -137,7 +137,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             // Add LBS specific settings
             c.LbsSettings = new LbsSettingsContainer
             {
-                ReferenceLocation = new LocationSpherical(latitude: 0, longitude: 0, height: new Length(0.0)),
+                ReferenceLocation = new LocationSpherical(latitude: 0, longitude: 0, altitude: new Length(0.0)),
                 SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.DecimalDegrees,
             };

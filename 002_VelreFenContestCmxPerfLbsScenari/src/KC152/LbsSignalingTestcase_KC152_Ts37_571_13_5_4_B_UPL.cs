@@ -11,7 +11,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 	using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 	using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 	using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-	using VelreFen.Contest.CmxPerf.Lbs.Scenario.Utilities;
 	using VelreFen.Contest.CommonTypes;
 	using VelreFen.Contest.CommonTypes.Enumerations;
 	using VelreFen.Contest.Technologies.Lbs;
@@ -52,7 +51,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 							   RsProductInformation   = Products.KC152,
 							   SpecificationData	  = Specifications.Ts37_571_1,
 							   IsVisible			  = ReleaseDefinition.IsInRelease(testcaseId),
-							   RuntimeInfo = new RuntimeInfo(testDuration: TimeSpan.FromMinutes(40), testSetupDuration: TimeSpan.FromMinutes(5)),
+							   RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
 							   IsVisibleWhenLicenseMissing = true,
 						   };
 		}
@@ -76,11 +75,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			}
 
 			// Exactly one cell is configured; cell number 0 below refers to it.
-			var cell = configurator.SetupCellScenario(cellCount: 1);
+			var cell = configurator.SetupCellScenario(numberOfCells: 1);
 
 			// Only FR1 bands are offered, and NrBand.None is excluded even if the FR1 list
 			// contains it.
-			cell.SetupNrCell(number: 0)
+			cell.SetupNrCell(cellIndex: 0)
 
 				.SetBandwidthPerBand(new NrBandwidthPerCellProvider())
 				.FilterBands(bands => NrBandExtensions.EnumValuesFr1.Contains(bands) && bands != NrBand.None);
@@ -89,7 +88,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			// availability is reported for this testcase.
 			if (this.RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
 			{
-				cell.SetupNrCell(number: 0)
+				cell.SetupNrCell(cellIndex: 0)
 					.Rnd.EnableAllBandwidths()
 					.SetChannelTypeLowMidHigh()
 					.Nop();

@@ -2,28 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using VelreFen.Contest.CmxPerf.Exceptions;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Rnd;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Settings;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.Helpers;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
-using VelreFen.Contest.CommonTypes.Blocks.LteParameters;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.Technologies.Conformance;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 
 using Semver;
 
-using Snapshots.Lbs;
 
 using static VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Specifications;
 

@@ -1,5 +1,6 @@
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 {
+    using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
     using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -24,10 +25,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-8_B",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Multi-Path SA FR1 Cplane",
                 TestcaseId = testcaseId,
-                RadioAccessTechnologies = nameof(RadioAccessTechnology.Nr),
+                RadioAccessTechnologies = "Nr",
                 RsProductInformation = Products.KC152,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),

@@ -172,7 +172,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             Settings.LbsSettings.MeasurementSettings.TimeOutFixResponse = TimeSpan.FromSeconds(240);
             // An infinite amount of reports at a 2 s interval gives the periodic update; over the
             // 900 s measurement duration this is about 450 reports.
-            Settings.LbsSettings.MeasurementSettings.ReportingConfiguration = new LbsReportingConfiguration((ILbsReportingAmount)LbsReportingAmountLpp.Infinite, (ILbsReportingInterval)LbsReportingIntervalLpp.Seconds2);
+            Settings.LbsSettings.MeasurementSettings.ReportingConfiguration = new LbsReportingConfiguration(LbsReportingAmountLpp.Infinite, LbsReportingIntervalLpp.Seconds2);
 
             // Random test locations lie between 0 m and 500 m above sea level and within 3000 m of
             // the reference position.

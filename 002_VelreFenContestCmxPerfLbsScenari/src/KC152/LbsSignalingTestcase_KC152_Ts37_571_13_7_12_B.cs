@@ -38,7 +38,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 RsProductInformation = Products.KC152,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testCaseId),
-                RuntimeInfo = new RuntimeInfo(runtimePerRun: TimeSpan.FromMinutes(20.0), totalRecoveryRuntime: TimeSpan.FromMinutes(5.0)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(20.0), runtimeUncertaintyRange: TimeSpan.FromMinutes(5.0)),
                 IsVisibleWhenLicenseMissing = true
             };
         }

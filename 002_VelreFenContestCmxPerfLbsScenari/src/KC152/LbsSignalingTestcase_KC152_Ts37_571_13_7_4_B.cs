@@ -3,7 +3,6 @@ using System.Linq;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.ConformanceParameter;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
@@ -172,7 +171,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             settingsContainer.LbsSettings.MeasurementSettings.ScenarioDateTime = activeScenario.NominalStartTime;
             // The time of day is the GPS time of week folded into one day: a time of week of 90000
             // s gives 90000 % 86400 = 3600 s, so 01:00.
-            settingsContainer.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds((activeScenario.NominalStartTime.GpsTimeOfWeek) % GnssTime.SecondsPerDay);
+            settingsContainer.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds((activeScenario.NominalStartTime.GpsTimeOfWeek) % GnssTime.DaySeconds);
             settingsContainer.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = -1;
 
             // This replaces the zero reference location set in the container above, so that

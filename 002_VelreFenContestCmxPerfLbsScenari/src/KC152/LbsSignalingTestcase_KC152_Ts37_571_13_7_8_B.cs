@@ -124,27 +124,27 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             sat.DeactivateAllSatellites();
             //power value defined by 3GPP ?- But not mentioned in the GPS or GAL scenario power, will be taken from ICE scenario power
             //Power is in STD Validation report not printed correctly to RsGNSS tools
-            var id = new SpaceVehicleId(GnssStandard.Gps, gpsSignalId: 1);
+            var id = new SpaceVehicleId(GnssStandard.Gps, sv: 1);
             sat.SetSatellitePower(id, new PowerLog(-128.5));
             sat[id].IsSimulated = true;
 
-            id = new SpaceVehicleId(GnssStandard.Gps, gpsSignalId: 8);
+            id = new SpaceVehicleId(GnssStandard.Gps, sv: 8);
             sat.SetSatellitePower(id, new PowerLog(-128.5));
             sat[id].IsSimulated = true;
 
-            id = new SpaceVehicleId(GnssStandard.Gps, gpsSignalId: 26);
+            id = new SpaceVehicleId(GnssStandard.Gps, sv: 26);
             sat.SetSatellitePower(id, new PowerLog(-128.5));
             sat[id].IsSimulated = true;
 
-            id = new SpaceVehicleId(GnssStandard.Galileo, galileoSignalId: 15);
+            id = new SpaceVehicleId(GnssStandard.Galileo, sv: 15);
             sat.SetSatellitePower(id, new PowerLog(-127));
             sat[id].IsSimulated = true;
 
-            id = new SpaceVehicleId(GnssStandard.Galileo, galileoSignalId: 26);
+            id = new SpaceVehicleId(GnssStandard.Galileo, sv: 26);
             sat.SetSatellitePower(id, new PowerLog(-127));
             sat[id].IsSimulated = true;
 
-            id = new SpaceVehicleId(GnssStandard.Galileo, galileoSignalId: 30);
+            id = new SpaceVehicleId(GnssStandard.Galileo, sv: 30);
             sat.SetSatellitePower(id, new PowerLog(-127));
             sat[id].IsSimulated = true;
 
@@ -198,8 +198,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 MinimumResidual = null,
                 SigmaLimitsHorizontalAccuracy = new List<SigmaXitem>
                 {
-                    new SigmaXitem(xSigma: XSigma.X1, limit: 50, accuracy: 67),
-                    new SigmaXitem(xSigma: XSigma.X1, limit: 100, accuracy: 95)
+                    new SigmaXitem(xSigma: XSigma.X1, distanceInMeters: 50, probabilityInPercent: 67),
+                    new SigmaXitem(xSigma: XSigma.X1, distanceInMeters: 100, probabilityInPercent: 95)
                 },
                 NumberOfIterations = 0
             };

@@ -3,8 +3,6 @@ using System.Linq;
 
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-using VelreFen.Contest.CmxPerf.Interfaces.ExtensionInterfaces;
-using VelreFen.Contest.CmxPerf.Interfaces.ExtensionInterfaces.TestcaseState;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
@@ -51,14 +49,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			Metadata = new TestMetadata // use instance initializer, because also testScenario.Metadata will have to be changed with each testcase
 			{
 					TestcaseNumber												  = "13.7-5_B",
-					TestcaseVersion												  = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
+					TestcaseVersion												  = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 					TestcaseDescription 										  = "A-GPS & A-GLO Moving scenario and periodic update SA FR1 (Rel-14 Onwards) Cplane",
 					TestcaseId													  = guid,
 					RadioAccessTechnologies										  = "Nr",
 					RsProductInformation										  = Products.KC152,
 					SpecificationData											  = Specifications.Ts37_571_1,
 					IsVisible													  = ReleaseDefinition.IsInRelease(guid),
-					RuntimeInfo													  = new RuntimeInfo(runtime: TimeSpan.FromMinutes(20.0), initializationRuntime: TimeSpan.FromMinutes(5.0)),
+					RuntimeInfo													  = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(20.0), runtimeUncertaintyRange: TimeSpan.FromMinutes(5.0)),
 					IsVisibleWhenLicenseMissing									  = true,
 			};
 		}
@@ -81,7 +79,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 			}
 
 			// number of cells used in the testcase scenario, may be increased or decreased
-			var cellScenario = configurator.SetupCellScenario(numberOfEUTRACells: 1);
+			var cellScenario = configurator.SetupCellScenario(numberOfCells: 1);
 			// specific configuration for the cell (may be different between the cells or loopable)
 			cellScenario.SetupNrCell(cellIndex: 0)
 				// range of bands that this cell supports (you may define a set of possible Bands here with (chained) FilterBands())
@@ -278,14 +276,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
 			                SigmaLimitsHorizontalAccuracy = new List<SigmaXitem>
 			                                                {
-			                                                        new SigmaXitem(sigmaXType: XSigma.CEP50,
-			                                                                       limitPercentageBelow: 50.0,
-			                                                                       limitPercentageAbove: 67.0
+			                                                        new SigmaXitem(xSigma: XSigma.CEP50,
+			                                                                       distanceInMeters: 50.0,
+			                                                                       probabilityInPercent: 67.0
 			                                                        ),
 
-			                                                        new SigmaXitem(sigmaXType: XSigma.CEP50,
-			                                                                       limitPercentageBelow: 100.0,
-			                                                                       limitPercentageAbove: 95.0
+			                                                        new SigmaXitem(xSigma: XSigma.CEP50,
+			                                                                       distanceInMeters: 100.0,
+			                                                                       probabilityInPercent: 95.0
 			                                                        )
 			                                                },
 			                NumberOfIterations = 0,

@@ -49,6 +49,12 @@ namespace VelreFen.Contest.CommonTypes
         new T CreateWriteableCopy();
     }
 
+    public static class ReadOnlyExtensions
+    {
+        /// <summary>Takes the writeable copy typed as T.</summary>
+        public static T CreateWriteableCopy<T>(this IReadOnly readOnly) => (T)readOnly.CreateWriteableCopy();
+    }
+
     /// <summary>A set of distinct values, as the DUT settings hold capabilities.</summary>
     public class CountableSet<T> : IEnumerable<T>
     {
