@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Products = VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.Products;
+using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -37,7 +37,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
                 TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Nominal Accuracy - LTE Band 66 Control Plane & 5G Band n5",
                 TestcaseId = id,
-                RadioAccessTechnologies = RATSet.Lte | RATSet.Nr,
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KN401,
                 SpecificationData = Specifications.IXNOTIA_10776,
                 IsVisible = ReleaseDefinition.IsInRelease(id),

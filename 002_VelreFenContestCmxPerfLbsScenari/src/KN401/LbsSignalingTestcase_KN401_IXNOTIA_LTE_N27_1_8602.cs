@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8602",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Dynamic Range - LTE Band 66 Control Plane & 5G Band n5",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -158,7 +158,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
                 ReferenceLocation = new LocationSpherical(
                     latitude: new DoubleContest(0),
                     longitude: new DoubleContest(0),
-                    height: new Length(0)),
+                    altitude: new Length(0)),
                 SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.DecimalDegrees,
             };

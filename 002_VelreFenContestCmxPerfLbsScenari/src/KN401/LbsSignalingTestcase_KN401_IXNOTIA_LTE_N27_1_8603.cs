@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-using VelreFen.Contest.CmxPerf.Interfaces.Plugins.Common;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
-using VelreFen.Contest.TestCases.Common;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.Technologies.RestApiClasses;
-using VelreFen.Contest.CommonTypes.Units;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
@@ -37,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             {
                 // metadata information as displayed in user interface
                 TestcaseNumber = "LTE-N27-1-8603",
-                TestcaseVersion = Semver.SemVersion.Parse( GitVersionInformation.SemVer, SemVersionStyles.Strict ),
+                TestcaseVersion = Semver.SemVersion.Parse( GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict ),
                 TestcaseDescription = @"37.571-1-Sec 7 Multi-Path scenario - LTE Band 66 Control Plane & 5G Band n5",
 
                 TestcaseId = currentGuid,

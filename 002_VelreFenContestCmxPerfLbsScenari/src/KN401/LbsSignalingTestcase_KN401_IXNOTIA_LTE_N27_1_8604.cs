@@ -30,10 +30,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
       Metadata = new TestMetadata
       {
         TestcaseNumber = "LTE-N27-1-8604",
-        TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+        TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
         TestcaseDescription = "37.571-1-Sec 7 Coarse Time Sensitivity - LTE Band 2 User Plane (SUPL 2.0) & 5G Band n5",
         TestcaseId = testcaseId,
-        RadioAccessTechnologies = $"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}",
+        RadioAccessTechnologies = "Lte,Nr",
         RsProductInformation = Products.KN401,
         SpecificationData = Specifications.IXNOTIA_10776,
         IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
@@ -157,69 +157,69 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
       // Every satellite is switched off first, so that only the eight GPS vehicles set below are
       // simulated; the first one runs at -141 and the rest at -146.
       var gpsScenarioSatellitesCol = newGnssScenario.SatellitesCollection;
-      _ = gpsScenarioSatellitesCol.DeactivateAllSatellites();
+      gpsScenarioSatellitesCol.DeactivateAllSatellites();
       // Each vehicle is given its power before being marked as simulated, and one variable is
       // reused for each vehicle id in turn.
       var gpsSattelite = new SpaceVehicleId(GnssStandard.Gps, 1);
-      _ = gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-141));
+      gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-141));
       gpsScenarioSatellitesCol[gpsSattelite].IsSimulated = true;
       gpsSattelite = new SpaceVehicleId(GnssStandard.Gps, 4);
-      _ = gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
+      gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
       gpsScenarioSatellitesCol[gpsSattelite].IsSimulated = true;
       gpsSattelite = new SpaceVehicleId(GnssStandard.Gps, 11);
-      _ = gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
+      gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
       gpsScenarioSatellitesCol[gpsSattelite].IsSimulated = true;
       gpsSattelite = new SpaceVehicleId(GnssStandard.Gps, 17);
-      _ = gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
+      gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
       gpsScenarioSatellitesCol[gpsSattelite].IsSimulated = true;
       gpsSattelite = new SpaceVehicleId(GnssStandard.Gps, 19);
-      _ = gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
+      gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
       gpsScenarioSatellitesCol[gpsSattelite].IsSimulated = true;
       gpsSattelite = new SpaceVehicleId(GnssStandard.Gps, 20);
-      _ = gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
+      gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
       gpsScenarioSatellitesCol[gpsSattelite].IsSimulated = true;
       gpsSattelite = new SpaceVehicleId(GnssStandard.Gps, 23);
-      _ = gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
+      gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
       gpsScenarioSatellitesCol[gpsSattelite].IsSimulated = true;
       gpsSattelite = new SpaceVehicleId(GnssStandard.Gps, 28);
-      _ = gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
+      gpsScenarioSatellitesCol.SetSatellitePower(gpsSattelite, new PowerLog(-146));
       gpsScenarioSatellitesCol[gpsSattelite].IsSimulated = true;
 
       // Add first GNSS scenario
-      _ = settings.LbsSettings.GnssSettings.InsertTestScenario(index: 0, newGnssScenario);
+      settings.LbsSettings.GnssSettings.InsertTestScenario(index: 0, newGnssScenario);
       // The second scenario follows the same pattern as the first, with GPS 1 at -141 and a
       // different set of seven vehicles at -146.
       var newGnssScenario2 = (IGnssTestScenario)PropertyContainer.GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest1.CreateWriteableCopy();
       var gpsScenarioSatellitesCol2 = newGnssScenario2.SatellitesCollection;
-      _ = gpsScenarioSatellitesCol2.DeactivateAllSatellites();
+      gpsScenarioSatellitesCol2.DeactivateAllSatellites();
       var gpsSattelite2 = new SpaceVehicleId(GnssStandard.Gps, 1);
-      _ = gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-141));
+      gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-141));
       gpsScenarioSatellitesCol2[gpsSattelite2].IsSimulated = true;
       gpsSattelite2 = new SpaceVehicleId(GnssStandard.Gps, 7);
-      _ = gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
+      gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
       gpsScenarioSatellitesCol2[gpsSattelite2].IsSimulated = true;
       gpsSattelite2 = new SpaceVehicleId(GnssStandard.Gps, 8);
-      _ = gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
+      gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
       gpsScenarioSatellitesCol2[gpsSattelite2].IsSimulated = true;
       gpsSattelite2 = new SpaceVehicleId(GnssStandard.Gps, 15);
-      _ = gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
+      gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
       gpsScenarioSatellitesCol2[gpsSattelite2].IsSimulated = true;
       gpsSattelite2 = new SpaceVehicleId(GnssStandard.Gps, 17);
-      _ = gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
+      gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
       gpsScenarioSatellitesCol2[gpsSattelite2].IsSimulated = true;
       gpsSattelite2 = new SpaceVehicleId(GnssStandard.Gps, 26);
-      _ = gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
+      gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
       gpsScenarioSatellitesCol2[gpsSattelite2].IsSimulated = true;
       gpsSattelite2 = new SpaceVehicleId(GnssStandard.Gps, 27);
-      _ = gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
+      gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
       gpsScenarioSatellitesCol2[gpsSattelite2].IsSimulated = true;
       gpsSattelite2 = new SpaceVehicleId(GnssStandard.Gps, 28);
-      _ = gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
+      gpsScenarioSatellitesCol2.SetSatellitePower(gpsSattelite2, new PowerLog(-146));
       gpsScenarioSatellitesCol2[gpsSattelite2].IsSimulated = true;
 
       // Scenario indices 0 and 1 have to match the ActiveScenario value and the GetTestScenario(0)
       // lookup used below.
-      _ = settings.LbsSettings.GnssSettings.InsertTestScenario(index: 1, newGnssScenario2);
+      settings.LbsSettings.GnssSettings.InsertTestScenario(index: 1, newGnssScenario2);
       settings.LbsSettings.GnssSettings.ActiveScenario = 1;
       // The active scenario is read back only after ActiveScenario is set to 1, so the start time
       // comes from the second GNSS scenario and not the first.

@@ -65,7 +65,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
 
 			// Cell
 			var cellConfig = configurator
-				.SetupCellScenario(channelBandwidth: 2)
+				.SetupCellScenario(numberOfCells: 2)
 				.SetupEnDc(1,1);
 
 			// The LTE cell at index 0 is limited to FDD band 2.

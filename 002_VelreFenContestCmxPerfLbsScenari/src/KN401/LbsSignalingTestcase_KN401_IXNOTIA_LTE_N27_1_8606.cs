@@ -9,7 +9,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
-using VelreFen.Contest.Technologies.Autotest.Contracts;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
@@ -26,11 +25,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8606",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Dynamic Range - LTE Band 2 User Plane (SUPL 2.0) & 5G Band n5",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr", 
-                RsProductInformation = PackageGeneration.Products.KN401,
+                RsProductInformation = Products.KN401,
                 SpecificationData = Specifications.IXNOTIA_10776,
                 IsVisible = ReleaseDefinition.IsInRelease(guid),
                 RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)),

@@ -5,18 +5,18 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
     using VelreFen.Contest.CmxPerf.Lbs.Common;
+    using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.Technologies.LTE;
     using VelreFen.Contest.Technologies.Lbs;
-    using VelreFen.Contest.Technologies.LBS.GNSS;
     using VelreFen.Contest.Technologies.Nr;
-    using SigmaVerificationLib;
     using System.Linq;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using Semver;
     using System.Collections.Generic;
     using VelreFen.Contest.CommonTypes;
+    using VelreFen.Contest.CommonTypes.Enumerations;
 
     /// <summary>
     /// GNSS multipath signaling test case with an LTE band 2 cell and a 5G band n5 cell.

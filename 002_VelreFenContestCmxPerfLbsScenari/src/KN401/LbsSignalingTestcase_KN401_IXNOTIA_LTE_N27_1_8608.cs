@@ -60,11 +60,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             // matching deployment Option3 below.
             var cellScenario = configurator.SetupCellScenario(2).SetupEnDc(1, 1);
 
-            cellScenario.SetupLteCell(LteRole.MasterCell)
+            cellScenario.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider())
                 .FilterBands(x => x == LteBand.Fdd66);
 
-            cellScenario.SetupNrCell(NrRole.SlaveCell)
+            cellScenario.SetupNrCell(1)
                 .SetBandwidth(NrChannelBandwidth.MHz5)
                 .SetPreferredOrMaximumBandwidth(NrChannelBandwidth.MHz5)
                 .FilterBands(x => x == NrBand.N5);
@@ -73,12 +73,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             // to 66 and n5.
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                cellScenario.SetupLteCell(LteRole.MasterCell).Rnd
+                cellScenario.SetupLteCell(0).Rnd
                     .EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .FilterBands(x => x == LteBand.Fdd66);
 
-                cellScenario.SetupNrCell(NrRole.SlaveCell).Rnd
+                cellScenario.SetupNrCell(1).Rnd
                     .EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .FilterBands(x => x == NrBand.N5);

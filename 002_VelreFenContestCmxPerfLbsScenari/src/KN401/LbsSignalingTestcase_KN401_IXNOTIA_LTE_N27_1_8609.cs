@@ -35,11 +35,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
                 TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "VoLTE E911 MS-Based Nominal Accuracy with valid UICC - Band 2 & 5G Band n5",
                 TestcaseId = guid,
-                RadioAccessTechnologies = $"{AccessTechnology.Lte},{AccessTechnology.Nr}",
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KN401,
                 SpecificationData = Specifications.IXNOTIA_10776,
                 IsVisible = ReleaseDefinition.IsInRelease(guid),
-                RuntimeInfo = new RuntimeInfo(timeUpperLimit: TimeSpan.FromMinutes(40), timeLowerLimit: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = false
             };
         }
@@ -57,7 +57,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             // ===========================================================
             // Default Cell Setup
             var cellScenarioConfiguratorCarrierAggregationFilterEndc = configurator
-                .SetupCellScenario(cells: 2)
+                .SetupCellScenario(numberOfCells: 2)
                 .SetupEnDc(1, 1);
 
             // Cell 0 is the LTE cell and is limited to FDD band 2.
@@ -222,7 +222,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
 
             // The index order matters, because ActiveScenario and GetTestScenario below address
             // the scenarios by position. Scenario 1 must sit at 0 and scenario 2 at 1.
-            _ = settings.LbsSettings.GnssSettings.InsertTestScenario(0, testScenario);
+            settings.LbsSettings.GnssSettings.InsertTestScenario(0, testScenario);
 
             // Scenario2 
             var testScenario2 = (IGnssTestScenario)GnssTestScenario
@@ -265,7 +265,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             satCol2.SetSatellitePower(sat28Id2, new PowerLog(-130.0));
             satCol2[sat28Id2].IsSimulated = true;
 
-            _ = settings.LbsSettings.GnssSettings.InsertTestScenario(1, testScenario2);
+            settings.LbsSettings.GnssSettings.InsertTestScenario(1, testScenario2);
 
             // The emergency call is both used and required, so the test depends on that call being
             // set up.

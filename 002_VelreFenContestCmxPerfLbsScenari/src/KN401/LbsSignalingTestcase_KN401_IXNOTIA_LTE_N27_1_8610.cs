@@ -74,7 +74,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             // index 1, which match the indices used below and the order of the cell settings
             // array.
             var endcScenario = configurator
-                .SetupCellScenario(carrierAggregationCarrierCount: 2)
+                .SetupCellScenario(numberOfCells: 2)
                 .SetupEnDc(1, 1);
 
             endcScenario
@@ -129,7 +129,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             var obsString = string.Empty;
             // The verdict is always SignalingPass with an empty observation, because this method
             // makes no checks.
-            var result = LbsVerdict.SignalingPass;
+            var result = LbsVerdict.Passed;
 
             observarion = obsString;
             return result;
@@ -151,7 +151,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             RatSignaling.CommonServiceProvider.DispatcherSleep(5000);
 
             // hang up the call with ATH in order to not upset timing
-            RatSignaling.CommonServiceProvider.AutomationService.SendAtCommand(new AtCommandRequest("ATH", waitForOk: true, TimeSpan.MaxValue, "Hangup the Call and press Ok"));
+            RatSignaling.CommonServiceProvider.AutomationService.SendAtCommand(new AtCommandRequest("ATH", expectResponse: true, TimeSpan.MaxValue, "Hangup the Call and press Ok"));
             DslReport.Information("Drop the call");
             // This pause lets the release finish before the second emergency call is set up.
             RatSignaling.CommonServiceProvider.DispatcherSleep(5000);

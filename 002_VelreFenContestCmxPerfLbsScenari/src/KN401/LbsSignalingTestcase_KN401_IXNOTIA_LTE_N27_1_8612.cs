@@ -42,7 +42,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8612",
-                TestcaseVersion = global::Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = global::Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call followed by L2M Call (PSAP Callback) LTE Band 2 and Band n5",
                 TestcaseId = TestcaseGuidId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -117,7 +117,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
         {
             string observation = string.Empty;
 
-            LbsVerdict result = LbsVerdict.Pass;
+            LbsVerdict result = LbsVerdict.Passed;
             observarion = observation;
             return result;
         }
@@ -139,7 +139,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
 
             // The attach handler is moved into the detach state before the wait. After that, the
             // mobile-terminated callback is set up from that state.
-            RatSignaling.DutAttachProcessHandler.State = AttachProcessState.DetachStart;
+            RatSignaling.DutAttachProcessHandler.State = AttachProcessState.CellsStarted;
             RatSignaling.CommonServiceProvider.DispatcherSleep(5000);
 
             DslReport.Information("Initiating 2nd step L2M Call (PSAP Callback)");

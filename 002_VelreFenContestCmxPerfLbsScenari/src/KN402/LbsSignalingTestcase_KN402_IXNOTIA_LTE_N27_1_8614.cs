@@ -6,7 +6,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
     using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Lbs.Common;
-    using VelreFen.Contest.CmxPerf.Lbs.Common.CategoryList;
     using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
@@ -27,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8614",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "37.271-1-Sec 7 Coarse Time Sensitivity - LTE Band 12 Control Plane & 5G Band n2",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

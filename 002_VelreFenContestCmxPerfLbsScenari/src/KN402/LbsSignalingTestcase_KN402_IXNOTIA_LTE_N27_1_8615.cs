@@ -69,7 +69,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             // ICellScenarioCarrierAggregationEndc. The two cells are split as one LTE primary cell
             // and one NR secondary cell, which are set up below as cell 0 and cell 1.
             ICellScenarioConfiguratorCarrierAggregationFilterEndc cellscenario = ((ICellScenarioCarrierAggregationEndc)configurator.SetupCellScenario(2))
-                    .SetupEnDc(primaryCellCount: 1, secondaryCellCount: 1);
+                    .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             // Cell 0 is the LTE side of the EN-DC pair. Only band Fdd12 is offered in the plan
             // editor.
@@ -89,7 +89,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
                 // offer only Fdd12 for LTE and N2 for NR. Bandwidths and the low, mid and high
                 // channels are all looped.
                 cellscenario
-                .SetupLteCell(cellId: 0)
+                .SetupLteCell(cellIndex: 0)
                 .Rnd
                 .EnableAllBandwidths()
                 .SetChannelTypeLowMidHigh()

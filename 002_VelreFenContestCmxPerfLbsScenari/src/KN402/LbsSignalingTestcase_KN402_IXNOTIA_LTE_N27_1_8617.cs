@@ -32,16 +32,16 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             this.Metadata = new TestMetadata()
             {
                 TestcaseNumber = "LTE-N27-1-8617",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Multi-Path scenario - LTE Band 12 Control Plane & 5G Band n2",
                 TestcaseId = testcaseId,
-                RadioAccessTechnologies = CellularTechnology.Lte | CellularTechnology.Nr,
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KN402,
                 SpecificationData = Specifications.IXNOTIA_10776,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
                 RuntimeInfo = new RuntimeInfo(
-                    runtime: TimeSpan.FromMinutes(40),
-                    minimumPassTime: TimeSpan.FromMinutes(5)
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)
                 ),
                 IsVisibleWhenLicenseMissing = false
             };

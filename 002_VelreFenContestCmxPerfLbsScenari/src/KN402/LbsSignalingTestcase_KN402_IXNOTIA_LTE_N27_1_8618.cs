@@ -61,15 +61,15 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             ICellScenarioConfiguratorCarrierAggregationFilterEndc cellScenarioConfiguratorAggregationFilterEndc =
                 configurator
                     .SetupCellScenario(numberOfCells: 2)
-                    .SetupEnDc(lteCellIndex: 1, nrCellIndex: 1);
+                    .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenarioConfiguratorAggregationFilterEndc
-                .SetupLteCell(lteCellIndex: 0)
+                .SetupLteCell(cellIndex: 0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider())
                 .FilterBands(x => x == LteBand.Fdd12);
 
             cellScenarioConfiguratorAggregationFilterEndc
-                .SetupNrCell(nrCellIndex: 1)
+                .SetupNrCell(cellIndex: 1)
                 .SetBandwidth(NrChannelBandwidth.MHz10)
                 .SetPreferredOrMaximumBandwidth(NrChannelBandwidth.MHz10)
                 .FilterBands(x => x == NrBand.N2);
@@ -78,11 +78,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             // filters, so the bands stay Fdd12 and N2 in both modes.
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                cellScenarioConfiguratorAggregationFilterEndc.SetupLteCell(lteCellIndex: 0).Rnd.EnableAllBandwidths()
+                cellScenarioConfiguratorAggregationFilterEndc.SetupLteCell(cellIndex: 0).Rnd.EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .FilterBands(x => x == LteBand.Fdd12);
 
-                cellScenarioConfiguratorAggregationFilterEndc.SetupNrCell(nrCellIndex: 1).Rnd.EnableAllBandwidths()
+                cellScenarioConfiguratorAggregationFilterEndc.SetupNrCell(cellIndex: 1).Rnd.EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .FilterBands(x => x == NrBand.N2);
             }

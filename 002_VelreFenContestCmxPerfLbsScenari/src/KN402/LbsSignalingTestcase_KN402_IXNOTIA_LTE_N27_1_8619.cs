@@ -36,7 +36,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8619",
-                TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "VoLTE E911 MS-Based Nominal Accuracy with valid UICC - Band 12 & 5G Band n2",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -6,7 +6,6 @@ using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Helper;
 using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
 using VelreFen.Contest.CmxPerf.Lbs.Common.MMF;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling;
@@ -38,10 +37,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 			Metadata = new TestMetadata
 			{
 				TestcaseNumber = "LTE-N27-1-8620",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 				TestcaseDescription = "911 Call, Answer, UE Release followed by 2nd 911 Call LTE Band 12 and Band n2",
 				TestcaseId = testcaseId,
-				RadioAccessTechnologies = nameof(RadioAccessTechnology.Lte) + "," + nameof(RadioAccessTechnology.Nr),
+				RadioAccessTechnologies = "Lte,Nr",
 				RsProductInformation = Products.KN402,
 				SpecificationData = Specifications.IXNOTIA_10776,
 				IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
@@ -63,7 +62,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 
 			// Two cells; EN-DC takes cell 1 as both master and secondary id as written.
 			var cellScenario = configurator.SetupCellScenario(2)
-				.SetupEnDc(masterId: 1, secondaryId: 1);
+				.SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 			cellScenario.SetupLteCell(0)
 				.SetBandwidthPerBand(new LteBandwidthPerCellProvider())
 				.FilterBands(x => x == LteBand.Fdd12);
@@ -98,7 +97,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 		public override LbsVerdict RunProtocolProcedure(out string observarion)
 		{
 			string procedureStatus = string.Empty;
-			LbsVerdict procedureResult = LbsVerdict.Pass;
+			LbsVerdict procedureResult = LbsVerdict.Passed;
 			observarion = procedureStatus;
 			return procedureResult;
 		}

@@ -18,6 +18,7 @@ using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Mrt.DeviceApi.SharedLib.Logging;
+using Logging = VelreFen.Mrt.DeviceApi.SharedLib.Logging;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Litseners;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
@@ -44,7 +45,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             var testMetadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8621",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "911 Call followed by L2M Call (PSAP Callback) LTE Band 12 and Band n2",
                 RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KN402,
@@ -54,8 +55,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
                 TestcaseId = new Guid("EBC0CB94-F25C-4C22-B08C-9427A86EF286"),
                 IsVisible = ReleaseDefinition.IsInRelease(new Guid("EBC0CB94-F25C-4C22-B08C-9427A86EF286")),
                 RuntimeInfo = new RuntimeInfo(
-                        estimatedDurationNeeded: TimeSpan.FromMinutes(3),
-                        estimatedMaxDurationNeeded: TimeSpan.FromMinutes(1)),
+                        averageRuntime: TimeSpan.FromMinutes(3),
+                        runtimeUncertaintyRange: TimeSpan.FromMinutes(1)),
                 // Do not show this test case in CMX if Licenses required to execute this test case are missing
                 IsVisibleWhenLicenseMissing = false
             };
@@ -139,7 +140,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             observarion = string.Empty;
             // None means this step adds no verdict of its own, and the observation is returned
             // empty.
-            return LbsVerdict.None;
+            return LbsVerdict.Inconclusive;
         }
 
         /// <summary>
@@ -164,12 +165,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 
             // TimeSpan.MaxValue as the duration limit lets the hangup prompt wait with no timeout
             // until the operator confirms.
-            RatSignaling.CommonServiceProvider.AutomationService.SendAtCommand(new AtCommandRequest("ATH", isShowMessage: true, durationLimit: TimeSpan.MaxValue, progressMessage: "Hangup the Call and press Ok"));
+            RatSignaling.CommonServiceProvider.AutomationService.SendAtCommand(new AtCommandRequest("ATH", expectResponse: true, timeout: TimeSpan.MaxValue, commandDescription: "Hangup the Call and press Ok"));
             Logging.DslReport.Information("Drop the call");
 
             // Setting the attach state to Off after the hangup marks the first call as finished
             // before the network-originated callback is set up.
-            RatSignaling.DutAttachProcessHandler.State = AttachProcessState.Off;
+            RatSignaling.DutAttachProcessHandler.State = AttachProcessState.CellsStarted;
             RatSignaling.CommonServiceProvider.DispatcherSleep(5000);
 
             Logging.DslReport.Information("Initiating 2nd step L2M Call (PSAP Callback)");
@@ -218,7 +219,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
         {
             DslTrace.Debug("Inside RunPostamble", nameof(RunPostamble));
 
-            RatSignaling.TestCleanUp(skipMmf: false);
+            RatSignaling.TestCleanUp(InRecover: false);
         }
 
         /// <summary>

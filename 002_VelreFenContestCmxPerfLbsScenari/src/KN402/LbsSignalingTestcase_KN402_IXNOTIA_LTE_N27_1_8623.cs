@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -13,7 +14,6 @@ using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.Technologies.Requirements;
 using Semver;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
@@ -50,9 +50,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
                 throw new ArgumentNullException(nameof(configurator), "configurator is null in ConfigureTestplanEditor");
             }
 
-            const LteBand lteBand = LteBand.Fdd12;
-            const NrBand nrBand = NrBand.N66;
-            const NrChannelBandwidth nrBandwidth = NrChannelBandwidth.MHz10;
+            LteBand lteBand = LteBand.Fdd12;
+            NrBand nrBand = NrBand.N66;
+            NrChannelBandwidth nrBandwidth = NrChannelBandwidth.MHz10;
 
             // Two cells in total, set up as E-UTRA/NR dual connectivity; the LTE cell is at index
             // 0 and the NR cell at index 1.

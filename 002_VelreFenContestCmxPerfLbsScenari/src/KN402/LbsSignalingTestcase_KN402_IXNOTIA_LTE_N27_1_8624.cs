@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8624",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Dynamic Range - LTE Band 12 Control Plane & 5G Band n66",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
                 IsVisible = ReleaseDefinition.IsInRelease(id),
                 RuntimeInfo = new RuntimeInfo(
                     averageRuntime: TimeSpan.FromMinutes(40),
-                    timePerRun: TimeSpan.FromMinutes(5)),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = false
             };
         }
@@ -51,15 +51,15 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 
             // setup scenario and order system under test
             var cellScenarioConfig = configurator
-               .SetupCellScenario(numberOfRequiredDuts: 2)
-               .SetupEnDc(numberOfLte: 1, numberOfNr: 1);
+               .SetupCellScenario(numberOfCells: 2)
+               .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             // setup configs for LTE and NR
-            cellScenarioConfig.SetupLteCell(cellGroup: 0)
+            cellScenarioConfig.SetupLteCell(cellIndex: 0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider())
                .FilterBands(x => x == Technologies.LTE.LteBand.Fdd12);
 
-            cellScenarioConfig.SetupNrCell(cellGroup: 1)
+            cellScenarioConfig.SetupNrCell(cellIndex: 1)
                .SetBandwidth(Technologies.Nr.NrChannelBandwidth.MHz10)
                .SetPreferredOrMaximumBandwidth(Technologies.Nr.NrChannelBandwidth.MHz10)
                .FilterBands(x => x == Technologies.Nr.NrBand.N66);
@@ -68,12 +68,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             // same as in the standard setup.
             if (this.RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                cellScenarioConfig.SetupLteCell(cellGroup: 0).Rnd
+                cellScenarioConfig.SetupLteCell(cellIndex: 0).Rnd
                   .EnableAllBandwidths()
                   .SetChannelTypeLowMidHigh()
                   .FilterBands(x => x == Technologies.LTE.LteBand.Fdd12);
 
-                cellScenarioConfig.SetupNrCell(cellGroup: 1).Rnd
+                cellScenarioConfig.SetupNrCell(cellIndex: 1).Rnd
                    .EnableAllBandwidths()
                    .SetChannelTypeLowMidHigh()
                    .FilterBands(x => x == Technologies.Nr.NrBand.N66);

@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "LTE-N27-1-8625",
-                TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "37.571-1-Sec 7 Multi-Path scenario - LTE Band 12 Control Plane & 5G Band n66",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -54,8 +54,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             // Two carriers in total: one LTE anchor and one NR secondary for EN-DC. The
             // SetupLteCell(0) and SetupNrCell(1) calls below rely on these indices.
             var scenarioConfiguration = configurator
-               .SetupCellScenario(numberOfCarriers: 2)
-               .SetupEnDc(numberOfLteCarriers: 1, numberOfNrCarriers: 1);
+               .SetupCellScenario(numberOfCells: 2)
+               .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             scenarioConfiguration
             .SetupLteCell(0)
@@ -186,7 +186,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             satellitesAlt[spaceVehicleIdAlt5].MultipathTimeShift = 0.5;
             satellitesAlt[spaceVehicleIdAlt5].MultipathDopplerShift = Frequency.FromHertz(-0.1);
 
-            postamble.LbsSettings.GnssSettings.InsertTestScenario(index: 0, scenario: testScenario);
+            postamble.LbsSettings.GnssSettings.InsertTestScenario(index: 0, testScenario: testScenario);
 
             // The second scenario uses a different satellite set (1, 7, 8, 17, 27). Multipath is
             // on 8, 17 and 27 with the same power, time shift and Doppler values as in scenario 1.
@@ -227,7 +227,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             satelliteCollection[spaceVehicleId5].MultipathDopplerShift = Frequency.FromHertz(-0.1);
             // Insert indices 0 and 1 must match the order the scenarios are added. ActiveScenario
             // and GetTestScenario(0) below depend on these positions.
-            postamble.LbsSettings.GnssSettings.InsertTestScenario(index: 1, scenario: testScenario2);
+            postamble.LbsSettings.GnssSettings.InsertTestScenario(index: 1, testScenario: testScenario2);
 
             // Index 1 is the second scenario inserted below, so the measurement timing that
             // follows is taken from scenario 2, not scenario 1.

@@ -9,16 +9,13 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.TestplanEditor.FilterHelpers;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-using VelreFen.Contest.CmxPerf.Lbs.Common.CustomCommands;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.TestplanEditor;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 {
@@ -36,7 +33,7 @@ public sealed class LbsSignalingTestcase_KN402_IXNOTIA_LTE_N27_1_8627 : LbsGnssS
             TestcaseDescription = "VoLTE E911 MS-Based Nominal Accuracy with valid UICC - Band 12 & 5G Band n66",
             TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseId = testcaseId,
-            RadioAccessTechnologies = $"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}",
+            RadioAccessTechnologies = "Lte,Nr",
             RsProductInformation = Products.KN402,
             SpecificationData = Specifications.IXNOTIA_10776,
             IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
@@ -59,7 +56,7 @@ public sealed class LbsSignalingTestcase_KN402_IXNOTIA_LTE_N27_1_8627 : LbsGnssS
         // Two cells joined as EN-DC. Cell 0 is the LTE cell and cell 1 the NR cell, which fits
         // DeploymentOption Option3 below.
         var cellScenario = configurator.SetupCellScenario(2)
-            .SetupEnDc(primaryCc: 1u, secondaryCc: 1u);
+            .SetupEnDc(numberOfLteCells: 1u, numberOfNrCells: 1u);
 
         // LTE is limited to FDD band 12, with bandwidths taken per band from the provider.
         cellScenario.SetupLteCell(cellIndex: 0)

@@ -60,8 +60,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             // There are two cell groups and EN-DC uses group index 1 for both the master and the
             // secondary group. The LTE anchor is cell 0 and the NR cell is cell 1 inside that
             // group.
-            var endcGroup = configurator.SetupCellScenario(numberOfCellGroups: 2)
-                                        .SetupEnDc(mCgIndex: 1, sCgIndex: 1);
+            var endcGroup = configurator.SetupCellScenario(numberOfCells: 2)
+                                        .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             endcGroup
                 .SetupLteCell(0)
@@ -112,7 +112,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 
             // The protocol procedure reports Pass with an empty observation on every run. The
             // verdict comes only from the RunProcedure steps reaching the end.
-            LbsVerdict res = LbsVerdict.Pass;
+            LbsVerdict res = LbsVerdict.Passed;
             observarion = reportText;
             return res;
         }

@@ -16,7 +16,6 @@ using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Mrt.DeviceApi.SharedLib.Logging;
 using Semver;
-using StaticReleaseDefinition;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 {
@@ -93,7 +92,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
         public override LbsVerdict RunProtocolProcedure(out string observarion)
         {
             var obs = string.Empty;
-            const LbsVerdict verdict = LbsVerdict.Pass;
+            const LbsVerdict verdict = LbsVerdict.Passed;
             observarion = obs;
             return verdict;
         }
@@ -116,7 +115,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             DslReport.Information("Drop the call");
             // The attach handler is put into the Detached state by hand once the call is dropped,
             // before the callback call is set up.
-            RatSignaling.DutAttachProcessHandler.State = AttachProcessState.Detached;
+            RatSignaling.DutAttachProcessHandler.State = AttachProcessState.CellsStarted;
             RatSignaling.CommonServiceProvider.DispatcherSleep(5000);
 
             //Initiate 2nd step L2M Call(PSAP Callback)
@@ -150,7 +149,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
         protected override void RunPostamble()
         {
             DslTrace.Debug("Inside RunPostamble", nameof(RunPostamble));
-            RatSignaling.TestCleanUp(cancel: false);
+            RatSignaling.TestCleanUp(InRecover: false);
         }
 
         /// <inheritdoc/>

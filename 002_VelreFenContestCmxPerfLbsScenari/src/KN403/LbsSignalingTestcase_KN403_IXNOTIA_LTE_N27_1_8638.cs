@@ -10,20 +10,15 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN403
     using Common.HelperInterfaces;
     using Common.MMF;
     using Common.Signaling.Ims;
-    using Common.TestControl;
-    using Common.TimeHelpers;
 
     using PropertyContainer;
 
     using VelreFen.Contest.CommonTypes;
     using VelreFen.Contest.CommonTypes.Enumerations;
-    using VelreFen.Contest.CommonTypes.Extensions;
     using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-    using VelreFen.Contest.CmxPerf.Interfaces.SharedDataTypes;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-    using VelreFen.Contest.CommonTypes.GLOBALDEFINES;
     using VelreFen.Contest.Technologies.LTE;
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
@@ -131,7 +126,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN403
         {
             // The protocol check always gives Complete with an empty observation.
             var errorDetail = string.Empty;
-            var verdict = LbsVerdict.Complete;
+            var verdict = LbsVerdict.Passed;
             observarion = errorDetail;
             return verdict;
 

@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "61416",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = $"Sec 13.4-1 Dynamic Range_1",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

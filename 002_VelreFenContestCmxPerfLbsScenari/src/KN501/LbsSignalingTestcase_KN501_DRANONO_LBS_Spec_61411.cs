@@ -119,7 +119,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             {
                 new LteCellSettings
                 {
-                    PhysicalCellId = (uint)GnssCells.PcellLte,
+                    PhysicalCellId = 0,
                     DownlinkAntennaSystem = AntennaSystem.Siso,
                     UplinkAntennaSystem = AntennaSystem.Siso,
                     NoiseEnabled = false,
@@ -127,7 +127,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
                 },
                 new NrCellSettings
                 {
-                    PhysicalCellId = (uint)GnssCells.ScellcLte,
+                    PhysicalCellId = 0,
                     DownlinkAntennaSystem = AntennaSystem.Siso,
                     UplinkAntennaSystem = AntennaSystem.Siso,
                     NoiseEnabled = false,

@@ -28,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "61413",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "Sec 13.7-1 Moving scenario",
                 TestcaseId = myTestcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

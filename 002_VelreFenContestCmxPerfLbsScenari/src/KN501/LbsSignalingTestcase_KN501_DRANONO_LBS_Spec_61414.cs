@@ -24,13 +24,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "61414",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "Sec 13.2.1-1 Sensitivity Coarse Time Assistance_1",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KN501,
                 SpecificationData = Specification.Specifications.DRANONO_LBS_Spec_1,
-                IsVisible = Contest.ReleaseDefinition.IsInRelease(testcaseId),
+                IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
                 RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = false
             };

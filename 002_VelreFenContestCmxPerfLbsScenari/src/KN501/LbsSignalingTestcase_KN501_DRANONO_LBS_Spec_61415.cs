@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "61415",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "Sec 13.3-1 Nominal Accuracy_1",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

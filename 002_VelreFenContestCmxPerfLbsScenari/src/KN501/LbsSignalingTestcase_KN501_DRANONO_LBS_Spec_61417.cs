@@ -147,23 +147,23 @@ public sealed class LbsSignalingTestcase_KN501_DRANONO_LBS_Spec_61417 : LbsGnssS
         // are simulated, each at -130 on the PowerLog scale.
         satellites.DeactivateAllSatellites();
 
-        var satelliteGps07 = new SpaceVehicleId(standard: GnssStandard.Gps, validCarrierNumber: 7, lastSatelliteOrbitBlock: -1);
+        var satelliteGps07 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 7, prn: -1);
         satellites.SetSatellitePower(satelliteGps07, new PowerLog(-130));
         satellites[satelliteGps07].IsSimulated = true;
 
-        var satelliteGps08 = new SpaceVehicleId(standard: GnssStandard.Gps, validCarrierNumber: 8, lastSatelliteOrbitBlock: -1);
+        var satelliteGps08 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 8, prn: -1);
         satellites.SetSatellitePower(satelliteGps08, new PowerLog(-130));
         satellites[satelliteGps08].IsSimulated = true;
 
-        var satelliteGps17 = new SpaceVehicleId(standard: GnssStandard.Gps, validCarrierNumber: 17, lastSatelliteOrbitBlock: -1);
+        var satelliteGps17 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 17, prn: -1);
         satellites.SetSatellitePower(satelliteGps17, new PowerLog(-130));
         satellites[satelliteGps17].IsSimulated = true;
 
-        var satelliteGps27 = new SpaceVehicleId(standard: GnssStandard.Gps, validCarrierNumber: 27, lastSatelliteOrbitBlock: -1);
+        var satelliteGps27 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 27, prn: -1);
         satellites.SetSatellitePower(satelliteGps27, new PowerLog(-130));
         satellites[satelliteGps27].IsSimulated = true;
 
-        var satelliteGps28 = new SpaceVehicleId(standard: GnssStandard.Gps, validCarrierNumber: 28, lastSatelliteOrbitBlock: -1);
+        var satelliteGps28 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 28, prn: -1);
         satellites.SetSatellitePower(satelliteGps28, new PowerLog(-130));
         satellites[satelliteGps28].IsSimulated = true;
 

@@ -10,7 +10,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-    using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseHelpers;
     using VelreFen.Contest.CommonTypes;
     using VelreFen.Contest.CommonTypes.Enumerations;
     using VelreFen.Contest.Technologies;
@@ -33,7 +32,7 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
              var id = new Guid("824D7688-913D-4A64-BC67-FBDED57C5C93"); Metadata = new TestcaseDetails.TestMetadata
                 {
                     TestcaseNumber = "62153",
-                    TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                    TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                     TestcaseDescription = "AGPS_O3x_3 LTE NR MSB LPPe CP",
                     TestcaseId = id,
                     RadioAccessTechnologies = "Lte,Nr",
@@ -232,7 +231,7 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
             this.Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = selectedScenario.NominalStartTime;
             // Time of day is the scenario start's GPS time of week reduced modulo one day, so a
             // start of 2 days plus 3600 s into the week gives 3600 s.
-            this.Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(selectedScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.NumberOfSecondsPerDay);
+            this.Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(selectedScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
             // A system time of 0 marks the scenario start as the origin for the measurement
             // timing.
             this.Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0;
@@ -267,8 +266,8 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
                 MinimumResidual = null,
                 SigmaLimitsHorizontalAccuracy = new List<SigmaXitem>()
                 {
-                   new SigmaXitem(XSigma.Sigma100, percentage: 50.0, meters: 67.0),
-                   new SigmaXitem(XSigma.Sigma100, percentage: 100.0, meters: 95.0)
+                   new SigmaXitem(XSigma.Sigma100, probabilityInPercent: 50.0, distanceInMeters: 67.0),
+                   new SigmaXitem(XSigma.Sigma100, probabilityInPercent: 100.0, distanceInMeters: 95.0)
                 },
                 NumberOfIterations = 0,
             };

@@ -5,17 +5,13 @@ using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
-using VelreFen.Contest.CommonTypes.ContestStatistics;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lbs.Enums;
-using VelreFen.Contest.Technologies.Lbs.Gnss;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
 using System;
 using System.Linq;
-using static VelreFen.Contest.CmxPerf.Interfaces.ContestServices.TestcaseResultEvaluation;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
 {

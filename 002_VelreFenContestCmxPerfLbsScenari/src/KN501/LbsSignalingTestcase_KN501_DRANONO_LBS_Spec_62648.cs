@@ -6,7 +6,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-using VelreFen.Contest.CmxPerf.Interfaces.ContestServices.RnDInformation;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
@@ -33,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN501
             var testcaseId = new Guid("B39A40DD-EF50-4FD2-8575-D89162DDA055");
             // Whether this test is visible depends on the release list for this id. It stays
             // hidden when no licence is present.
-            Metadata = new  TestMetadata { TestcaseNumber = "62648", TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict), TestcaseDescription = "AGPS_O3x_4 LTE NR MSB LPPe UP", TestcaseId = testcaseId, RadioAccessTechnologies="Lte,Nr", RsProductInformation = Products.KN501, SpecificationData = Specifications.DRANONO_LBS_Spec_1, IsVisible=ReleaseDefinition.IsInRelease(testcaseId), RuntimeInfo=new RuntimeInfo(TimeSpan.FromMinutes(40.0),TimeSpan.FromMinutes(5.0)), IsVisibleWhenLicenseMissing=false};
+            Metadata = new  TestMetadata { TestcaseNumber = "62648", TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict), TestcaseDescription = "AGPS_O3x_4 LTE NR MSB LPPe UP", TestcaseId = testcaseId, RadioAccessTechnologies="Lte,Nr", RsProductInformation = Products.KN501, SpecificationData = Specifications.DRANONO_LBS_Spec_1, IsVisible=ReleaseDefinition.IsInRelease(testcaseId), RuntimeInfo=new RuntimeInfo(TimeSpan.FromMinutes(40.0),TimeSpan.FromMinutes(5.0)), IsVisibleWhenLicenseMissing=false};
         }
         /// <summary>
         /// Metadata

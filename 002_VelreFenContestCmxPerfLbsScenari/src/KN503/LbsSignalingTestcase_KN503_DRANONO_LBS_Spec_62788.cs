@@ -13,7 +13,6 @@ using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Contest.Technologies.NumberingPlan;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
 {
@@ -27,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "62788",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "AGPS_EPSFB_MSB_LPP_CP (N41 - B2)",
                 TestcaseId = testcaseId,
 

@@ -60,11 +60,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             cellScenario
                 .SetupNrCell(0)
                     .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
-                    .FilterBands(x => (AutoOperators)x == NrBand.N71);
+                    .FilterBands(x => x == NrBand.N71);
             cellScenario
                 .SetupLteCell(1)
                     .SetBandwidthPerBand(new LteBandwidthPerCellProvider())
-                    .FilterBands(x => (AutoOperators)x == LteBand.Fdd2)
+                    .FilterBands(x => x == LteBand.Fdd2)
                     ;
 
             // R&D runs keep the same bands but enable every bandwidth and low, mid and high
@@ -75,18 +75,18 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
                     .SetupNrCell(0).Rnd
                         .EnableAllBandwidths()
                         .SetChannelTypeLowMidHigh()
-                        .FilterBands(x => (AutoOperators)x == NrBand.N71);
+                        .FilterBands(x => x == NrBand.N71);
                 cellScenario
                     .SetupLteCell(1).Rnd
                         .EnableAllBandwidths()
                         .SetChannelTypeLowMidHigh()
-                        .FilterBands(x => (AutoOperators)x == LteBand.Fdd2)
+                        .FilterBands(x => x == LteBand.Fdd2)
                     ;
             }
 
             // Only the normal environmental condition is looped, in both standard and R&D runs.
             configurator.EnumLoop<EnvironmentalCondition>()
-                .Filter(x => (AutoOperators)x == EnvironmentalCondition.Nn)
+                .Filter(x => x == EnvironmentalCondition.Nn)
                 .Rnd.All();
 
             configurator.EnumLoop<GnssPositioningMethod>()

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "62791",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "AGPS_EPSFB_MSB_LPPe_UP (N41 - B4)",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Nr,Lte",
@@ -62,12 +62,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             _ = cellScenarioSetup.SetupNrCell(0)
                                  //Frequency 
                                  .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
-                                 .FilterBands(x => (AutoOperators)x == (AutoOperators)NrBand.N41);
+                                 .FilterBands(x => x == NrBand.N41);
 
             _ = cellScenarioSetup.SetupLteCell(1)
                                  //Frequency
                                  .SetBandwidthPerBand(new LteBandwidthPerCellProvider())
-                                 .FilterBands(x => (AutoOperators)x == (AutoOperators)LteBand.Fdd4);
+                                 .FilterBands(x => x == LteBand.Fdd4);
             // In R&D builds the same cells are reconfigured with all bandwidths and low, mid and
             // high channels. The bands stay filtered to N41 and Fdd4.
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
@@ -75,18 +75,18 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
                 _ = cellScenarioSetup.SetupNrCell(0)
                                      .Rnd.EnableAllBandwidths()
                                      .SetChannelTypeLowMidHigh()
-                                     .FilterBands(x => (AutoOperators)x == (AutoOperators)NrBand.N41);
+                                     .FilterBands(x => x == NrBand.N41);
 
                 _ = cellScenarioSetup.SetupLteCell(1)
                                      .Rnd.EnableAllBandwidths()
                                      .SetChannelTypeLowMidHigh()
-                                     .FilterBands(x => (AutoOperators)x == (AutoOperators)LteBand.Fdd4);
+                                     .FilterBands(x => x == LteBand.Fdd4);
             }
 
             configurator.EnumLoop<EnvironmentalCondition>()
                         //UE Condition Enviromental Condition	RC Multipath	Orientation Type
                         //RC	          Nn                  None	            RC1
-                        .Filter(x => (AutoOperators)x == (AutoOperators)EnvironmentalCondition.Nn)
+                        .Filter(x => x == EnvironmentalCondition.Nn)
                         .Rnd.All();
 
             configurator.EnumLoop<GnssPositioningMethod>()
@@ -168,11 +168,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             // are simulated. Each is set to -130 in PowerLog units.
             satellitesCollection.DeactivateAllSatellites();
 
-            var spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, svid: 1);
+            var spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, sv: 1);
             satellitesCollection.SetSatellitePower(spaceVehicle, new PowerLog(-130));
             satellitesCollection[spaceVehicle].IsSimulated = true;
 
-            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, svid: 4);
+            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, sv: 4);
             satellitesCollection.SetSatellitePower(spaceVehicle, new PowerLog(-130));
             satellitesCollection[spaceVehicle].IsSimulated = true;
 
@@ -180,19 +180,19 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             satellitesCollection.SetSatellitePower(spaceVehicle, new PowerLog(-130));
             satellitesCollection[spaceVehicle].IsSimulated = true;
 
-            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, svid: 17);
+            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, sv: 17);
             satellitesCollection.SetSatellitePower(spaceVehicle, new PowerLog(-130));
             satellitesCollection[spaceVehicle].IsSimulated = true;
 
-            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, svid: 19);
+            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, sv: 19);
             satellitesCollection.SetSatellitePower(spaceVehicle, new PowerLog(-130));
             satellitesCollection[spaceVehicle].IsSimulated = true;
 
-            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, svid: 20);
+            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, sv: 20);
             satellitesCollection.SetSatellitePower(spaceVehicle, new PowerLog(-130));
             satellitesCollection[spaceVehicle].IsSimulated = true;
 
-            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, svid: 23);
+            spaceVehicle = new SpaceVehicleId(GnssStandard.Gps, sv: 23);
             satellitesCollection.SetSatellitePower(spaceVehicle, new PowerLog(-130));
             satellitesCollection[spaceVehicle].IsSimulated = true;
 

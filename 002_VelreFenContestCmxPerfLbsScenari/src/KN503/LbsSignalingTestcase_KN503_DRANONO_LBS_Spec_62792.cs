@@ -68,11 +68,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
 
             // Two cells: one NR cell on N41 and one LTE cell on band 2 for EPS fallback.
             var testplan = configurator.SetupCellScenario(2u);
-            testplan.SetupNrCell(EutraNrCells.NrCell0)
+            testplan.SetupNrCell(0)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
                 .FilterBands(x => x == NrBand.N41); //Band
 
-            testplan.SetupLteCell(EutraNrCells.LteCell0)
+            testplan.SetupLteCell(1)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider())
                 .FilterBands(x => x == LteBand.Fdd2); //Band
 
@@ -80,12 +80,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
             // same N41 and Fdd2.
             if (base.RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                testplan.SetupNrCell(EutraNrCells.NrCell0).Rnd
+                testplan.SetupNrCell(0).Rnd
                     .EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .FilterBands(x => x == NrBand.N41); //Band 
 
-                testplan.SetupLteCell(EutraNrCells.LteCell0).Rnd.
+                testplan.SetupLteCell(1).Rnd.
                     EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .FilterBands(x => x == LteBand.Fdd2); //Band

@@ -8,6 +8,7 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
+using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Nr;
@@ -31,10 +32,10 @@ public sealed class LbsSignalingTestcase_KN503_DRANONO_LBS_Spec_62795 : LbsGnssS
         Metadata = new TestMetadata
         {
             TestcaseNumber = "62795",
-            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
             TestcaseDescription = $"AGPS_EPSFB_MSB_Moving Scenario (N71 - B2)",
             TestcaseId = testcaseId,
-            RadioAccessTechnologies = $"{nameof(RatType.Nr)},{nameof(RatType.Lte)}",
+            RadioAccessTechnologies = "Nr,Lte",
             RsProductInformation = Products.KN503,
             SpecificationData = Specification.Specifications.DRANONO_LBS_Spec_1,
             IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
@@ -200,7 +201,7 @@ public sealed class LbsSignalingTestcase_KN503_DRANONO_LBS_Spec_62795 : LbsGnssS
         Settings.Common.IsEmergencyCallMandatory = true;
 
         // For LbsOnGnss scenario simulation it must selected the active scenario
-        Settings.LbsSettings.GnssSettings.ActiveScenario = TestcaseConstants.LocationEmergencyScenarioEutraPerformanceTestScenario5ForSubclause7Subtest1Id;
+        Settings.LbsSettings.GnssSettings.ActiveScenario = 1;
         // This has to come after ActiveScenario is set, because it reads whichever scenario is
         // active at the time of the call.
         var gnssTestScenario = Settings.LbsSettings.GnssSettings.GetActiveScenario();

@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "63914",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "AGPS_FR2_MSB_LPP_UP (B2-N261)",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -60,7 +60,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
             // Two cells with EN-DC, where both the MCG and SCG arguments are given as 1.
             var cellScenario = configurator.
                 SetupCellScenario(numberOfCells:2)
-                .SetupEnDc(endcMcgCell: 1, endcScgCell: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenario
                 .SetupLteCell(0)

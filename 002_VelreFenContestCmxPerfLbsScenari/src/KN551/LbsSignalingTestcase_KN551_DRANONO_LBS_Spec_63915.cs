@@ -39,7 +39,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
                 RsProductInformation = Products.KN551,
                 SpecificationData = Specifications.DRANONO_LBS_Spec_1,
                 IsVisible = ReleaseDefinition.IsInRelease(id),
-                RuntimeInfo = new RuntimeInfo(minRunTime: TimeSpan.FromMinutes(24), avgCycleTime: TimeSpan.FromMinutes(3)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(24), runtimeUncertaintyRange: TimeSpan.FromMinutes(3)),
                 IsVisibleWhenLicenseMissing = false,
             };
         }
@@ -64,21 +64,21 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
             // Only LTE band 66 is offered for the anchor cell.
             tc.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider())
-                .FilterBands(x => (AutoOperators)x == (AutoOperators)LteBand.Fdd66);
+                .FilterBands(x => x == LteBand.Fdd66);
             tc.SetupNrCell(1)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
-                .FilterBands(x => (AutoOperators)x == (AutoOperators)NrBand.N41);
+                .FilterBands(x => x == NrBand.N41);
 
             // R&D builds widen the plan to all bandwidths and low, mid and high channels, still
             // limited to the same bands as the regular plan.
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                tc.SetupLteCell(0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().FilterBands(x => (AutoOperators)x == (AutoOperators)LteBand.Fdd66);
-                tc.SetupNrCell(1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().FilterBands(x => (AutoOperators)x == (AutoOperators)NrBand.N41);
+                tc.SetupLteCell(0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().FilterBands(x => x == LteBand.Fdd66);
+                tc.SetupNrCell(1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().FilterBands(x => x == NrBand.N41);
             }
 
             // Configure reduced test plan
-            configurator.EnumLoop<EnvironmentalCondition>().Filter(x => (AutoOperators)x == (AutoOperators)EnvironmentalCondition.Nn).Rnd.All();
+            configurator.EnumLoop<EnvironmentalCondition>().Filter(x => x == EnvironmentalCondition.Nn).Rnd.All();
             // Only the MS-based method is run, matching the MsBased test type set in
             // InitializeSettings.
             configurator.EnumLoop<GnssPositioningMethod>().Filter(x => x == GnssPositioningMethod.Msb).Rnd.All();

@@ -8,10 +8,8 @@ using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Logging;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Logging.SignalSourceExtensions;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.Helper;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
@@ -19,8 +17,6 @@ using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.LTE;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.AGPS;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.AGPS.LbsSignaling_FR1;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551

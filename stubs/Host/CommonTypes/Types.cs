@@ -49,6 +49,12 @@ namespace VelreFen.Contest.CommonTypes
         new T CreateWriteableCopy();
     }
 
+    public static class ReadOnlyExtensions
+    {
+        /// <summary>A writeable copy of a read-only platform object, as the type the caller names.</summary>
+        public static T CreateWriteableCopy<T>(this IReadOnly value) => (T)value.CreateWriteableCopy();
+    }
+
     /// <summary>A set of distinct values, as the DUT settings hold capabilities.</summary>
     public class CountableSet<T> : IEnumerable<T>
     {
