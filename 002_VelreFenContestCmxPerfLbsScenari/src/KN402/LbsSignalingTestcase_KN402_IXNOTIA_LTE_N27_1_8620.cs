@@ -6,6 +6,7 @@ using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
+using VelreFen.Contest.CmxPerf.Lbs.Common.Helper;
 using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
 using VelreFen.Contest.CmxPerf.Lbs.Common.MMF;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling;
