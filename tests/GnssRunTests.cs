@@ -1,10 +1,12 @@
-using System;
 using System.Linq;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling;
+using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Exception;
 using VelreFen.Contest.CmxPerf.Lbs.Example;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111;
+using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402;
+using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN403;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.Platform;
 using Xunit;
@@ -57,7 +59,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
         public void ScgFailureDuringTheEmergencyCallIsRecoveredAndTheNextCallIsHungUpAtCleanup()
         {
             var platform = new ContestPlatform { InstrumentAddress = "127.0.0.1" };
-            var testcase = Prepared(new LbsSignalingTestcase_KC111_Ts37_571_13_2_1_1(), platform, emergencyCall: true);
+            var testcase = Prepared(new LbsSignalingTestcase_KN402_IXNOTIA_LTE_N27_1_8618(), platform);
             platform.Instrument.InjectScgFailure();
 
             testcase.Execute(platform);
@@ -70,10 +72,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
         [Fact]
         public void UeDetachAbortsTheRunAsFailedAfterOneCleanup()
         {
-            // With the emergency call the UE's detach arrives while the IMS registration is awaited, outside the
-            // attach steps that turn every failure into a recovery.
+            // With the emergency call (8618 sets it) the UE's detach arrives while the IMS registration is awaited,
+            // outside the attach steps that turn every failure into a recovery.
             var platform = new ContestPlatform();
-            var testcase = Prepared(new LbsSignalingTestcase_KC111_Ts37_571_13_2_1_1(), platform, emergencyCall: true);
+            var testcase = Prepared(new LbsSignalingTestcase_KN402_IXNOTIA_LTE_N27_1_8618(), platform);
             platform.Instrument.InjectUeDetachRequest();
 
             testcase.Execute(platform);
@@ -96,14 +98,16 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
         }
 
         [Fact]
-        public void OtherExceptionIsInconclusiveAndPassedOnToThePlatform()
+        public void RecoveryOutsideTheRetryLoopIsInconclusiveAndPassedOnToThePlatform()
         {
-            // 13.4-1 offers only the RRC signalling protocol, which the GNSS preamble refuses.
+            // 8639 (LTE only, simless) runs its GNSS steps once, without the retry loop.
             var platform = new ContestPlatform();
-            var testcase = Prepared(new LbsSignalingTestcase_KC111_Ts37_571_13_4_1(), platform);
+            var testcase = Prepared(new LbsSignalingTestcase_KN403_IXNOTIA_LTE_N27_1_8639(), platform);
+            platform.Instrument.InjectLteRrcReestablishmentRequest();
 
-            Assert.ThrowsAny<Exception>(() => testcase.Execute(platform));
+            Assert.Throws<TestRecoveryException>(() => testcase.Execute(platform));
             Assert.Same(Verdict.Inconclusive, platform.Reporter.Verdicts.Verdict);
+            Assert.Single(platform.Instrument.SignallingLog, l => l.EndsWith("network emulation stopped"));
         }
 
         [Fact]
@@ -133,12 +137,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
             Assert.DoesNotContain(platform.Reporter.Text.Traces, t => t.Contains("[CheckDcnrSupport]"));
         }
 
-        /// <summary>What the platform does before Execute; the emergency call is the one user choice Execute keeps.</summary>
-        private static ICmxPerformanceTestcase Prepared(ICmxPerformanceTestcase testcase, ContestPlatform platform, bool emergencyCall = false)
+        /// <summary>What the platform does before Execute.</summary>
+        private static ICmxPerformanceTestcase Prepared(ICmxPerformanceTestcase testcase, ContestPlatform platform)
         {
             testcase.TestcaseProperties.InitializeSettings(platform.OptionKeyCheck);
             testcase.ConfigureTestplanEditor(platform.TestplanEditor);
-            ((LbsConformanceContainer)testcase.TestcaseProperties.Settings).Common.UseEmergencyCall = emergencyCall;
             return testcase;
         }
     }
