@@ -14,7 +14,7 @@ using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
 using Config = VelreFen.Contest.CmxPerf.Lbs.Common.Config;
-using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Products;
+using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products;
 using Specifications = VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Specifications;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112

@@ -14,7 +14,6 @@ using ConformanceContainer = VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.LbsC
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lbs.IGnss;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using TimeStepSettings = VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.TimeStepSettings;
 
@@ -32,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.TestMetadata()
             {
                 TestcaseNumber = "13.2.2-5",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Sensitivity Fine time assistance EN-DC Fr1 CPlane",
                 TestcaseId = testCaseId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -40,8 +39,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testCaseId),
                 RuntimeInfo = new VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.RuntimeInfo(
-                      singleRunTimeout: TimeSpan.FromMinutes(40),
-                      contestOverhead: TimeSpan.FromMinutes(5)),
+                      averageRuntime: TimeSpan.FromMinutes(40),
+                      runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true,
             };
         }

@@ -15,7 +15,7 @@ using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using Products = VelreFen.Contest.CmxPerf.Interfaces.ContestServices.Products;
+using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products;
 using Semver;
 
 
@@ -65,7 +65,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // pair; cell 0 is the LTE cell and cell 1 the NR cell.
             var cellSetupConfigurator = 
                 configurator.SetupCellScenario(numberOfCells: 2)
-                            .SetupEnDc(masterCellIndex: 1, secondaryCellIndex: 1);
+                            .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             //Configure Bandwidth Per Band
             cellSetupConfigurator.SetupLteCell(0)
@@ -281,8 +281,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 MinimumResidual = null,
                 SigmaLimitsHorizontalAccuracy = new List<SigmaXitem>
                 {
-                    new SigmaXitem(element: XSigma.P50, sigma:50.0, limit: 67),
-                    new SigmaXitem(element: XSigma.P50, sigma:100.0, limit: 95),
+                    new SigmaXitem(xSigma: XSigma.P50, distanceInMeters:50.0, probabilityInPercent: 67),
+                    new SigmaXitem(xSigma: XSigma.P50, distanceInMeters:100.0, probabilityInPercent: 95),
                 },
                 NumberOfIterations = 0
             };

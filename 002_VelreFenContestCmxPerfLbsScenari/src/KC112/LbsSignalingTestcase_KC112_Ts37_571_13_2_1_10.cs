@@ -2,12 +2,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 {
     using VelreFen.Contest.CommonTypes;
     using VelreFen.Contest.CommonTypes.Enumerations;
-    using VelreFen.Contest.CommonTypes.Extensions;
     using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
-    using VelreFen.Contest.CmxPerf.Lbs.Scenario.Evaluation;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
@@ -18,7 +16,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.Common;
     using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-    using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Base;
     using Semver;/// <summary>
                  /// 
                  /// Testcase id: TS 37.571 Section 13.2.1.10

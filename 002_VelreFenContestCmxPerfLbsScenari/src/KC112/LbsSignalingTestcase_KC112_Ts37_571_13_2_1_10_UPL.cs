@@ -13,6 +13,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 	using VelreFen.Contest.Technologies.Lbs;
 	using VelreFen.Contest.Technologies.Nr;
 	using VelreFen.Contest.CommonTypes;
+	using VelreFen.Contest.CommonTypes.Enumerations;
 
 	/// <summary>
 	/// A test case for EN-DC FR1 A-GPS and A-BDS sensitivity using coarse time assistance over the
@@ -28,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			this.Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.2.1-10_UPL",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & A-BDS Sensitivity Coarse time assistance EN-DC Fr1 UPlane",
 				TestcaseId = guid,
 				RadioAccessTechnologies = "Lte,Nr",

@@ -37,8 +37,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testCaseId),
                 RuntimeInfo = new RuntimeInfo(
-                    homologationDuration: TimeSpan.FromMinutes(40),
-                    conformanceDuration: TimeSpan.FromMinutes(5)),
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };
         }

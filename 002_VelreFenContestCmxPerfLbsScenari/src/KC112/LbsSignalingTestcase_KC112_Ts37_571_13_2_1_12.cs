@@ -11,7 +11,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
 

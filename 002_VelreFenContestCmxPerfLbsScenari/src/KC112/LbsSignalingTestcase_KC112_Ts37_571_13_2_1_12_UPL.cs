@@ -9,7 +9,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.Technologies.Cmub;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 
@@ -26,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-12_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Sensitivity Coarse time assistance EN-DC Fr1 UPlane",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Lte,Nr",

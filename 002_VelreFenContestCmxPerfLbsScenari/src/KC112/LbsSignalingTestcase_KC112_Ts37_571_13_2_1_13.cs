@@ -9,6 +9,7 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
+using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
-                RuntimeInfo = new RuntimeInfo(estimateTest: TimeSpan.FromMinutes(40), estimateSetup: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true,
             };
         }

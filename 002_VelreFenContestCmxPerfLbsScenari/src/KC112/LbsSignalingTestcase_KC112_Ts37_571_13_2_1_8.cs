@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
          Metadata = new TestMetadata
          {
             TestcaseNumber =  "13.2.1-8",
-            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+            TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
             TestcaseDescription =  "A-GPS & A-GAL Sensitivity Coarse time assistance EN-DC Fr1 CPlane",
             TestcaseId = changeTrackGuid,
             RadioAccessTechnologies = "Lte,Nr", 
@@ -138,25 +138,25 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // simulated.
             satCollection.DeactivateAllSatellites();
          
-            var spaceVehicle1Id = new SpaceVehicleId(GnssStandard.Gps, svid: 20,positionIndexInOrbitalPlane: -1);
+            var spaceVehicle1Id = new SpaceVehicleId(GnssStandard.Gps, sv: 20,prn: -1);
             // This first GPS satellite is set 5 dB stronger (-141) than the other five (-146). The
             // second scenario keeps the same pattern.
-            satCollection.SetSatellitePower(spaceVehicle1Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-141));
+            satCollection.SetSatellitePower(spaceVehicle1Id, power: new PowerLog(-141));
             satCollection[spaceVehicle1Id].IsSimulated = true;
-            var spaceVehicle2Id = new SpaceVehicleId(GnssStandard.Gps, svid: 28,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle2Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle2Id = new SpaceVehicleId(GnssStandard.Gps, sv: 28,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle2Id, power: new PowerLog(-146));
             satCollection[spaceVehicle2Id].IsSimulated = true;
-            var spaceVehicle3Id = new SpaceVehicleId(GnssStandard.Gps, svid: 32,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle3Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle3Id = new SpaceVehicleId(GnssStandard.Gps, sv: 32,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle3Id, power: new PowerLog(-146));
             satCollection[spaceVehicle3Id].IsSimulated = true;
-            var spaceVehicle4Id = new SpaceVehicleId(GnssStandard.Galileo, svid: 5,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle4Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle4Id = new SpaceVehicleId(GnssStandard.Galileo, sv: 5,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle4Id, power: new PowerLog(-146));
             satCollection[spaceVehicle4Id].IsSimulated = true;
-            var spaceVehicle5Id = new SpaceVehicleId(GnssStandard.Galileo, svid: 11,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle5Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle5Id = new SpaceVehicleId(GnssStandard.Galileo, sv: 11,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle5Id, power: new PowerLog(-146));
             satCollection[spaceVehicle5Id].IsSimulated = true;
-            var spaceVehicle6Id = new SpaceVehicleId(GnssStandard.Galileo, svid: 18,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle6Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle6Id = new SpaceVehicleId(GnssStandard.Galileo, sv: 18,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle6Id, power: new PowerLog(-146));
             satCollection[spaceVehicle6Id].IsSimulated = true;
 
             // The insert index decides the scenario's position, and ActiveScenario and
@@ -168,23 +168,23 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             var satCollection = gnssTestScenario.SatellitesCollection;
             satCollection.DeactivateAllSatellites();
          
-            var spaceVehicle1Id = new SpaceVehicleId(GnssStandard.Gps, svid: 1,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle1Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-141));
+            var spaceVehicle1Id = new SpaceVehicleId(GnssStandard.Gps, sv: 1,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle1Id, power: new PowerLog(-141));
             satCollection[spaceVehicle1Id].IsSimulated = true;
-            var spaceVehicle2Id = new SpaceVehicleId(GnssStandard.Gps, svid: 8,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle2Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle2Id = new SpaceVehicleId(GnssStandard.Gps, sv: 8,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle2Id, power: new PowerLog(-146));
             satCollection[spaceVehicle2Id].IsSimulated = true;
-            var spaceVehicle3Id = new SpaceVehicleId(GnssStandard.Gps, svid: 26,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle3Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle3Id = new SpaceVehicleId(GnssStandard.Gps, sv: 26,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle3Id, power: new PowerLog(-146));
             satCollection[spaceVehicle3Id].IsSimulated = true;
-            var spaceVehicle4Id = new SpaceVehicleId(GnssStandard.Galileo, svid: 15,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle4Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle4Id = new SpaceVehicleId(GnssStandard.Galileo, sv: 15,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle4Id, power: new PowerLog(-146));
             satCollection[spaceVehicle4Id].IsSimulated = true;
-            var spaceVehicle5Id = new SpaceVehicleId(GnssStandard.Galileo, svid: 26,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle5Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle5Id = new SpaceVehicleId(GnssStandard.Galileo, sv: 26,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle5Id, power: new PowerLog(-146));
             satCollection[spaceVehicle5Id].IsSimulated = true;
-            var spaceVehicle6Id = new SpaceVehicleId(GnssStandard.Galileo, svid: 30,positionIndexInOrbitalPlane: -1);
-            satCollection.SetSatellitePower(spaceVehicle6Id, signalPowerAt19DegreeElevationLevel: new PowerLog(-146));
+            var spaceVehicle6Id = new SpaceVehicleId(GnssStandard.Galileo, sv: 30,prn: -1);
+            satCollection.SetSatellitePower(spaceVehicle6Id, power: new PowerLog(-146));
             satCollection[spaceVehicle6Id].IsSimulated = true;
 
             // Index 1 is the scenario selected as active below.

@@ -27,14 +27,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 this.Metadata = new TestMetadata
                 {
                     TestcaseNumber = "13.2.1-8_UPL",
-                    TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                    TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                     TestcaseDescription = "A-GPS & A-GAL Sensitivity Coarse time assistance EN-DC Fr1 UPlane",
                     TestcaseId = testcaseId,
                     RadioAccessTechnologies = "Lte,Nr",
                     RsProductInformation = Products.KC112,
                     SpecificationData = Specifications.Ts37_571_1,
                     IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
-                    RuntimeInfo = new RuntimeInfo(timeout: TimeSpan.FromMinutes(40), preRunTime: TimeSpan.FromMinutes(5)),
+                    RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                     IsVisibleWhenLicenseMissing = true,
                 };
             }
@@ -52,8 +52,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
                 // Schema version 2 with one LTE band and one NR band gives the single LTE cell 0
                 // and NR cell 1 that are set up below.
-                var cellScenario = configurator.SetupCellScenario(schemaVersion: 2)
-                    .SetupEnDc(lteBandCount: 1, nrBandCount: 1);
+                var cellScenario = configurator.SetupCellScenario(numberOfCells: 2)
+                    .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
                 cellScenario.SetupLteCell(0)
                     .SetBandwidthPerBand(new Lbs.Common.Config.LteBandwidthPerCellProvider());
@@ -249,7 +249,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
                 satellites1[satId1_5].IsSimulated = true;
 
-                settings.LbsSettings.GnssSettings.InsertTestScenario(indexOfTestScenario: 1, scenario1);
+                settings.LbsSettings.GnssSettings.InsertTestScenario(index: 1, scenario1);
 
                 // Make this scenario the active one
                 settings.LbsSettings.GnssSettings.ActiveScenario = 1;

@@ -46,13 +46,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Two cells form the EN-DC pair: one LTE cell as the master group and one NR cell as
             // the secondary group; the cell ids 0 and 1 used below must stay inside this count.
             var cellScenarioConfigurator = configurator
-                .SetupCellScenario(cellCount: 2)
-                .SetupEnDc(mcgCellCount: 1, scgCellCount: 1);
+                .SetupCellScenario(numberOfCells: 2)
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             cellScenarioConfigurator
-                .SetupLteCell(cellId: 0)
+                .SetupLteCell(cellIndex: 0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             cellScenarioConfigurator
-                .SetupNrCell(cellId: 1)
+                .SetupNrCell(cellIndex: 1)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
                 .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
@@ -61,12 +61,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             if (this.RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
                 cellScenarioConfigurator
-                    .SetupLteCell(cellId: 0)
+                    .SetupLteCell(cellIndex: 0)
                     .Rnd.EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .Nop();
                 cellScenarioConfigurator
-                    .SetupNrCell(cellId: 1)
+                    .SetupNrCell(cellIndex: 1)
                     .Rnd.EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .Nop();

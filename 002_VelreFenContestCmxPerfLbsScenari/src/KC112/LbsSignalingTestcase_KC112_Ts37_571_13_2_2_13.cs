@@ -13,7 +13,6 @@ using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Mrt.DeviceApi.Nas;
 using Semver;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112

@@ -5,11 +5,8 @@ using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.ReportElements;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.ProductSpecificRequirements;
 using Semver;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
@@ -151,7 +148,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 ReferenceLocation = new LocationSpherical(
                             latitude: new DoubleContest(0),
                             longitude: new DoubleContest(0),
-                            sealevel: new Length(0)),
+                            altitude: new Length(0)),
 
                 SignalingTransport = SignalingTransportMethod.Cp,
                 AngleFormat = PositionAngleFormat.DecimalDegree

@@ -1,7 +1,6 @@
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-using Schematic = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.Schematic;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.2-8",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Sensitivity Fine time assistance EN-DC Fr1 CPlane",
                 TestcaseId = TestcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

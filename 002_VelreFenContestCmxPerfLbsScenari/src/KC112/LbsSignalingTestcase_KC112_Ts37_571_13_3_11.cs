@@ -14,7 +14,6 @@ using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
-using ReferencePosition = VelreFen.Contest.Technologies.Lbs.ReferencePosition;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 {

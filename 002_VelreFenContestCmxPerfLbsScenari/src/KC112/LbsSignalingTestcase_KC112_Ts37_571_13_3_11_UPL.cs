@@ -14,7 +14,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.Technologies.Lbs;
-    using VelreFen.Contest.Technologies.Lte;
     using VelreFen.Contest.Technologies.Nr;
     using Semver;
 

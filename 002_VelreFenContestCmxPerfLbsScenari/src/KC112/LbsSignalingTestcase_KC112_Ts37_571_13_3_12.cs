@@ -11,9 +11,7 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lbs.Support;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
 
@@ -59,7 +57,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Two cells are set up. The cell indices used below, 0 for LTE and 1 for NR, must stay
             // inside this count.
             var cells = configurator.SetupCellScenario(2)
-                .SetupEnDc(primaryCell: 1, secondaryCell: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cells.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

@@ -14,7 +14,7 @@ using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
-using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.Constants.Products;
+using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products;
 using Specifications = VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Specifications;
 
 #endregion
@@ -62,7 +62,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // We need a carrier aggregation to enforce that the time is sent on LTE and without timing advance by the IUT
             var cellScenarioEndc =
-                configurator.SetupCellScenario(2).SetupEnDc(mastercellCarrier: 1, secondarycellCarrier: 1);
+                configurator.SetupCellScenario(2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             // Setup LTE bandwidths per Band as described in TS37.571-1 Table 13.3.2.4-1
             cellScenarioEndc.SetupLteCell(0)

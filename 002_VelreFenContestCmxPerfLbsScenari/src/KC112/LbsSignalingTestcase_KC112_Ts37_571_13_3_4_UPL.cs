@@ -13,7 +13,6 @@ using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
 
@@ -35,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testCaseGUID),
-                RuntimeInfo = new RuntimeInfo(executionTime: TimeSpan.FromMinutes(40), pcLoadFactor: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };
 

@@ -53,7 +53,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Template 2 with one LTE and one NR cell forms the EN-DC setup; the LTE cell is index
             // 0 and the NR cell index 1, and the cell settings array below follows the same order.
             var cellscenario = configurator
-				.SetupCellScenario(cellScenarioSetupTemplateId: 2u)
+				.SetupCellScenario(numberOfCells: 2u)
 				.SetupEnDc(1u, 1u);
 
 			cellscenario.SetupLteCell(0)

@@ -10,7 +10,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC115;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies;
@@ -44,7 +43,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 				SpecificationData = Specifications.Ts37_571_1,
                 
                 IsVisible = ReleaseDefinition.IsInRelease(guid),
-                RuntimeInfo = new RuntimeInfo(total: TimeSpan.FromMinutes(40), perRun: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
 
                 /* Soll tesetcase sichtbar sein? */
                 IsVisibleWhenLicenseMissing = true,

@@ -16,7 +16,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
   using VelreFen.Contest.CommonTypes.Enumerations;
   using VelreFen.Contest.Technologies;
   using VelreFen.Contest.Technologies.Lbs;
-  using VelreFen.Contest.Technologies.Lte;
   using VelreFen.Contest.Technologies.Nr;
   using Semver;
   #endregion
@@ -69,12 +68,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
       // group, matching the cells set up just below.
       ICellScenarioConfiguratorCarrierAggregationFilterEndc cellScenario =
         configurator.SetupCellScenario(numberOfCells: 2)
-          .SetupEnDc(scg: 1, ltePcc: 1);
+          .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
-      cellScenario.SetupLteCell(idx: 0)
+      cellScenario.SetupLteCell(cellIndex: 0)
           .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
 
-      cellScenario.SetupNrCell(idx: 1)
+      cellScenario.SetupNrCell(cellIndex: 1)
           .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
           .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x)
                             && x != NrBand.None);
@@ -159,7 +158,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
         ReferenceLocation = new LocationSpherical(
           latitude: new DoubleContest(0.0),
           longitude: new DoubleContest(0.0),
-          radius: new Length(0.0)),
+          altitude: new Length(0.0)),
         SignalingTransport = SignalingTransportMethod.Lppa,
         AngleFormat = PositionAngleFormat.PositiveDegree
       };

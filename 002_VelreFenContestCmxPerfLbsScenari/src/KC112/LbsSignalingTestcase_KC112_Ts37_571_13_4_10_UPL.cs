@@ -41,7 +41,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testCaseId),
-                RuntimeInfo = new RuntimeInfo(executionTime: TimeSpan.FromMinutes(40), nonMeasTime: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };
         }
@@ -58,11 +58,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Two cells with one master cell give one LTE anchor, cell 0, plus one NR cell, cell
             // 1.
-            var mainScenarioConfigurator = configurator.SetupCellScenario(requestedCellCount: 2)
-                .SetupEnDc(anchorBand: 1, masterCellCount: 1);
-            mainScenarioConfigurator.SetupLteCell(cellNumber: 0)
+            var mainScenarioConfigurator = configurator.SetupCellScenario(numberOfCells: 2)
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
+            mainScenarioConfigurator.SetupLteCell(cellIndex: 0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
-            mainScenarioConfigurator.SetupNrCell(cellNumber: 1)
+            mainScenarioConfigurator.SetupNrCell(cellIndex: 1)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
                 .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
@@ -70,8 +70,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // when RnD availability is reported for this test case.
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                mainScenarioConfigurator.SetupLteCell(cellNumber: 0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
-                mainScenarioConfigurator.SetupNrCell(cellNumber: 1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+                mainScenarioConfigurator.SetupLteCell(cellIndex: 0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+                mainScenarioConfigurator.SetupNrCell(cellIndex: 1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
             }
 
             // ConditionLoop - Enum
@@ -150,25 +150,25 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // All satellites are turned off first. Only the six set below are then simulated:
             // three GPS and three BeiDou.
             constellation11.DeactivateAllSatellites();
-            SpaceVehicleId space160 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, svId: 22, glonassFrequencyChannel: -1);
+            SpaceVehicleId space160 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 22, prn: -1);
             // Each constellation has one strong satellite per system, at -129.1 dBm for both GPS
             // and BeiDou. The rest are weak, at -146 dBm for GPS and -144 dBm for BeiDou. This
             // spread gives the dynamic range the test checks.
             constellation11.SetSatellitePower(space160, new PowerLog(-129.1));
             constellation11[space160].IsSimulated = true;
-            SpaceVehicleId space163 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, svId: 26, glonassFrequencyChannel: -1);
+            SpaceVehicleId space163 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 26, prn: -1);
             constellation11.SetSatellitePower(space163, new PowerLog(-146.0));
             constellation11[space163].IsSimulated = true;
-            SpaceVehicleId space164 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, svId: 29, glonassFrequencyChannel: -1);
+            SpaceVehicleId space164 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 29, prn: -1);
             constellation11.SetSatellitePower(space164, new PowerLog(-146));
             constellation11[space164].IsSimulated = true;
-            SpaceVehicleId space1a = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, svId: 3, glonassFrequencyChannel: -1);
+            SpaceVehicleId space1a = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, sv: 3, prn: -1);
             constellation11.SetSatellitePower(space1a, new PowerLog(-129.1));
             constellation11[space1a].IsSimulated = true;
-            SpaceVehicleId space1d = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, svId: 7, glonassFrequencyChannel: -1);
+            SpaceVehicleId space1d = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, sv: 7, prn: -1);
             constellation11.SetSatellitePower(space1d, new PowerLog(-144.0));
             constellation11[space1d].IsSimulated = true;
-            SpaceVehicleId space1e = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, svId: 22, glonassFrequencyChannel: -1);
+            SpaceVehicleId space1e = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, sv: 22, prn: -1);
             constellation11.SetSatellitePower(space1e, new PowerLog(-144.0));
             constellation11[space1e].IsSimulated = true;
             Settings.LbsSettings.GnssSettings.InsertTestScenario(0, modifiedTestScenario1);
@@ -178,22 +178,22 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // This follows the same pattern as scenario 1, with different satellite IDs and the
             // same power levels.
             constellation21.DeactivateAllSatellites();
-            SpaceVehicleId space260 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, svId: 3, glonassFrequencyChannel: -1);
+            SpaceVehicleId space260 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 3, prn: -1);
             constellation21.SetSatellitePower(space260, new PowerLog(-129.1));
             constellation21[space260].IsSimulated = true;
-            SpaceVehicleId space263 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, svId: 9, glonassFrequencyChannel: -1);
+            SpaceVehicleId space263 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 9, prn: -1);
             constellation21.SetSatellitePower(space263, new PowerLog(-146.0));
             constellation21[space263].IsSimulated = true;
-            SpaceVehicleId space264 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, svId: 18, glonassFrequencyChannel: -1);
+            SpaceVehicleId space264 = new SpaceVehicleId(gnssStandard: GnssStandard.Gps, sv: 18, prn: -1);
             constellation21.SetSatellitePower(space264, new PowerLog(-146));
             constellation21[space264].IsSimulated = true;
-            SpaceVehicleId space2a = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, svId: 5, glonassFrequencyChannel: -1);
+            SpaceVehicleId space2a = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, sv: 5, prn: -1);
             constellation21.SetSatellitePower(space2a, new PowerLog(-129.1));
             constellation21[space2a].IsSimulated = true;
-            SpaceVehicleId space2d = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, svId: 23, glonassFrequencyChannel: -1);
+            SpaceVehicleId space2d = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, sv: 23, prn: -1);
             constellation21.SetSatellitePower(space2d, new PowerLog(-144.0));
             constellation21[space2d].IsSimulated = true;
-            SpaceVehicleId space2e = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, svId: 26, glonassFrequencyChannel: -1);
+            SpaceVehicleId space2e = new SpaceVehicleId(gnssStandard: GnssStandard.Beidou, sv: 26, prn: -1);
             constellation21.SetSatellitePower(space2e, new PowerLog(-144.0));
             constellation21[space2e].IsSimulated = true;
             Settings.LbsSettings.GnssSettings.InsertTestScenario(1, modifiedTestScenario2);
@@ -214,7 +214,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0;
             // This overwrites the all-zero reference location set earlier. It always comes from
             // scenario 0, even though scenario 1 is the active one.
-            Settings.LbsSettings.ReferenceLocation = Settings.LbsSettings.GnssSettings.GetTestScenario(scenarioIndex: 0).DefaultReferencePosition; //Reference position from scenario is "random" since Generator is not seeded with constant value
+            Settings.LbsSettings.ReferenceLocation = Settings.LbsSettings.GnssSettings.GetTestScenario(index: 0).DefaultReferencePosition; //Reference position from scenario is "random" since Generator is not seeded with constant value
             Settings.LbsSettings.MeasurementSettings.MaximumOffset4ToD = TimeSpan.FromMilliseconds(1800);
             Settings.LbsSettings.MeasurementSettings.TimeJump4ToD = TimeSpan.FromSeconds(120);
             Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = 19;

@@ -3,7 +3,6 @@ using System.Linq;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
-using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor.Nr;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;

@@ -8,8 +8,8 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.Configuration.Exclusions;
 using VelreFen.Contest.CommonTypes;
+using Enumerations = VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 
@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-12",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Dynamic Range EN-DC Fr1 CPlane", // Testcase description
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",

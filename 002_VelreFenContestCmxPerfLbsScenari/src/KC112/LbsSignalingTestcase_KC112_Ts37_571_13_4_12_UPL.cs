@@ -24,7 +24,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-12_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Dynamic Range EN-DC Fr1 UPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -32,8 +32,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SpecificationData = Specification.Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
                 RuntimeInfo = new RuntimeInfo(
-                    runtimePerInnerLoopIteration: TimeSpan.FromMinutes(40),
-                    averageTimePerOuterLoopIteration: TimeSpan.FromMinutes(5)
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)
                 ),
                 IsVisibleWhenLicenseMissing = true
             };

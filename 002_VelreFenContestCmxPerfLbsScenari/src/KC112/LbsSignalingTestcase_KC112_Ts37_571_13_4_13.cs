@@ -55,8 +55,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // cell, and the LTE and NR cell setups below rely on that order.
             var cellScenarioConfigurator = (ICellScenarioConfiguratorPerCellSetup)
                 configurator
-                    .SetupCellScenario(cellConfigCount: 2)
-                    .SetupEnDc(anchor: 1, routedTo: 1);
+                    .SetupCellScenario(numberOfCells: 2)
+                    .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenarioConfigurator
                 .SetupLteCell(0)

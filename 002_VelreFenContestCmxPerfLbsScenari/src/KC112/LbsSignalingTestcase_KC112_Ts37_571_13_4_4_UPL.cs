@@ -18,7 +18,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.Technologies;
-    using VelreFen.Contest.Technologies.Lte;
     using VelreFen.Contest.Technologies.Nr;
     using VelreFen.Contest.Technologies.Lbs;
 
@@ -38,7 +37,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-4_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Dynamic Range EN-DC Fr1 UPlane",
                 TestcaseId = testcaseId,
                 
@@ -303,8 +302,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 MinimumResidual = null,
                 SigmaLimitsHorizontalAccuracy = new List<SigmaXitem>
                 {
-                    new SigmaXitem(XSigma.SigmaFile, dOfMeasurements: 50, limit: 67),
-                    new SigmaXitem(XSigma.SigmaFile, dOfMeasurements: 100, limit: 95),
+                    new SigmaXitem(XSigma.SigmaFile, distanceInMeters: 50, probabilityInPercent: 67),
+                    new SigmaXitem(XSigma.SigmaFile, distanceInMeters: 100, probabilityInPercent: 95),
                 },
 
                 NumberOfIterations = 0,

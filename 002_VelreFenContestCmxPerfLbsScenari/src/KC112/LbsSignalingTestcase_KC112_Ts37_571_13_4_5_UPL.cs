@@ -42,7 +42,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 				RsProductInformation = Products.KC112,
 				SpecificationData = Specifications.Ts37_571_1,
 				IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
-				RuntimeInfo = new RuntimeInfo(estRuntime: TimeSpan.FromMinutes(40), logRuntime: TimeSpan.FromMinutes(5)),
+				RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
 				IsVisibleWhenLicenseMissing = true
 			};
 		}

@@ -52,7 +52,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Two cells in EN-DC: cell 0 is set up as LTE and cell 1 as NR below.
             var csaEndc = configurator.SetupCellScenario(numberOfCells: 2)
-                .SetupEnDc(masterCellNumber: 1, slaveCellNumber: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             csaEndc.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

@@ -13,7 +13,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
 
 using Semver;
@@ -68,7 +67,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // SetupEnDc arguments refer to the first LTE and the first NR cell.
             ICellScenarioConfiguratorCarrierAggregationFilterEndc scenario =
                         configurator.SetupCellScenario(2)
-                        .SetupEnDc(lteCellNr: 1, nrCellNr: 1);
+                        .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
 
             scenario

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-using VelreFen.Contest.CmxPerf.Interfaces.ResultValueInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -11,7 +10,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestplanSequences;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
@@ -38,14 +36,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-11",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGLO & A-BDS Multi Path EN-DC Fr1 CPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(id),
-                RuntimeInfo = new RuntimeInfo(totalTime: TimeSpan.FromMinutes(40), perCellSetupTime: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true,
             };
         }
@@ -74,7 +72,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Two cells: index 0 is the LTE anchor and index 1 the NR carrier. These indices must
             // match the order of CellSettings in InitializeSettings.
             var cellScenario = configurator.SetupCellScenario(numberOfCells: 2);
-            var cAScenario = cellScenario.SetupEnDc(numberOfLteCarriers: 1, numberOfNrCarriers: 1);
+            var cAScenario = cellScenario.SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             cAScenario.SetupLteCell(cellIndex: 0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // Offers only FR1 NR bands and drops the None placeholder, which would otherwise
             // appear as a selectable band.
@@ -152,7 +150,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // create new lbs property container
             settings.LbsSettings = new LbsSettingsContainer
             {
-                ReferenceLocation = new LocationSpherical(latitude: new DoubleContest(0), longitude: new DoubleContest(0), height: new Length(0)),
+                ReferenceLocation = new LocationSpherical(latitude: new DoubleContest(0), longitude: new DoubleContest(0), altitude: new Length(0)),
                 SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Decimal,
             };
@@ -170,12 +168,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             SpaceVehicleId svid0AgpsS4_Ids_2_GPS = new SpaceVehicleId(GnssStandard.Gps, 20);
             // Each pair is a direct-only satellite followed by a satellite with an added multipath
             // copy. The satellite's power is set before IsSimulated is switched on.
-            coll0.SetSatellitePower(svid0AgpsS4_Ids_2_GPS, powerLevel: new PowerLog(-128.5));
+            coll0.SetSatellitePower(svid0AgpsS4_Ids_2_GPS, power: new PowerLog(-128.5));
             coll0[svid0AgpsS4_Ids_2_GPS].IsSimulated = true;
 
             // 4s_Modified.ID.2.GPS.ini.iq
             SpaceVehicleId svid0AgpsS4_Ids_2_GPS_mp = new SpaceVehicleId(GnssStandard.Gps, 32);
-            coll0.SetSatellitePower(svid0AgpsS4_Ids_2_GPS_mp, powerLevel: new PowerLog(-128.5));
+            coll0.SetSatellitePower(svid0AgpsS4_Ids_2_GPS_mp, power: new PowerLog(-128.5));
             coll0[svid0AgpsS4_Ids_2_GPS_mp].IsSimulated = true;
             // The multipath copy is 6.2 dB below the direct GPS signal: -128.5 - (-134.7) = 6.2.
             coll0[svid0AgpsS4_Ids_2_GPS_mp].MultipathEnabled = true;
@@ -185,12 +183,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // 4s.Ids.1.GLONASS.ini.iq
             SpaceVehicleId svid0AgpsS4_Ids_1_GLONASS = new SpaceVehicleId(GnssStandard.Glonass, 5);
-            coll0.SetSatellitePower(svid0AgpsS4_Ids_1_GLONASS, powerLevel: new PowerLog(-131d));
+            coll0.SetSatellitePower(svid0AgpsS4_Ids_1_GLONASS, power: new PowerLog(-131d));
             coll0[svid0AgpsS4_Ids_1_GLONASS].IsSimulated = true;
 
             // 4s_Modified.ID.1.GLONASS.ini.iq
             SpaceVehicleId svid0AgpsS4_Ids_1_GLONASS_mp = new SpaceVehicleId(GnssStandard.Glonass, 20);
-            coll0.SetSatellitePower(svid0AgpsS4_Ids_1_GLONASS_mp, powerLevel: new PowerLog(-131d));
+            coll0.SetSatellitePower(svid0AgpsS4_Ids_1_GLONASS_mp, power: new PowerLog(-131d));
             coll0[svid0AgpsS4_Ids_1_GLONASS_mp].IsSimulated = true;
             // For GLONASS the multipath copy is 12.7 dB down: -131 - (-143.7) = 12.7.
             coll0[svid0AgpsS4_Ids_1_GLONASS_mp].MultipathEnabled = true;
@@ -202,12 +200,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             SpaceVehicleId svid0AgpsS4_Ids_1_BeiDou = new SpaceVehicleId(GnssStandard.Beidou, 1);
             // In scene 0 this BeiDou satellite runs at -128 dB, while its scene 1 counterpart runs
             // at -133 dB.
-            coll0.SetSatellitePower(svid0AgpsS4_Ids_1_BeiDou, powerLevel: new PowerLog(-128d));
+            coll0.SetSatellitePower(svid0AgpsS4_Ids_1_BeiDou, power: new PowerLog(-128d));
             coll0[svid0AgpsS4_Ids_1_BeiDou].IsSimulated = true;
 
             // 4s_Modified.ID.4.BeiDou.ini.iq
             SpaceVehicleId svid0AgpsS4_Ids_1_BeiDou_mp = new SpaceVehicleId(GnssStandard.Beidou, 7);
-            coll0.SetSatellitePower(svid0AgpsS4_Ids_1_BeiDou_mp, powerLevel: new PowerLog(-133d));
+            coll0.SetSatellitePower(svid0AgpsS4_Ids_1_BeiDou_mp, power: new PowerLog(-133d));
             coll0[svid0AgpsS4_Ids_1_BeiDou_mp].IsSimulated = true;
             // Here the BeiDou multipath copy is 4.7 dB down: -133 - (-137.7) = 4.7.
             coll0[svid0AgpsS4_Ids_1_BeiDou_mp].MultipathEnabled = true;
@@ -226,12 +224,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // 4s.Ids.2.GPS.ini.iq
             SpaceVehicleId svid1AgpsS4_Ids_2_GPS = new SpaceVehicleId(GnssStandard.Gps, 1);
-            coll1.SetSatellitePower(svid1AgpsS4_Ids_2_GPS, powerLevel: new PowerLog(-128.5));
+            coll1.SetSatellitePower(svid1AgpsS4_Ids_2_GPS, power: new PowerLog(-128.5));
             coll1[svid1AgpsS4_Ids_2_GPS].IsSimulated = true;
 
             // 4s_Modified.ID.2.GPS.ini.iq
             SpaceVehicleId svid1AgpsS4_Ids_2_GPS_mp = new SpaceVehicleId(GnssStandard.Gps, 8);
-            coll1.SetSatellitePower(svid1AgpsS4_Ids_2_GPS_mp, powerLevel: new PowerLog(-128.5));
+            coll1.SetSatellitePower(svid1AgpsS4_Ids_2_GPS_mp, power: new PowerLog(-128.5));
             coll1[svid1AgpsS4_Ids_2_GPS_mp].IsSimulated = true;
             coll1[svid1AgpsS4_Ids_2_GPS_mp].MultipathEnabled = true;
             coll1[svid1AgpsS4_Ids_2_GPS_mp].MultipathPower = new PowerLog(-134.7);
@@ -240,12 +238,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // 4s.Ids.1.GLONASS.ini.iq
             SpaceVehicleId svid1AgpsS4_Ids_1_GLONASS = new SpaceVehicleId(GnssStandard.Glonass, 10);
-            coll1.SetSatellitePower(svid1AgpsS4_Ids_1_GLONASS, powerLevel: new PowerLog(-131d));
+            coll1.SetSatellitePower(svid1AgpsS4_Ids_1_GLONASS, power: new PowerLog(-131d));
             coll1[svid1AgpsS4_Ids_1_GLONASS].IsSimulated = true;
 
             // 4s_Modified.ID.1.GLONASS.ini.iq
             SpaceVehicleId svid1AgpsS4_Ids_1_GLONASS_mp = new SpaceVehicleId(GnssStandard.Glonass, 20);
-            coll1.SetSatellitePower(svid1AgpsS4_Ids_1_GLONASS_mp, powerLevel: new PowerLog(-131d));
+            coll1.SetSatellitePower(svid1AgpsS4_Ids_1_GLONASS_mp, power: new PowerLog(-131d));
             coll1[svid1AgpsS4_Ids_1_GLONASS_mp].IsSimulated = true;
             coll1[svid1AgpsS4_Ids_1_GLONASS_mp].MultipathEnabled = true;
             coll1[svid1AgpsS4_Ids_1_GLONASS_mp].MultipathPower = new PowerLog(-143.7);
@@ -254,12 +252,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // 4s_ModifiedIALE.ID.4.BeiDou.ini.iq
             SpaceVehicleId svid1AgpsS4_Ids_1_BeiDou = new SpaceVehicleId(GnssStandard.Beidou, 25);
-            coll1.SetSatellitePower(svid1AgpsS4_Ids_1_BeiDou, powerLevel: new PowerLog(-133d));
+            coll1.SetSatellitePower(svid1AgpsS4_Ids_1_BeiDou, power: new PowerLog(-133d));
             coll1[svid1AgpsS4_Ids_1_BeiDou].IsSimulated = true;
 
             // 4s_Modified.ID.4.BeiDou.ini.iq
             SpaceVehicleId svid1AgpsS4_Ids_1_BeiDou_mp = new SpaceVehicleId(GnssStandard.Beidou, 27);
-            coll1.SetSatellitePower(svid1AgpsS4_Ids_1_BeiDou_mp, powerLevel: new PowerLog(-133d));
+            coll1.SetSatellitePower(svid1AgpsS4_Ids_1_BeiDou_mp, power: new PowerLog(-133d));
             coll1[svid1AgpsS4_Ids_1_BeiDou_mp].IsSimulated = true;
             coll1[svid1AgpsS4_Ids_1_BeiDou_mp].MultipathEnabled = true;
             coll1[svid1AgpsS4_Ids_1_BeiDou_mp].MultipathPower = new PowerLog(-137.7);
@@ -315,8 +313,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 MinimumResidual = null,
                 SigmaLimitsHorizontalAccuracy = new List<SigmaXitem>()
                 {
-                    new SigmaXitem(XSigma.ByHorizontalAccuracyLpp, waitTimeSeconds: 50, percentageOfVector: 67),
-                    new SigmaXitem(XSigma.ByHorizontalAccuracyLpp, waitTimeSeconds: 100, percentageOfVector: 95),
+                    new SigmaXitem(XSigma.ByHorizontalAccuracyLpp, distanceInMeters: 50, probabilityInPercent: 67),
+                    new SigmaXitem(XSigma.ByHorizontalAccuracyLpp, distanceInMeters: 100, probabilityInPercent: 95),
                 },
                 NumberOfIterations = 0,
             };

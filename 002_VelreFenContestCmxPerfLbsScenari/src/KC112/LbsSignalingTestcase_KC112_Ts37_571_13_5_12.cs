@@ -6,7 +6,6 @@ using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -33,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.5-12",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Multi Path EN-DC Fr1 CPlane",
                 TestcaseId = ID,
                 RadioAccessTechnologies = "Lte,Nr",

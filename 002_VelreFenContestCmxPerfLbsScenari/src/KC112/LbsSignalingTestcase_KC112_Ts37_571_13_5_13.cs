@@ -11,7 +11,6 @@ using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.Technologies;
-using VelreFen.Contest.Technologies.Lte;
 
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using VelreFen.Contest.CommonTypes;
+using Enumerations = VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;

@@ -1,5 +1,4 @@
 using VelreFen.Contest.CmxPerf.Lbs.Common;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Config.TestcaseEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
@@ -59,7 +58,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                         
             var cells = configurator.SetupCellScenario(numberOfCells: 2); 
             // EN-DC with one LTE and one NR carrier uses the two cells requested just above.
-            var carrierAgg = cells.SetupEnDc(lteScc: 1, nrScc: 1);
+            var carrierAgg = cells.SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
                                  
             carrierAgg.SetupLteCell(0)

@@ -5,6 +5,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using System.Linq;
 
     using CommonTypes;
+    using CommonTypes.Enumerations;
 
     using Common;
     using Common.Config;
@@ -14,8 +15,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using Scenario.TestcaseDetails;
     using Specification;
 
-    using TestcaseInformation;
-    using TestplanEditor;
+    using Interfaces.TestcaseInformation;
+    using Interfaces.TestcaseInformation.TestplanEditor;
 
     using Contest.Technologies.Lbs;
     using Contest.Technologies.Nr;
@@ -44,7 +45,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = @"13.5-5_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Multi Path EN-DC Fr1 UPlane",
                 //! Please use only test IDs stated in KC112 UNT UE test plan
                 TestcaseId = testId,

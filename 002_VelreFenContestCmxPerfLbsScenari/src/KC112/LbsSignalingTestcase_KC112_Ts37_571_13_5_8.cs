@@ -3,7 +3,6 @@ using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.Factories;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
@@ -27,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = "13.5-8",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Multi Path EN-DC Fr1 CPlane",
                 TestcaseId = tcGuid,
                 RadioAccessTechnologies = $"{MobileRadioAccessTechnology.Lte},{MobileRadioAccessTechnology.Nr}",

@@ -36,7 +36,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 RsProductInformation = TestPackages.KC112.Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(TestcaseId),
-                RuntimeInfo = new RuntimeInfo(estimatedRuntime: TimeSpan.FromMinutes(20), runtimePerFulfillment: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(20), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };
         }        
@@ -210,7 +210,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             this.Settings.LbsSettings.GnssSettings.InsertTestScenario(
                 index: 0,
-                gnssTestScenario: gnssScenario
+                testScenario: gnssScenario
                 );
             // Scenario 0 is the copy inserted above, yet ActiveScenario is set to 1, so the active
             // scenario is whichever entry the insert pushed to index 1; the reference location

@@ -57,8 +57,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             }
 
             // configure cell scenario
-            var cellScenario = configurator.SetupCellScenario(numberOfBaseStations: 2)
-                                .SetupEnDc(primaryComponentCarrierIndex: 1, secondaryComponentCarrierIndex: 1);
+            var cellScenario = configurator.SetupCellScenario(numberOfCells: 2)
+                                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             cellScenario.SetupLteCell(0)
                                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // Only FR1 bands are offered for the NR cell, and NrBand.None is excluded so that no
@@ -158,27 +158,27 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Each satellite gets its power set before it is marked as simulated; only these six
             // stay simulated after DeactivateAllSatellites, so removing a block drops that
             // satellite from the sky.
-            satCollection.SetSatellitePower(satGps01, a_power: new PowerLog(-128.5));
+            satCollection.SetSatellitePower(satGps01, power: new PowerLog(-128.5));
             satCollection[satGps01].IsSimulated = true;
 
             var satGps08 = new SpaceVehicleId(GnssStandard.Gps, 8);
-            satCollection.SetSatellitePower(satGps08, a_power: new PowerLog(-128.5));
+            satCollection.SetSatellitePower(satGps08, power: new PowerLog(-128.5));
             satCollection[satGps08].IsSimulated = true;
 
             var satGalileo15 = new SpaceVehicleId(GnssStandard.Galileo, 15);
-            satCollection.SetSatellitePower(satGalileo15, a_power: new PowerLog(-127));
+            satCollection.SetSatellitePower(satGalileo15, power: new PowerLog(-127));
             satCollection[satGalileo15].IsSimulated = true;
 
             var satGalileo30 = new SpaceVehicleId(GnssStandard.Galileo, 30);
-            satCollection.SetSatellitePower(satGalileo30, a_power: new PowerLog(-127));
+            satCollection.SetSatellitePower(satGalileo30, power: new PowerLog(-127));
             satCollection[satGalileo30].IsSimulated = true;
 
             var satGlonass10 = new SpaceVehicleId(GnssStandard.Glonass, 10);
-            satCollection.SetSatellitePower(satGlonass10, a_power: new PowerLog(-131));
+            satCollection.SetSatellitePower(satGlonass10, power: new PowerLog(-131));
             satCollection[satGlonass10].IsSimulated = true;
 
             var satGlonass20 = new SpaceVehicleId(GnssStandard.Glonass, 20);
-            satCollection.SetSatellitePower(satGlonass20, a_power: new PowerLog(-131));
+            satCollection.SetSatellitePower(satGlonass20, power: new PowerLog(-131));
             satCollection[satGlonass20].IsSimulated = true;
 
             // The scenario is inserted at index 0, yet ActiveScenario is set to 1; the active
@@ -216,8 +216,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // two-second response time in the LPP QoS element.
             Settings.LbsSettings.MeasurementSettings.ReportingConfiguration =
                             new LbsReportingConfiguration(
-                                a_LbsReportingAmount: LbsReportingAmountLpp.Infinite,
-                                a_LbsReportingInterval: LbsReportingIntervalLpp.Seconds2);
+                                amount: LbsReportingAmountLpp.Infinite,
+                                interval: LbsReportingIntervalLpp.Seconds2);
             Settings.LbsSettings.GnssSettings.MinOverSeaLevel = 0d.Meters();
             Settings.LbsSettings.GnssSettings.MaxOverSeaLevel = 500d.Meters();
             // Random start positions are kept within 3 km of the reference position and between 0

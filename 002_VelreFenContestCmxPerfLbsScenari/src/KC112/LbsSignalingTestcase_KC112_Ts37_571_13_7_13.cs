@@ -1,5 +1,4 @@
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-using VelreFen.Contest.CmxPerf.Interfaces.SharedLib;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;

@@ -8,7 +8,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.EnvironmentVerification;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
@@ -26,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestcaseDetails.TestMetadata
             {
                 TestcaseNumber = "13.7-4",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Moving scenario and periodic update EN-DC Fr1 CPlane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.7-8",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription =
                     "A-GPS & A-GAL Moving scenario and periodic update EN-DC Fr1 CPlane",
                 TestcaseId = testId,
@@ -181,7 +181,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // The edited scenario is inserted at the front of the list, ahead of any scenarios
             // already present.
             this.Settings.LbsSettings.GnssSettings.InsertTestScenario(
-                posInList: 0,
+                index: 0,
                 testScenario: scenarioGnssFsimBase);
 
             // Set the active index only after the insert at position 0, because the insert changes

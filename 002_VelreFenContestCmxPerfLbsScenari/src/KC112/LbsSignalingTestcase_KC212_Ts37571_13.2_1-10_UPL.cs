@@ -12,7 +12,6 @@ using Semver;
 using System;
 using System.Linq;
 
-using Products = VelreFen.Contest.Technologies.RfConverters.RsTestEquipmentIdentityInformation;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 {
@@ -64,8 +63,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Two cells with EN-DC: index 0 is configured as the LTE cell and index 1 as the NR
             // cell below, so the indices here and in the cell settings must match.
             ICellScenarioConfiguratorCarrierAggregationFilterEndc cellScenarioConfiguratorCarrierAggregationFilterEndc = configurator
-                .SetupCellScenario(cellCount: 2)
-                .SetupEnDc(masterCell: 1, secondaryCell: 1);
+                .SetupCellScenario(numberOfCells: 2)
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             _ = cellScenarioConfiguratorCarrierAggregationFilterEndc
                 .SetupLteCell(0)

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
                        {
                        TestcaseNumber = "13.2.1-11",
-                       TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                       TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                        TestcaseDescription = "A-GPS & AGLO & A-BDS Sensitivity Coarse time assistance EN-DC Fr2 CPlane",
                        TestcaseId = guid,
                        RadioAccessTechnologies = "Lte,Nr",

@@ -9,6 +9,7 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CommonTypes;
+using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using GnssTestScenario = VelreFen.Contest.CmxPerf.Lbs.PropertyContainer.GnssTestScenario;
@@ -28,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-12",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Sensitivity Coarse time assistance EN-DC Fr2 CPlane",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -51,8 +52,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             }
             // Two cells in EN-DC. The LTE index passed here is 1, while the LTE cell itself is set
             // up at index 0 below.
-            var cellConfigurators = configurator.SetupCellScenario(cellCount: 2)
-                .SetupEnDc(lteCellIndex: 1, nrCellIndex: 1);
+            var cellConfigurators = configurator.SetupCellScenario(numberOfCells: 2)
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellConfigurators.SetupLteCell(cellIndex: 0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

@@ -46,7 +46,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Two cells in EN-DC: the LTE cell at index 0 and the NR cell at index 1, each with
             // one uplink and one downlink cell.
-            var setupEutraSaCsOnlyCell = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(endcUlCells: 1, endcDlCells: 1);
+            var setupEutraSaCsOnlyCell = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             setupEutraSaCsOnlyCell.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // The NR cell is limited to FR2 bands, and NrBand.None is excluded explicitly.
             setupEutraSaCsOnlyCell.SetupNrCell(1).SetBandwidthPerBand(new NrBandwidthPerCellProvider()).FilterBands(x => NrBandExtensions.EnumValuesFr2.Contains(x) && x != NrBand.None);

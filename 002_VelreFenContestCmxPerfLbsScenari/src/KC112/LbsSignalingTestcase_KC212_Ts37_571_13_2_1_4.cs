@@ -12,34 +12,15 @@ using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Requirements;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
-using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.Util;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.EnvironmentVerification.Lib;
-using VelreFen.Contest.EnvironmentVerification.Lib.Steps.ReadfrontofflineEmitter;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
-using VelreFen.Mrt.DeviceApi.Bluetooth;
-using VelreFen.Mrt.DeviceApi.Cmp;
-using VelreFen.Mrt.DeviceApi.Cmw;
-using VelreFen.Mrt.DeviceApi.Cmx;
-using VelreFen.Mrt.DeviceApi.DmSigR;
-using VelreFen.Mrt.DeviceApi.Emitter;
-using VelreFen.Mrt.DeviceApi.Fsp;
-using VelreFen.Mrt.DeviceApi.Fsw;
-using VelreFen.Mrt.DeviceApi.Scope;
-using VelreFen.Mrt.DeviceApi.Trx;
-using VelreFen.Mrt.DeviceApi.Ttr;
-using VelreFen.Mrt.DeviceApi.Zna;
-using VelreFen.Mrt.DeviceApi.SharedLib.LogHelper;
-using RsProdInfo;
-using VelreFen.Mrt.CmwxPnStateMachine.Interfaces;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 {
@@ -87,7 +68,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Two cells: one LTE cell and one NR cell, combined as EN-DC.
             var cellScenarioNrLte = configurator.SetupCellScenario(numberOfCells: 2)
-                .SetupEnDc(lte: 1, nr: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenarioNrLte.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

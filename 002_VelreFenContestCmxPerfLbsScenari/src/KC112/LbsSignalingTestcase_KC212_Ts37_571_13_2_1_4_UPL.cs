@@ -8,7 +8,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lte;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
 using System;
@@ -133,7 +132,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
 			Settings.LbsSettings = new LbsSettingsContainer()
 			{
-				ReferenceLocation = new LocationSpherical(Latitude: 0d, Longitude: 0d, Radius: new Length(0d)),
+				ReferenceLocation = new LocationSpherical(latitude: 0d, longitude: 0d, altitude: new Length(0d)),
 				SignalingTransport = SignalingTransportMethod.Lte, // LPP or RRC container internally 
 				AngleFormat = PositionAngleFormat.Degrees
 			};
@@ -168,7 +167,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
 			// The scenario is inserted only after its satellites are configured. It is a writable
 			// copy, so the shared predefined scenario stays unchanged.
-			Settings.LbsSettings.GnssSettings.InsertTestScenario(position: 0, scenario_KC212_Sc7_4_u2);
+			Settings.LbsSettings.GnssSettings.InsertTestScenario(index: 0, scenario_KC212_Sc7_4_u2);
 
 			var scenario_KC212_Sc7_4_u3 = (IGnssTestScenario)Lbs.PropertyContainer.GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest4.CreateWriteableCopy();
 			
@@ -196,7 +195,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			satellitesCollection.SetSatellitePower(SvId_KC212_Sc7_4_u6_sc_2, new CommonTypes.PowerLog(-146));
 			satellitesCollection[SvId_KC212_Sc7_4_u6_sc_2].IsSimulated = true;
 
-			Settings.LbsSettings.GnssSettings.InsertTestScenario(position: 1, scenario_KC212_Sc7_4_u3);
+			Settings.LbsSettings.GnssSettings.InsertTestScenario(index: 1, scenario_KC212_Sc7_4_u3);
 
 			// ActiveScenario indexes the list built by the two InsertTestScenario calls, so 1
 			// selects the second scenario and 0 would select the first. Inserting at other
@@ -218,7 +217,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
 			// The reference location comes from the scenario at position 0, not from the active
 			// one. It replaces the zero location set in the container above.
-			Settings.LbsSettings.ReferenceLocation = Settings.LbsSettings.GnssSettings.GetTestScenario(position: 0).DefaultReferencePosition;
+			Settings.LbsSettings.ReferenceLocation = Settings.LbsSettings.GnssSettings.GetTestScenario(index: 0).DefaultReferencePosition;
 
 			Settings.LbsSettings.MeasurementSettings.MaximumOffset4ToD = TimeSpan.FromMilliseconds(1800);
 			Settings.LbsSettings.MeasurementSettings.TimeJump4ToD = TimeSpan.FromSeconds(120);

@@ -30,14 +30,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
       this.Metadata = new TestMetadata
       {
         TestcaseNumber = "13.2.1-5",
-        TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+        TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
         TestcaseDescription = "A-GPS & A-GLO Sensitivity Coarse time assistance EN-DC Fr2 CPlane",
         TestcaseId = testcaseId,
         RadioAccessTechnologies = "Lte,Nr",
         RsProductInformation = Products.KC212,
         SpecificationData = Specifications.Ts37_571_1,
         IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
-        RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), minTime: TimeSpan.FromMinutes(5)),
+        RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
         IsVisibleWhenLicenseMissing = true,  // should be set to true only if dedicated KCs are switched off
       };
     }
@@ -60,8 +60,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
       // configure cell (Lte/Nr) setups of DL/UL sub testcases
       var setupCarrierAggregationNrDc = configurator                    // scenario configurator
                                                                         // Same configuration will be used for all cellConfigurations = list of 1 to n cells
-                                         .SetupCellScenario(cellCount: 2)  // setup have 2 cells
-                                         .SetupEnDc(lteCellCount: 1, nrCellCount: 1);
+                                         .SetupCellScenario(numberOfCells: 2)  // setup have 2 cells
+                                         .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
       // API to setup separately for each cell and each band for each cell
       setupCarrierAggregationNrDc.SetupLteCell(0)

@@ -23,7 +23,7 @@ public sealed class LbsSignalingTestcase_KC212_Ts37_571_13_2_1_5_UPL : LbsGnssSi
 	public LbsSignalingTestcase_KC212_Ts37_571_13_2_1_5_UPL() {
 		var id = new Guid("B9931D71-1A1E-4520-9B23-D8F94BCA5ACD");
 		Metadata = new TestMetadata {
-			TestcaseNumber = "13.2.1-5_UPL", TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict), TestcaseDescription = "A-GPS & A-GLO Sensitivity Coarse time assistance EN-DC Fr2 UPlane", TestcaseId = id,
+			TestcaseNumber = "13.2.1-5_UPL", TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict), TestcaseDescription = "A-GPS & A-GLO Sensitivity Coarse time assistance EN-DC Fr2 UPlane", TestcaseId = id,
 			RadioAccessTechnologies = "Lte,Nr", RsProductInformation = Products.KC212, SpecificationData = Specifications.Ts37_571_1, IsVisible = ReleaseDefinition.IsInRelease(id),
 			RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)), IsVisibleWhenLicenseMissing = true
 		};

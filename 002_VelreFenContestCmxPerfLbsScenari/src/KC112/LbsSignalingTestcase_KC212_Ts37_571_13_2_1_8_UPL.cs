@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using VelreFen.Contest;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
-using VelreFen.Contest.CmxPerf.Interfaces.Enumerations;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
-using VelreFen.Contest.CmxPerf.Interfaces.TestpackageCompiler.Common.TestSpecification;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
@@ -118,7 +116,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             settings.LbsSettings = new LbsSettingsContainer()
             {
-                ReferenceLocation = new LocationSpherical(latitude: 0.0, longitude: 0.0, elevation: new Length(0.0)),
+                ReferenceLocation = new LocationSpherical(latitude: 0.0, longitude: 0.0, altitude: new Length(0.0)),
                 SignalingTransport = SignalingTransportMethod.LppUserPlane,
                 AngleFormat = PositionAngleFormat.Degree
             };
@@ -230,7 +228,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 MinimumNumberOfResiduals = 0,
                 MaximumResidual = null,
                 MinimumResidual = null,
-                SigmaLimitsHorizontalAccuracy = new List<SigmaXitem> { new(XSigma.Sigma1, horizontalAccuracySpec: 50, percentilePassRate: 67), new(XSigma.Sigma1, horizontalAccuracySpec: 100, percentilePassRate: 95) },
+                SigmaLimitsHorizontalAccuracy = new List<SigmaXitem> { new(XSigma.Sigma1, distanceInMeters: 50, probabilityInPercent: 67), new(XSigma.Sigma1, distanceInMeters: 100, probabilityInPercent: 95) },
                 NumberOfIterations = 0
             };
             // Called last so default values are filled in after all explicit LBS settings have

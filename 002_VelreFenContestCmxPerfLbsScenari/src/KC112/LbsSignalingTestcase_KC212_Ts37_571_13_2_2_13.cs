@@ -62,8 +62,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
 			// Both indexes are 1, so the EN-DC master and secondary roles both point at cell 2
 			// (the NR cell), not at the LTE cell 1.
-			ICellScenarioConfiguratorCarrierAggregationFilterEndc enDcCells = configurator.SetupCellScenario(cellCount: 2U)
-				.SetupEnDc(masterCellIndex: 1U, secondaryCellIndex: 1U); // Setup: Two cells for ENDC | Master: Cell 2 (Index 1), Secondary: Cell 2 (Index 1)
+			ICellScenarioConfiguratorCarrierAggregationFilterEndc enDcCells = configurator.SetupCellScenario(numberOfCells: 2U)
+				.SetupEnDc(numberOfLteCells: 1U, numberOfNrCells: 1U); // Setup: Two cells for ENDC | Master: Cell 2 (Index 1), Secondary: Cell 2 (Index 1)
 
 			enDcCells.SetupLteCell(cellIndex: 0) // Cell 1 (Index 0) is LTE.
 					.SetBandwidthPerBand(bandwidthPerBand: new LteBandwidthPerCellProvider());

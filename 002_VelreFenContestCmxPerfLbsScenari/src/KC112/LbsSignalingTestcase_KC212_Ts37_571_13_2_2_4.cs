@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.2-4",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Sensitivity Fine time assistance EN-DC Fr2 CPlane",
                 TestcaseId = testcaseGuid,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -55,8 +55,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Two cell setups form one EN-DC group with a single cell. Tag 0 is configured as LTE
             // and tag 1 as NR below.
             ICellScenarioConfiguratorPerCellSetup cellScenarioConfigurator = configurator
-                .SetupCellScenario(numberOfCellSetups: 2)
-                .SetupEnDc(numberOfCellGroups: 1, numberOfCellsInGroup: 1);
+                .SetupCellScenario(numberOfCells: 2)
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenarioConfigurator
                 .SetupLteCell(0)
@@ -71,14 +71,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
                 cellScenarioConfigurator
-                    .SetupLteCell(cellTag: 0)
+                    .SetupLteCell(cellIndex: 0)
                     .Rnd
                     .EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()
                     .Nop();
 
                 cellScenarioConfigurator
-                    .SetupNrCell(cellTag: 1)
+                    .SetupNrCell(cellIndex: 1)
                     .Rnd
                     .EnableAllBandwidths()
                     .SetChannelTypeLowMidHigh()

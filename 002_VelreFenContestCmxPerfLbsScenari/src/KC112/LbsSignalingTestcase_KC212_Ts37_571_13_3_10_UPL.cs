@@ -14,8 +14,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
     using Semver;
-    using Products = VelreFen.Contest.CmxPerf.Interfaces.ContestServices.Products;
-    using ReleaseDefinition = VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.ReleaseDefinition;
+    using Products = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products;
+    using ReleaseDefinition = VelreFen.Contest.CmxPerf.Lbs.Scenario.ReleaseDefinition;
 
     /// <summary>
     /// Scenario for LBS A-GPS & A-BDS Nominal Accuracy for Fr2 uplane
@@ -61,7 +61,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // CellSettings in InitializeSettings.
             var setup = configurator
                 .SetupCellScenario(2)
-                .SetupEnDc(coreNetworkEpcId:1, coreNetworkNrId:1);
+                .SetupEnDc(numberOfLteCells:1, numberOfNrCells:1);
 
             setup.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

@@ -10,6 +10,7 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
+using Enumerations = VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.Technologies.Lbs;

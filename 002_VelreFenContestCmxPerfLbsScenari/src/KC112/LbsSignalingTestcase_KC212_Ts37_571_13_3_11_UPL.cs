@@ -7,6 +7,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CommonTypes;
+    using VelreFen.Contest.CommonTypes.Enumerations;
     using VelreFen.Contest.Technologies;
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;

@@ -37,7 +37,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 				RsProductInformation = Products.KC212,
 				SpecificationData = Specifications.Ts37_571_1,
 				IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
-				RuntimeInfo = new RuntimeInfo(expectedRuntime: TimeSpan.FromMinutes(40), warmUpTime: TimeSpan.FromMinutes(5)),
+				RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
 				IsVisibleWhenLicenseMissing = true,
 			};
 		}
@@ -54,11 +54,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
 			// Two cells: cell 0 is configured as LTE and cell 1 as NR, with EN-DC anchored to
 			// these cells.
-			var cellScenario = configurator.SetupCellScenario(numberOfNrLteCells: 2)
-											.SetupEnDc(lteCellNr: 1, endcBandIndex: 1);
-			cellScenario.SetupLteCell(cellId: 0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
+			var cellScenario = configurator.SetupCellScenario(numberOfCells: 2)
+											.SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
+			cellScenario.SetupLteCell(cellIndex: 0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
 			// Only FR2 bands are offered for the NR cell, and the None placeholder is excluded.
-			cellScenario.SetupNrCell(cellId: 1).SetBandwidthPerBand(new NrBandwidthPerCellProvider())
+			cellScenario.SetupNrCell(cellIndex: 1).SetBandwidthPerBand(new NrBandwidthPerCellProvider())
 											   .FilterBands(x => NrBandExtensions.EnumValuesFr2.Contains(x) && x != NrBand.None);
 
 			// The extra R&D options for both cells are added only when R&D availability is

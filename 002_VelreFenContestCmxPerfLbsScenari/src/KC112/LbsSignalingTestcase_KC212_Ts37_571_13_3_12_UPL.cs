@@ -28,7 +28,7 @@ public sealed class LbsSignalingTestcase_KC212_Ts37_571_13_3_12_UPL : LbsGnssSig
         Metadata = new TestMetadata
                    {
                        TestcaseNumber = "13.3-12_UPL",
-                       TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                       TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                        TestcaseDescription = "A-GPS & AGAL & AGLO Nominal Accuracy EN-DC Fr2 UPlane",
                        TestcaseId = id,
                        RadioAccessTechnologies = "Lte,Nr",
@@ -272,7 +272,7 @@ public sealed class LbsSignalingTestcase_KC212_Ts37_571_13_3_12_UPL : LbsGnssSig
 
                                          SigmaLimitsHorizontalAccuracy = new()
                                                                          {
-                                                                             new(XSigma.Sigma67Percent, horizontalAccuracyInMeters: 50),
+                                                                             new(XSigma.Sigma67Percent, distanceInMeters: 50),
                                                                              new(XSigma.Sigma95Percent, 100),
                                                                          },
                                          NumberOfIterations = 0,

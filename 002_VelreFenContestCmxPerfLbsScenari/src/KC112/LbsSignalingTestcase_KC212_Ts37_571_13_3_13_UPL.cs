@@ -4,7 +4,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using System.Linq;
 
     using VelreFen.Contest.Technologies.Lbs;
-    using VelreFen.Contest.Technologies.Lbs.Extensions;
 
     using global::VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
     using global::VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;

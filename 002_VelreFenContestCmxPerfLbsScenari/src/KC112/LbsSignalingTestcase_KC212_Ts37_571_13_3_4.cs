@@ -1,4 +1,3 @@
-using GnssShared;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
@@ -14,7 +13,7 @@ using VelreFen.Contest.Technologies.Nr;
 using Semver;
 using System;
 using System.Linq;
-using static VelreFen.Contest.CommonTypes.Enumerations;
+using VelreFen.Contest.CommonTypes.Enumerations;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 {

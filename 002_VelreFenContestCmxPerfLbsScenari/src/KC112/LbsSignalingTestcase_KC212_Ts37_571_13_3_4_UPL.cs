@@ -9,11 +9,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.Common;
     using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
-    using VelreFen.Contest.CmxPerf.Lbs.Scenario.Parameter;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CommonTypes;
-    using VelreFen.Contest.EnvironmentVerificationLib.Serializable;
+    using Enumerations = VelreFen.Contest.CommonTypes.Enumerations;
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
     using Semver;

@@ -11,7 +11,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.Technologies.Gsm.ImsEmergencyUtilities;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
@@ -60,7 +59,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Two active cells with both MCG and SCG indices set to 1 describe the EN-DC pair that
             // the LTE and NR cell setup below refers to.
-            var cellScenario = configurator.SetupCellScenario(numberOfActiveCells: 2).SetupEnDc(mcgCellIndex: 1, scgCellIndex: 1);
+            var cellScenario = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenario.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             cellScenario.SetupNrCell(1).SetBandwidthPerBand(new NrBandwidthPerCellProvider())
@@ -201,32 +200,32 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 satellitesCollection.DeactivateAllSatellites();
 
                 // set satellite row number 0
-                var spaceVehicleId2 = new SpaceVehicleId(GnssStandard.Gps, id: 1);
+                var spaceVehicleId2 = new SpaceVehicleId(GnssStandard.Gps, sv: 1);
                 satellitesCollection.SetSatellitePower(spaceVehicleId2, new PowerLog(-128.5));
                 satellitesCollection[spaceVehicleId2].IsSimulated = true;
 
                 // set satellite row number 1
-                var spaceVehicleId3 = new SpaceVehicleId(GnssStandard.Gps, id: 8);
+                var spaceVehicleId3 = new SpaceVehicleId(GnssStandard.Gps, sv: 8);
                 satellitesCollection.SetSatellitePower(spaceVehicleId3, new PowerLog(-128.5));
                 satellitesCollection[spaceVehicleId3].IsSimulated = true;
 
                 // set satellite row number 2
-                var spaceVehicleId4 = new SpaceVehicleId(GnssStandard.Gps, id: 26);
+                var spaceVehicleId4 = new SpaceVehicleId(GnssStandard.Gps, sv: 26);
                 satellitesCollection.SetSatellitePower(spaceVehicleId4, new PowerLog(-128.5));
                 satellitesCollection[spaceVehicleId4].IsSimulated = true;
 
                 // set satellite row number 3
-                var spaceVehicleId5 = new SpaceVehicleId(GnssStandard.Glonass, id: 8);
+                var spaceVehicleId5 = new SpaceVehicleId(GnssStandard.Glonass, sv: 8);
                 satellitesCollection.SetSatellitePower(spaceVehicleId5, new PowerLog(-131));
                 satellitesCollection[spaceVehicleId5].IsSimulated = true;
 
                 // set satellite row number 4
-                var spaceVehicleId6 = new SpaceVehicleId(GnssStandard.Glonass, id: 10);
+                var spaceVehicleId6 = new SpaceVehicleId(GnssStandard.Glonass, sv: 10);
                 satellitesCollection.SetSatellitePower(spaceVehicleId6, new PowerLog(-131));
                 satellitesCollection[spaceVehicleId6].IsSimulated = true;
 
                 // set satellite row number 5
-                var spaceVehicleId7 = new SpaceVehicleId(GnssStandard.Glonass, id: 20);
+                var spaceVehicleId7 = new SpaceVehicleId(GnssStandard.Glonass, sv: 20);
                 satellitesCollection.SetSatellitePower(spaceVehicleId7, new PowerLog(-131));
                 satellitesCollection[spaceVehicleId7].IsSimulated = true;
 

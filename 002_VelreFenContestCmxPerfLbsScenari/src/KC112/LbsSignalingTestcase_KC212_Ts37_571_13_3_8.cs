@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                                 {
                                     TestcaseNumber = "13.3-8",
                                     TestcaseVersion =
-                                        Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                                        Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                                     TestcaseDescription = "A-GPS & A-GAL Nominal Accuracy EN-DC Fr2 CPlane",
                                     TestcaseId = testcaseId,
                                     RadioAccessTechnologies = "Lte,Nr",

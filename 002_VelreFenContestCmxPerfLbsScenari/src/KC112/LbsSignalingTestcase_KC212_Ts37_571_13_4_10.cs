@@ -23,7 +23,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
                                 {
                                     TestcaseNumber = "13.4-10",
-                                    TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                                    TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                                     TestcaseDescription = "A-GPS & A-BDS Dynamic Range EN-DC Fr2 CPlane",
                                     TestcaseId = testcaseId,
                                     RadioAccessTechnologies = "Lte,Nr",
@@ -46,7 +46,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Two cells, LTE at index 0 and NR at index 1, matching the order of CellSettings in
             // InitializeSettings; SetupEnDc ties them into one EN-DC pair.
-            var setup = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(nrCellId: 1, lteCellId: 1);
+            var setup = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             setup.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // NrBand.None is excluded explicitly so that only real FR2 bands stay selectable; the
             // trailing note says this filter must come after the other calls on this cell.

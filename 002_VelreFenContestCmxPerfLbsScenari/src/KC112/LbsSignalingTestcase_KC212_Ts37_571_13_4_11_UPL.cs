@@ -5,12 +5,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 	using System.Collections.Generic;
 	using System.Linq;
 	using CommonTypes;
-	using CommonTypes.Extensions;
-	using global::VelreFen.Mrt.DeviceApi.SharedLib.LogHelper;
+	using Enumerations = CommonTypes.Enumerations;
 	using global::VelreFen.Mrt.DeviceApi.SharedLib.Mmf;
-	using global::VelreFen.Mrt.DeviceApi.SharedLib.Mmf.Parameters;
 	using Interfaces.ContestServices;
-	using MddbSimpleEpsNasCs;
 	using Lbs.Common;
 	using Lbs.Common.Config;
 	using Lbs.PropertyContainer;
@@ -31,7 +28,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			this.Metadata = new TestMetadata
 			{
 				TestcaseNumber = "13.4-11_UPL",
-				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+				TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & AGLO & A-BDS Dynamic Range EN-DC Fr2 UPlane",
 				TestcaseId = testcaseId,
 				RadioAccessTechnologies = "Lte,Nr",

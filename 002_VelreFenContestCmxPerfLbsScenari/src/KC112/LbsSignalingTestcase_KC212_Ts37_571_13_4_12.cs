@@ -10,7 +10,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
-using VelreFen.Contest.CommonTypes.Basic;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
@@ -26,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-12",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Dynamic Range EN-DC Fr2 CPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -47,7 +46,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // There are two cells in an EN-DC setup: cell 0 is the LTE anchor and cell 1 is the NR
             // cell, with one cell group holding one carrier.
             var cellsetup = configurator.SetupCellScenario(2)
-                .SetupEnDc(nofCellGroups: 1, carriersInCellGroup1: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             cellsetup.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // Only FR2 bands are offered for the NR cell. NrBand.None is excluded in case it
             // appears in the FR2 list.

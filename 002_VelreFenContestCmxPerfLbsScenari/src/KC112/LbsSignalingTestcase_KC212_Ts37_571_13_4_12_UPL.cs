@@ -68,21 +68,21 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // One tester rack, in an EN-DC setup with LTE on app 0 and NR on app 1.
             var cellScenario = configurator
-                .SetupCellScenario(testerRack: 2)
-                .SetupEnDc(masterApp: 1, slaveApp: 1);
+                .SetupCellScenario(numberOfCells: 2)
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
-            cellScenario.SetupLteCell(app: 0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
+            cellScenario.SetupLteCell(cellIndex: 0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // Only FR2 bands are offered, and NrBand.None is left out even if the FR2 list
             // contains it.
-            cellScenario.SetupNrCell(app: 1).SetBandwidthPerBand(new NrBandwidthPerCellProvider()).FilterBands(x => NrBandExtensions.EnumValuesFr2.Contains(x) && x != NrBand.None);
+            cellScenario.SetupNrCell(cellIndex: 1).SetBandwidthPerBand(new NrBandwidthPerCellProvider()).FilterBands(x => NrBandExtensions.EnumValuesFr2.Contains(x) && x != NrBand.None);
 
             // Add additional LTE and NR cell bandwidth combinations for R&D products
             if (RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
                 // These extra bandwidth and low/mid/high channel options are added only when R&D
                 // availability is reported.
-                cellScenario.SetupLteCell(app: 0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
-                cellScenario.SetupNrCell(app: 1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+                cellScenario.SetupLteCell(cellIndex: 0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+                cellScenario.SetupNrCell(cellIndex: 1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
             }
 
             // Four environmental conditions are looped over: Nn, Ll, Ln and Lh.

@@ -11,6 +11,7 @@ using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CommonTypes;
+using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 
@@ -26,7 +27,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new Scenario.TestcaseDetails.TestMetadata
             {
                 TestcaseNumber = "13.4-4",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Dynamic Range EN-DC Fr2 CPlane",
                 TestcaseId = uuid,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -10,9 +10,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CommonTypes;
-    using VelreFen.Contest.CommonTypes.Extensions;
+    using VelreFen.Contest.CommonTypes.Enumerations;
     using VelreFen.Contest.Technologies.Lbs;
-    using VelreFen.Contest.Technologies.Lte;
     using VelreFen.Contest.Technologies.Nr;
     using Semver;
     using System;
@@ -48,8 +47,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
                 RuntimeInfo = new RuntimeInfo(
-                    estimatedRuntimePerIteration: TimeSpan.FromMinutes(40),
-                    applicationStartupTime: TimeSpan.FromMinutes(5)),
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true,
             };
         }
@@ -77,17 +76,17 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Two cells in EN-DC, one LTE and one NR; the cell numbers below index into this
             // layout.
-            var filteredCarrierAggregationConfiguration = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(lteCells: 1, nrCells: 1);
-            filteredCarrierAggregationConfiguration.SetupLteCell(cellNumber: 0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
+            var filteredCarrierAggregationConfiguration = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
+            filteredCarrierAggregationConfiguration.SetupLteCell(cellIndex: 0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // The NR cell is limited to FR2 bands; NrBand.None is excluded explicitly in case the
             // FR2 set contains it.
-            filteredCarrierAggregationConfiguration.SetupNrCell(cellNumber: 1).SetBandwidthPerBand(new NrBandwidthPerCellProvider()).FilterBands(x => NrBandExtensions.EnumValuesFr2.Contains(x) && x != NrBand.None);
+            filteredCarrierAggregationConfiguration.SetupNrCell(cellIndex: 1).SetBandwidthPerBand(new NrBandwidthPerCellProvider()).FilterBands(x => NrBandExtensions.EnumValuesFr2.Contains(x) && x != NrBand.None);
 
             // Only configure RnD if test case is available.
             if (this.RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
-                filteredCarrierAggregationConfiguration.SetupLteCell(cellNumber: 0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
-                filteredCarrierAggregationConfiguration.SetupNrCell(cellNumber: 1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+                filteredCarrierAggregationConfiguration.SetupLteCell(cellIndex: 0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+                filteredCarrierAggregationConfiguration.SetupNrCell(cellIndex: 1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
             }
 
             // Only the Nn, Ll and Ln environmental conditions can be selected.
@@ -264,8 +263,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SigmaLimitsHorizontalAccuracy =
                     new List<SigmaXitem>
                     {
-                        new SigmaXitem(sigma: XSigma.Sigma1, yPercent: 50, xInMeters: 67),
-                        new SigmaXitem(sigma: XSigma.Sigma1, yPercent: 100, xInMeters: 95),
+                        new SigmaXitem(xSigma: XSigma.Sigma1, distanceInMeters: 50, probabilityInPercent: 67),
+                        new SigmaXitem(xSigma: XSigma.Sigma1, distanceInMeters: 100, probabilityInPercent: 95),
                     },
                 NumberOfIterations = 0,
             };

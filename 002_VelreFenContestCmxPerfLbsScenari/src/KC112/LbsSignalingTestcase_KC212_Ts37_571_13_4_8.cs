@@ -9,6 +9,7 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
+using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
@@ -39,8 +40,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testCaseId),
                 RuntimeInfo = new RuntimeInfo(
-                    estimatedExecutionTime: TimeSpan.FromMinutes(40),
-                    estimatedVerdictTime: TimeSpan.FromMinutes(5)),
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
                 };
         }
@@ -60,7 +61,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // cell at index 1 as secondary; the indices must match the cell order in
             // Settings.CellSettings.
             var enDc = configurator.SetupCellScenario(2)
-                .SetupEnDc(ocsIndex:1, scgIndex:1);
+                .SetupEnDc(numberOfLteCells:1, numberOfNrCells:1);
 
             enDc
                 .SetupLteCell(0)

@@ -6,7 +6,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Lbs.Common;
     using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
-    using VelreFen.Contest.CmxPerf.Lbs.Common.Extensions;
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
@@ -14,7 +13,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CommonTypes.Enumerations;
     using VelreFen.Contest.Technologies;
     using VelreFen.Contest.Technologies.Lbs;
-    using VelreFen.Contest.Technologies.Lte;
     using VelreFen.Contest.Technologies.Nr;
 
     /// <summary>
@@ -32,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-10",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-BDS Multi Path EN-DC Fr2 CPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",

@@ -41,8 +41,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testId),
                 RuntimeInfo = new RuntimeInfo(
-                    regularRuntime: TimeSpan.FromMinutes(40),
-                    licenseMissingDefaultRuntime: TimeSpan.FromMinutes(5)),
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true,
             };
         }
@@ -66,7 +66,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Two cells are created for the EN-DC pair. The NR cell is later restricted to FR2
             // bands.
             var endc = configurator.SetupCellScenario(2)
-                .SetupEnDc(lteCellIndex: 1, nrCellIndex: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             _ = endc.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

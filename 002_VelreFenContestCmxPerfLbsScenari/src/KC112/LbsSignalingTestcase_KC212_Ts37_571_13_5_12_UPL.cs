@@ -61,7 +61,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // The two cells are combined for EN-DC, with carrier 1 used for both downlink and
             // uplink.
             var cell = configurator.SetupCellScenario(numberOfCells: 2)
-                                   .SetupEnDc(dlCarrierId: 1, ulCarrierId: 1);
+                                   .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cell.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
@@ -246,7 +246,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Insert order matters: index 0 and index 1 are what ActiveScenario and
             // GetTestScenario refer to further down, so swapping the inserts changes which
             // scenario runs and which one supplies the reference position.
-            Settings.LbsSettings.GnssSettings.InsertTestScenario(index: 0, scenario: tdeScenario);
+            Settings.LbsSettings.GnssSettings.InsertTestScenario(index: 0, testScenario: tdeScenario);
 
             // TDE 2
             var tdeScenario2 = (IGnssTestScenario)((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest12).CreateWriteableCopy();
@@ -307,7 +307,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // The second scenario must land at index 1, because ActiveScenario is set to 1 just
             // below.
-            Settings.LbsSettings.GnssSettings.InsertTestScenario(index: 1, scenario: tdeScenario2);
+            Settings.LbsSettings.GnssSettings.InsertTestScenario(index: 1, testScenario: tdeScenario2);
 
             // Multi-Path TDEs as per ANNEX C.2 TS 37.571-1
             Settings.LbsSettings.GnssSettings.ActiveScenario = 1;

@@ -1,12 +1,11 @@
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
+using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.CommonTypes.Enumerations.RangeDomainEnums;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.Lbs.LbsSettings.Constellations.Testscenario;
 using VelreFen.Contest.Technologies.Nr;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
@@ -152,7 +151,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Prepare the non-default LbsSettings in a way supported by the domain implementation
             Settings.LbsSettings = new LbsSettingsContainer()
             {
-                ReferenceLocation = new LocationSpherical(longitude: new DoubleContest(0.0), latitude: new DoubleContest(0.0), height: new Length(0.0)),
+                ReferenceLocation = new LocationSpherical(longitude: new DoubleContest(0.0), latitude: new DoubleContest(0.0), altitude: new Length(0.0)),
                 SignalingTransport = SignalingTransportMethod.GnssOnly,
                 AngleFormat = PositionAngleFormat.Degrees
             };

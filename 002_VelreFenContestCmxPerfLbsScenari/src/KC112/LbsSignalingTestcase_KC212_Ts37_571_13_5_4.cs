@@ -53,7 +53,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Description: A-GPS EN-DC Multi Path Cplane on EN-DC F1(L5)+FR2. [CMSU1_7_x.y_1_2 with GPS L1/L5 multipath] [CPlane]
             var cellScenario = configurator.SetupCellScenario(2)
-                .SetupEnDc(primaryCellId: 1, secondaryCellId: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             // Setup LTE Cell 1
             cellScenario.SetupLteCell(0)
@@ -136,7 +136,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             /* Change default TC setting to what is defined in the specification if needed (change scenario transmission power only on PCC) */
             Settings.LbsSettings = new LbsSettingsContainer
             {
-                ReferenceLocation = new LocationSpherical(latitude: 0.0, longitude: 0.0, heightOverSeaLevel: new Length(0.0)),
+                ReferenceLocation = new LocationSpherical(latitude: 0.0, longitude: 0.0, altitude: new Length(0.0)),
                 SignalingTransport = SignalingTransportMethod.LocationInformationControl,
                 AngleFormat = PositionAngleFormat.TenthsOfaMicroDegree
             };

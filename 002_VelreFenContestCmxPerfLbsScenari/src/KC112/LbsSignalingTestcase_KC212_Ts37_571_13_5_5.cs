@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-5",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Multi Path EN-DC Fr2 CPlane",
                 TestcaseId = testID,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -59,7 +59,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // The two cells are created here, and the indices used below follow this order: 0 is
             // the LTE cell and 1 is the NR cell. Changing the counts without updating those
             // indices breaks the setup calls that follow.
-            var cellScenario = configurator.SetupCellScenario(cells: 2).SetupEnDc(lteCells: 1, nrCells: 1);
+            var cellScenario = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             // cell 1
             cellScenario.SetupLteCell(0)

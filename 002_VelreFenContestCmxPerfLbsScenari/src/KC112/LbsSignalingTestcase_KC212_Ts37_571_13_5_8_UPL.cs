@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VelreFen.Contest.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
@@ -30,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.5-8_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Multi Path EN-DC Fr2 UPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -54,7 +53,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // EN-DC with LTE cell 0 as anchor and NR cell 1; the indices passed to SetupLteCell
             // and SetupNrCell must match this split.
-            var cellConfigurator = configurator.SetupCellScenario(cellCount: 2).SetupEnDc(lteCellCount: 1, nrCellCount: 1);
+            var cellConfigurator = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellConfigurator.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // The NR cell is restricted to FR2 bands, and NrBand.None is excluded explicitly

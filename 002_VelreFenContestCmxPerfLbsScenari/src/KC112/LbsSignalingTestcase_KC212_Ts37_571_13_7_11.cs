@@ -6,7 +6,6 @@ using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.Technologies.Lbs;
-using VelreFen.Contest.Technologies.GenericNrCell;
 using VelreFen.Contest.Technologies.Nr;
 using System.Linq;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
@@ -54,7 +53,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             var ccConfigurator =
             configurator
                 .SetupCellScenario(2)
-                .SetupEnDc(numLteCarrier: 1, numSecondaryNrCarrier: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             ccConfigurator.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

@@ -7,6 +7,7 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
+using Enumerations = VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 using Semver;
@@ -33,8 +34,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(id),
                 RuntimeInfo = new RuntimeInfo(
-                    expectedDuration: TimeSpan.FromMinutes(20),
-                    expectedDurationRelativeError: TimeSpan.FromMinutes(5)),
+                    averageRuntime: TimeSpan.FromMinutes(20),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };
         }
@@ -48,11 +49,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             if (configurator == null) throw new ArgumentNullException(nameof(configurator), "configurator is null in ConfigureTestplanEditor");
 
             var cellScenario = configurator
-            .SetupCellScenario(cellCount: 2);
+            .SetupCellScenario(numberOfCells: 2);
 
             // EN-DC with at most one secondary cell: cell 0 is the LTE anchor and cell 1 is the NR
             // secondary.
-            var cellScenarioWithCa = cellScenario.SetupEnDc(maxSecondaryCellCount: 1, maxActiveSecondaryCells: 1);
+            var cellScenarioWithCa = cellScenario.SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
 
             cellScenarioWithCa
@@ -231,8 +232,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 MinimumResidual = null,
                 SigmaLimitsHorizontalAccuracy = new System.Collections.Generic.List<SigmaXitem>()
                 {
-                    new SigmaXitem(xSigma : XSigma.One, sigmaLimitMinimumPercentage : 50, sensitivityOrConfidenceMinimum : 67),
-                    new SigmaXitem(xSigma : XSigma.One, sigmaLimitMinimumPercentage : 100, sensitivityOrConfidenceMinimum : 95),
+                    new SigmaXitem(xSigma : XSigma.One, distanceInMeters : 50, probabilityInPercent : 67),
+                    new SigmaXitem(xSigma : XSigma.One, distanceInMeters : 100, probabilityInPercent : 95),
                 },
                 NumberOfIterations = 0,
             };
