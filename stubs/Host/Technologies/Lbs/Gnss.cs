@@ -96,14 +96,17 @@ namespace VelreFen.Contest.Technologies.Lbs
 
         public IEnumerable<GnssSatellite> SimulatedSatellites => satellites.Where(x => x.IsSimulated);
 
-        public void DeactivateAllSatellites()
+        public SatelliteCollection DeactivateAllSatellites()
         {
             satellites.ForEach(x => x.IsSimulated = false);
+            return this;
         }
 
-        public void SetSatellitePower(SpaceVehicleId satId, PowerLog power)
+        public GnssSatellite SetSatellitePower(SpaceVehicleId satId, PowerLog power)
         {
-            Find(satId).Power = power;
+            var satellite = Find(satId);
+            satellite.Power = power;
+            return satellite;
         }
 
         private GnssSatellite Find(SpaceVehicleId satId)

@@ -105,10 +105,13 @@ namespace VelreFen.Contest.Technologies.Lbs
 
         public GnssTestScenarioCollection TestScenarios => new GnssTestScenarioCollection(scenarios);
 
-        public void InsertTestScenario(int index, IGnssTestScenario testScenario)
+        public GnssSettings InsertTestScenario(int index, IGnssTestScenario testScenario)
         {
             scenarios.Insert(index, testScenario);
+            return this;
         }
+
+        public GnssSettings InsertTestScenario(uint index, IGnssTestScenario testScenario) => InsertTestScenario((int)index, testScenario);
 
         public IGnssTestScenario GetTestScenario(int index) => scenarios[index];
 

@@ -1,5 +1,6 @@
 // Stand-in for the test platform's LBS evaluation settings: sigma limits and the reporting configuration.
 using System;
+using System.Linq;
 
 namespace VelreFen.Contest.Technologies.Lbs
 {
@@ -11,6 +12,12 @@ namespace VelreFen.Contest.Technologies.Lbs
             XSigma = xSigma;
             DistanceInMeters = distanceInMeters;
             ProbabilityInPercent = probabilityInPercent;
+        }
+
+        /// <summary>A sigma limit whose level names the percentage (e.g. Is67, Sigma95Percent).</summary>
+        public SigmaXitem(XSigma xSigma, double distanceInMeters)
+            : this(xSigma, distanceInMeters, double.Parse(new string(xSigma.ToString().Where(char.IsDigit).ToArray())))
+        {
         }
 
         public XSigma XSigma { get; }
