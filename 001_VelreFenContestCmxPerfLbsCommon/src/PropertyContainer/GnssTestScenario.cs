@@ -113,6 +113,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
             return copy;
         }
 
+        /// <summary>
+        /// Creates a writable copy of the scenario as the type the caller works with.
+        /// </summary>
+        public T CreateWriteableCopy<T>()
+        {
+            return (T)(object)CreateWriteableCopy();
+        }
+
         object IReadOnly.CreateWriteableCopy()
         {
             return CreateWriteableCopy();
