@@ -90,7 +90,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common
                 return this.settings;
             }
 
-            private set
+            set
             {
                 this.settings = value;
             }
