@@ -53,13 +53,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
 			// The cast fails at runtime if SetupCellScenario returns a type that does not
 			// implement ICellScenarioCarrierAggregationEndc.
-			var cellScenario = (ICellScenarioCarrierAggregationEndc)configurator.SetupCellScenario((uint)CellScenario.EnDcFr1MOFr1S);
+			var cellScenario = (ICellScenarioCarrierAggregationEndc)configurator.SetupCellScenario(2);
 			var filter = cellScenario.SetupEnDc(1, 1);
 
 			filter
-				.SetupLteCell(LteLayer1Id.LayerPCell).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
+				.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
 			filter
-				.SetupNrCell(NrLayer1Id.LayerSCell)
+				.SetupNrCell(1)
 				.SetBandwidthPerBand(new NrBandwidthPerCellProvider())
 				.FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
@@ -70,9 +70,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 			if (rndAvailable)
 			{
 				filter
-					.SetupLteCell(LteLayer1Id.LayerPCell).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+					.SetupLteCell(0).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
 				filter
-					.SetupNrCell(NrLayer1Id.LayerSCell).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
+					.SetupNrCell(1).Rnd.EnableAllBandwidths().SetChannelTypeLowMidHigh().Nop();
 			}
 
 			var loopEnvCond = configurator.EnumLoop<EnvironmentalCondition>();

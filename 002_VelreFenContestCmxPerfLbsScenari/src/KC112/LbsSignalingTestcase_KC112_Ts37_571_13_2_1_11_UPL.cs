@@ -56,8 +56,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             //LTE (PCC) + NR (SCC)
             var cellScenario = configurator
-                    .SetupCellScenario(NumberOfTestCells.Two)
-                    .SetupEnDc(LteDuplexMode.Fdd, NrDuplexMode.Fdd);
+                    .SetupCellScenario(2)
+                    .SetupEnDc(1, 1);
             cellScenario
                 .SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

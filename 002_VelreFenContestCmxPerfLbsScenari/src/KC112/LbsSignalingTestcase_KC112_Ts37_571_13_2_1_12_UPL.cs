@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;

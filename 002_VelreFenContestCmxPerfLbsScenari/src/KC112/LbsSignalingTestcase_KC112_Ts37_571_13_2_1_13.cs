@@ -64,7 +64,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             endc.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             endc.SetupNrCell(1)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
-                .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && (AutoOperators) x != NrBand.None);
+                .FilterBands(x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
             // The extra bandwidth and low/mid/high channel options are offered only when the R&D
             // products are available.
@@ -83,8 +83,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Only four environmental conditions are offered, and the R&D view lists all of them.
             configurator.EnumLoop<EnvironmentalCondition>()
-                .Filter(x => (AutoOperators) x == EnvironmentalCondition.Nn || (AutoOperators) x == EnvironmentalCondition.Ll ||
-                             (AutoOperators) x == EnvironmentalCondition.Ln || (AutoOperators) x == EnvironmentalCondition.Lh)
+                .Filter(x => x == EnvironmentalCondition.Nn || x == EnvironmentalCondition.Ll ||
+                             x == EnvironmentalCondition.Ln || x == EnvironmentalCondition.Lh)
                 .Rnd.All();
 
             configurator.EnumLoop<GnssPositioningMethod>()

@@ -261,9 +261,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             };
 
             // Configuration for GPS Multi Frequency
-            settings.LbsSettings.GnssSettings.MultiFrequencyLinksList.Add(MultiFrequencyLinksList.L1.ToString());
+            settings.LbsSettings.GnssSettings.MultiFrequencyLinksList.Add("L1");
             // L5 is added after L1, so the list order is L1 then L5.
-            settings.LbsSettings.GnssSettings.MultiFrequencyLinksList.Add(MultiFrequencyLinksList.L5.ToString());
+            settings.LbsSettings.GnssSettings.MultiFrequencyLinksList.Add("L5");
             // The dictionary entry refers to the same list object, so later edits to
             // MultiFrequencyLinksList also change the GPS entry.
             settings.LbsSettings.GnssSettings.MultiFrequencyLinkDict.Add(GnssStandard.Gps, settings.LbsSettings.GnssSettings.MultiFrequencyLinksList);

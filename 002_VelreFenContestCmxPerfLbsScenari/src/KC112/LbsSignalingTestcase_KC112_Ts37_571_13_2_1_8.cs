@@ -87,14 +87,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
          Settings.CellSettings = new ICellSettingsCommon[]
          {
             new LteCellSettings {
-               PhysicalCellId = (uint?) 0,
+               PhysicalCellId = 0,
                DownlinkAntennaSystem = VelreFen.Contest.CommonTypes.Enumerations.AntennaSystem.Siso,
                UplinkAntennaSystem = VelreFen.Contest.CommonTypes.Enumerations.AntennaSystem.Siso,
                NoiseEnabled = false,
                DownlinkPower = -DoubleExtensions.dBm(85) 
             },
             new NrCellSettings {
-               PhysicalCellId = (uint?) 0,
+               PhysicalCellId = 0,
                DownlinkAntennaSystem = VelreFen.Contest.CommonTypes.Enumerations.AntennaSystem.Siso,
                UplinkAntennaSystem = VelreFen.Contest.CommonTypes.Enumerations.AntennaSystem.Siso,
                NoiseEnabled = false,

@@ -167,7 +167,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                  *        Gnss
                  *********************************************************************/
                 ////EutraPerformanceTestScenario1ForSubclause7Subtest8
-                IGnssTestScenario scenario0 = ((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest8).CreateWriteableCopy();
+                IGnssTestScenario scenario0 = (GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest8).CreateWriteableCopy();
                 // The writeable copy is edited here, not the shared read-only scenario, so these
                 // power and simulation changes stay within this test case.
                 SatelliteCollection satellites0 = scenario0.SatellitesCollection;
@@ -214,7 +214,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 settings.LbsSettings.GnssSettings.InsertTestScenario(0, scenario0);
 
                 ///EutraPerformanceTestScenario2ForSubclause7Subtest8
-                IGnssTestScenario scenario1 = ((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest8).CreateWriteableCopy();
+                IGnssTestScenario scenario1 = (GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest8).CreateWriteableCopy();
                 SatelliteCollection satellites1 = scenario1.SatellitesCollection;
 
                 satellites1.DeactivateAllSatellites();

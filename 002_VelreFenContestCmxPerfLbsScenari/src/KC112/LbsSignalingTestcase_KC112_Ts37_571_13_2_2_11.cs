@@ -50,7 +50,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112 {
 				0).SetBandwidthPerBand(
 				new LteBandwidthPerCellProvider());
 			cellScenario.SetupNrCell(1).SetBandwidthPerBand(new NrBandwidthPerCellProvider()).FilterBands(
-				x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != (NrBand)AutoOperators.Auto);
+				x => NrBandExtensions.EnumValuesFr1.Contains(x) && x != NrBand.None);
 
 			// Extra bandwidths and low, mid and high channel types are enabled only when R&D
 			// availability is reported for this test case.
@@ -118,7 +118,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112 {
 						TimeSteps = new TimeStepSettings [1] {
 							new TimeStepSettings () {
 								Timeout = TimeSpan.FromSeconds (60),
-								Cells = Settings.CellSettings.Cast<TimeStepCellSettings> ().ToArray ()
 							}
 						}
 					}
@@ -129,6 +128,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112 {
 					AngleFormat = PositionAngleFormat.Decimal
 				}
 			};
+			Settings.SubTests[0].TimeSteps[0].Cells = Settings.CellSettings.Cast<TimeStepCellSettings> ().ToArray ();
 
 			var gpsScenario1 = GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest11.CreateWriteableCopy();
 			var collection1 = gpsScenario1.SatellitesCollection;

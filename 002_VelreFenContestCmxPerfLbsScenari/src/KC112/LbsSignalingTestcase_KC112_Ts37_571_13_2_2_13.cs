@@ -145,7 +145,6 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                             new TimeStepSettings()
                             {
                               Timeout = TimeSpan.FromSeconds(60),
-                              Cells = Settings.CellSettings.Cast<TimeStepCellSettings>().ToArray(),
 
                             },
                         },
@@ -159,6 +158,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                     AngleFormat = PositionAngleFormat.Spherical
                 },
             };
+            this.Settings.SubTests[0].TimeSteps[0].Cells = Settings.CellSettings.Cast<TimeStepCellSettings>().ToArray();
 
             // Gnss settings. First Gnss test scenario is always the sib10 scenario.
 
@@ -305,7 +305,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = actualGnssScenario.NominalStartTime;
 
             Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(
-                        actualGnssScenario.NominalStartTime.GpsTimeOfWeek % (double)GnssConst.SecondsPerDay);
+                        actualGnssScenario.NominalStartTime.GpsTimeOfWeek % (double)GnssTime.DaySeconds);
 
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0;
 
@@ -343,7 +343,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000.0.Meters();
             // The clause value is cast straight to Gnss3GppTestCase, so the two enums must share
             // this numeric value.
-            Settings.LbsSettings.GnssSettings.TestCase3Gpp = (Gnss3GppTestCase)Clause.A22_7_1_3;
+            Settings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.A22_7_1_3;
 
             // Residual checks are turned off by setting the minimum count to 0 and leaving both
             // bounds null.
@@ -365,7 +365,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
                 }.ToList(),
 
-                NumberOfIterations = LbsContainerExtensions.NumberOfIterationsKc112,
+                NumberOfIterations = 0,
             };
 
             // This runs last so the container defaults are applied on top of the values set above.

@@ -229,7 +229,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = gnssTestScenario.NominalStartTime;
             // Time of day is the nominal start's GPS time of week modulo the seconds per day, so a
             // start at 200000 s into the week gives 200000 - 2*86400 = 27200 s, about 07:33:20.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(gnssTestScenario.NominalStartTime.GpsTimeOfWeek % VelreFen.Contest.Technologies.Lbs.PositioningTimesHelper.cnSecondsPerDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(gnssTestScenario.NominalStartTime.GpsTimeOfWeek % VelreFen.Contest.Technologies.Lbs.GnssTime.DaySeconds);
             // Zero places the scenario start at the origin of the CMW system time, which goes
             // together with the scenario-derived date and time of day above.
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0.0;

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseDescription = "A-GPS & AGAL & A-BDS Nominal Accuracy EN-DC Fr1 CPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",
-                RsProductInformation = KC112.Products.KC112,
+                RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(id),
                 RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)),

@@ -95,7 +95,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 {
                 // The settings are later cast to TimeStepCellSettings for the time step, so each
                 // entry here must be of a type that supports that cast.
-                PhysicalCellId = (uint?)0,
+                PhysicalCellId = 0,
                 DownlinkAntennaSystem = AntennaSystem.Siso,
                 UplinkAntennaSystem = AntennaSystem.Siso,
                 NoiseEnabled = false,
@@ -104,7 +104,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
                 new NrCellSettings
                 {
-                PhysicalCellId = (uint?)0,
+                PhysicalCellId = 0,
                 DownlinkAntennaSystem = AntennaSystem.Siso,
                 UplinkAntennaSystem = AntennaSystem.Siso,
                 NoiseEnabled = false,
@@ -215,7 +215,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = testScenario4.NominalStartTime;
             // Time of day is the GPS time of week reduced modulo one day, so a scenario start
             // 200000 s into the week gives 200000 % 86400 = 27200 s of the day.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(testScenario4.NominalStartTime.GpsTimeOfWeek % GnssConstants.SecondsInOneDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(testScenario4.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0.0d;
             // This overwrites the placeholder reference location set in the container initializer
             // with the default reference position of the first scenario.

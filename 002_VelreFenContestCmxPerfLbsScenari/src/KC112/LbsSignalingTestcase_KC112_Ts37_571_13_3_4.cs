@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -39,7 +40,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Nominal Accuracy EN-DC Fr1 CPlane", // of TS 37.571-1 Version 3.14.0 Release 17 Chapter 13.3.1.4
                 TestcaseId = newGuid, /* DO NOT MODIFY! persistent, self-created ids. */
-                RadioAccessTechnologies = $"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}",
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(newGuid),
@@ -300,7 +301,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Time of day is the GPS time of week folded into one day. With 86400 seconds per day,
             // a time of week of 100000 s gives 13600 s, about 03:46:40.
             testFrameworkSettings.LbsSettings.MeasurementSettings.TimeOfDay =
-                TimeSpan.FromSeconds(testScenario.NominalStartTime.GpsTimeOfWeek % LbsProductProperties.SecondsPerDay);
+                TimeSpan.FromSeconds(testScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
 
             // Scenario start maps to CMW system time zero, so measured times are offsets from
             // scenario start.

@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Nominal Accuracy EN-DC Fr1 CPlane",
                 TestcaseId = testcaseId,
-                RadioAccessTechnologies = RATs.Lte | RATs.Nr,
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),

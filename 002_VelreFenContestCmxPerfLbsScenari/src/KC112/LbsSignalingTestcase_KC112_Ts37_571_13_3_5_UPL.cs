@@ -38,7 +38,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & A-GLO Nominal Accuracy EN-DC Fr1 UPlane",
                 TestcaseId = guid,
-                RadioAccessTechnologies = string.Format($"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}"),
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC112,
 				SpecificationData = Specifications.Ts37_571_1,
                 
@@ -271,7 +271,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Converts the scenario's GPS time of week into a time of day by keeping only the
             // seconds past the last day boundary, e.g. 200000 s of week % 86400 gives 27200 s,
             // which is 07:33:20.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(selectedTestScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.SecondsPerDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(selectedTestScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0;
 
             // The reference location comes from scenario 0 even though scenario 1 is active, so

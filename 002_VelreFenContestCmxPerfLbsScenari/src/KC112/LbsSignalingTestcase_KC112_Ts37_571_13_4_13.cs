@@ -11,6 +11,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.Technologies;
+    using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
     using Semver;
     using System;

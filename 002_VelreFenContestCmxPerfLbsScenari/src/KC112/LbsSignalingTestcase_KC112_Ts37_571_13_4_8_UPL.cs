@@ -52,13 +52,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                         
             // The scenario uses EN-DC with one LTE cell and one NR cell; the sub-cell indices
             // below must match that order, LTE at index 0 and NR at index 1.
-            var cellScenario1 = configurator.SetupCellScenario((ushort)CellScenario.Num2)
+            var cellScenario1 = configurator.SetupCellScenario(2)
                 .SetupEnDc(1, 1);
                             
-                            cellScenario1.SetupLteCell((int)SubCellIndex.CellIndex0)
+                            cellScenario1.SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());
 
-                            cellScenario1.SetupNrCell((int)SubCellIndex.CellIndex1)
+                            cellScenario1.SetupNrCell(1)
                 .SetBandwidthPerBand(new NrBandwidthPerCellProvider())
                 .FilterBands(x => Technologies.Nr.NrBandExtensions.EnumValuesFr1.Contains(x) && x != Technologies.Nr.NrBand.None);            
             
@@ -70,12 +70,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             if (base.RnDProductsInfoProvider.GetRnDAvailabilityForTestCase())
             {
 
-                cellScenario1.SetupLteCell((int)SubCellIndex.CellIndex0).Rnd
+                cellScenario1.SetupLteCell(0).Rnd
                 .EnableAllBandwidths()
                 .SetChannelTypeLowMidHigh()
                 .Nop();
 
-                cellScenario1.SetupNrCell((int)SubCellIndex.CellIndex1).Rnd
+                cellScenario1.SetupNrCell(1).Rnd
                 .EnableAllBandwidths()
                 .SetChannelTypeLowMidHigh()
                 .Nop();

@@ -1,4 +1,5 @@
 using VelreFen.Contest.CmxPerf.Lbs.Common;
+using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;

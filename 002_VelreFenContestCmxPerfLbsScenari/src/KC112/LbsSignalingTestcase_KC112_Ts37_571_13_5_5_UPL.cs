@@ -17,6 +17,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
     using Interfaces.TestcaseInformation;
     using Interfaces.TestcaseInformation.TestplanEditor;
+    using Interfaces.ContestServices;
 
     using Contest.Technologies.Lbs;
     using Contest.Technologies.Nr;
@@ -82,7 +83,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             }
 
             // Base Configuration in the framework start
-            var enDc = configurator.SetupCellScenario(CellScenarioType.NrEnDc)
+            var enDc = configurator.SetupCellScenario(2)
                 .SetupEnDc(1, 1);
 
             enDc.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());

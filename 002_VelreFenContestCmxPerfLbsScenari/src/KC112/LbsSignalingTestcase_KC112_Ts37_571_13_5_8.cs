@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, style: Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Multi Path EN-DC Fr1 CPlane",
                 TestcaseId = tcGuid,
-                RadioAccessTechnologies = $"{MobileRadioAccessTechnology.Lte},{MobileRadioAccessTechnology.Nr}",
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(tcGuid),

@@ -12,6 +12,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
     using VelreFen.Contest.CmxPerf.Lbs.Common;
     using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
+    using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.Technologies.Lbs;
@@ -38,7 +39,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                            TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
                            TestcaseDescription = "A-GPS & A-BDS Moving scenario and periodic update EN-DC Fr1 CPlane",
                            TestcaseId = testcaseId,
-                           RadioAccessTechnologies = RadioTechnology.Lte + RadioCategory.Separator + RadioTechnology.Nr,
+                           RadioAccessTechnologies = "Lte,Nr",
                            RsProductInformation = Products.KC112,
                            SpecificationData = Specifications.Ts37_571_1,
                            IsVisible = ReleaseDefinition.IsInRelease(testcaseId),

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseDescription = "A-GPS & AGLO & A-BDS Moving scenario and periodic update EN-DC Fr1 CPlane",
                 TestcaseId = TestcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
-                RsProductInformation = TestPackages.KC112.Products.KC112,
+                RsProductInformation = TestPackages.Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(TestcaseId),
                 RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(20), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
@@ -263,7 +263,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             //#374124
             Settings.LbsSettings.MeasurementSettings.ReportingConfiguration =
-                           new LbsReportingConfiguration(LbsReportingAmountLpp.Infinite, LbsReportingIntervalLpp.Seconds2) as ILbsReportingConfiguration;
+                           new LbsReportingConfiguration(LbsReportingAmountLpp.Infinite, LbsReportingIntervalLpp.Seconds2);
 
 
             //#374125: Remove sync with arb file 

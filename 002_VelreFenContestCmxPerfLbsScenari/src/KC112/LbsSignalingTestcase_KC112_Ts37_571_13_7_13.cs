@@ -126,7 +126,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
 			// The library scenario is read-only, so a writeable copy is taken before its
 			// satellites are changed; the shared definition stays untouched for other test cases.
-			var gnssTestScenarioR99Subtest13 = ((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario5ForSubclause7Subtest13).CreateWriteableCopy();
+			var gnssTestScenarioR99Subtest13 = (GnssTestScenario.EutraPerformanceTestScenario5ForSubclause7Subtest13).CreateWriteableCopy();
 			var satCol = gnssTestScenarioR99Subtest13.SatellitesCollection;
 			// Only the six satellites enabled below are simulated; every other vehicle in the
 			// scenario stays off because all are deactivated first.

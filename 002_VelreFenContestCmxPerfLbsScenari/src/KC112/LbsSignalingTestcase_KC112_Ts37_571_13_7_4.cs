@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -29,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseDescription = "A-GPS & Modernized Gps Moving scenario and periodic update EN-DC Fr1 CPlane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",
-                RsProductInformation = KC112.Products.KC112,
+                RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(guid),
                 RuntimeInfo = new TestcaseDetails.RuntimeInfo(TimeSpan.FromMinutes(20), TimeSpan.FromMinutes(5)),

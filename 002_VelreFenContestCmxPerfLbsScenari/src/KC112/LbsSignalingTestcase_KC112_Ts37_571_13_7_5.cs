@@ -38,7 +38,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Moving scenario and periodic update EN-DC Fr1 CPlane",
                 TestcaseId = testcaseGuid,
-                RadioAccessTechnologies = $"{Technology.Lte},{Technology.Nr}",
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseGuid),

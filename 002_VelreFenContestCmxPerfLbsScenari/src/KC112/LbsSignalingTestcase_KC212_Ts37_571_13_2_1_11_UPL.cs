@@ -45,7 +45,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC212,
                 SpecificationData = Specifications.Ts37_571_1,
-                IsVisible = KC112.ReleaseDefinition.IsInRelease(testId),
+                IsVisible = ReleaseDefinition.IsInRelease(testId),
                 RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(40), TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };

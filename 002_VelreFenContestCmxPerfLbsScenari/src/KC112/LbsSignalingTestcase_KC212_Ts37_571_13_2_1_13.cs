@@ -197,7 +197,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = initialScenario.NominalStartTime;
             // Time of day is the scenario start's GPS time-of-week reduced modulo one day, e.g. a
             // week time of 100000 s gives 13600 s (03:46:40).
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(initialScenario.NominalStartTime.GpsTimeOfWeek % (double)Time.SecondsPerDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(initialScenario.NominalStartTime.GpsTimeOfWeek % (double)GnssTime.DaySeconds);
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0;
 
             // Overwrites the zero reference location set in the initial LbsSettingsContainer with

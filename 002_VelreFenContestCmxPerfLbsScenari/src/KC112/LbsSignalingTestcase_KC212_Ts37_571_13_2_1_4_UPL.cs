@@ -29,7 +29,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & Modernized Gps Sensitivity Coarse time assistance EN-DC Fr2 UPlane",
 				TestcaseId = id,
-				RadioAccessTechnologies = $"{Interfaces.Common.RadioAccessTechnology.Lte},{Interfaces.Common.RadioAccessTechnology.Nr}",
+				RadioAccessTechnologies = "Lte,Nr",
 				RsProductInformation = Products.KC212,
 				SpecificationData = Specifications.Ts37_571_1,
 				IsVisible = ReleaseDefinition.IsInRelease(id),

@@ -34,7 +34,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 				TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & AGAL & A-BDS Sensitivity Fine time assistance EN-DC Fr2 CPlane",
 				TestcaseId = new Guid("72B65D27-D713-46BB-932B-5B1E52FAD036"),
-				RadioAccessTechnologies = "" + nameof(RadioAccessTechnology.Lte) + "," + nameof(RadioAccessTechnology.Nr) + "",
+				RadioAccessTechnologies = "Lte,Nr",
 				RsProductInformation = Products.KC212,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(new Guid("72B65D27-D713-46BB-932B-5B1E52FAD036")),

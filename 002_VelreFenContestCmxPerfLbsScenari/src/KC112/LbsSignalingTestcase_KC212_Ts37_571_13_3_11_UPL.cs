@@ -2,8 +2,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 {
     using System;
     using System.Linq;
+    using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Lbs.Common;
+    using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CommonTypes;

@@ -126,7 +126,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             };
             // The scenario is copied into a writeable instance so that the power and simulation
             // changes below apply to the copy.
-            var testScenario1 = ((IReadOnlyGnssTestScenario)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest12).CreateWriteableCopy();
+            var testScenario1 = (GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest12).CreateWriteableCopy();
 
             var satellites1 = testScenario1.SatellitesCollection;
             // All satellites are switched off first, so only the six set up below are simulated.
@@ -157,7 +157,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // The second scenario is built the same way as the first, but with different satellite
             // numbers and with both Galileo satellites at -146.
-            var testScenario2 = ((IReadOnlyGnssTestScenario)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest12).CreateWriteableCopy();
+            var testScenario2 = (GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest12).CreateWriteableCopy();
             var satellites2 = testScenario2.SatellitesCollection;
             satellites2.DeactivateAllSatellites();
             var sv2_1 = new SpaceVehicleId(GnssStandard.Gps, 1);
@@ -194,7 +194,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = testScenario.NominalStartTime;
             // Time of day is the GPS time of week modulo the seconds in one day, so a week offset
             // of 90,000 s becomes 3,600 s into the day.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds((testScenario.NominalStartTime.GpsTimeOfWeek % LbsTimeHelpers.SecondsPerDay));
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds((testScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds));
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0.0;
             // The reference location comes from scenario 0 even though scenario 1 is active, and
             // it replaces the placeholder at latitude 0, longitude 0 set in the LbsSettings

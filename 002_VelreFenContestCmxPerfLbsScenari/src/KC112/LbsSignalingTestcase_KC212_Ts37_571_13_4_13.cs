@@ -133,14 +133,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                {
                        new SubTestContainer
                        {
-                           // The time step reads Settings.CellSettings while the container
-                           // initializer is still running, so Settings here is the value the base
-                           // class held before this assignment, not the new container's cells;
-                           // each cell entry must also be castable to TimeStepCellSettings or the
-                           // Cast throws InvalidCastException.
                            TimeSteps = new TimeStepSettings[]
                            {
-                               new TimeStepSettings { Timeout = TimeSpan.FromSeconds(60), Cells = Settings.CellSettings.Cast<TimeStepCellSettings>().ToArray() },
+                               new TimeStepSettings { Timeout = TimeSpan.FromSeconds(60) },
                            }
                        }
                },
@@ -154,6 +149,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                    AngleFormat = PositionAngleFormat.ArcDegrees,
                 }
             };
+            // Each cell entry must be castable to TimeStepCellSettings or the Cast throws InvalidCastException.
+            base.Settings.SubTests[0].TimeSteps[0].Cells = Settings.CellSettings.Cast<TimeStepCellSettings>().ToArray();
 
             // A writeable copy is taken so the satellite changes below do not alter the shared
             // predefined scenario.

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseDescription = "A-GPS & Modernized Gps Dynamic Range EN-DC Fr2 CPlane",
                 TestcaseId = uuid,
                 RadioAccessTechnologies = "Lte,Nr",
-                RsProductInformation = VelreFen.Contest.CmxPerf.Lbs.Scenario.Products.KC212,
+                RsProductInformation = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.Products.KC212,
                 SpecificationData = VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification.Specifications.Ts37_571_1,
                 
                 IsVisible = VelreFen.Contest.CmxPerf.Lbs.Scenario.ReleaseDefinition.IsInRelease(uuid),
@@ -215,7 +215,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = testScenarioToUse.NominalStartTime;
             // The time of day is the GPS time of week reduced modulo one day, so a start 100000 s
             // into the week gives 100000 % 86400 = 13600 s, about 03:46:40.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = System.TimeSpan.FromSeconds(testScenarioToUse.NominalStartTime.GpsTimeOfWeek % GpsTimestamp.SecondsPerDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = System.TimeSpan.FromSeconds(testScenarioToUse.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0;
             // The reference location comes from scenario 0 even though scenario 1 is active, and
             // it replaces the zero location set in the container above.

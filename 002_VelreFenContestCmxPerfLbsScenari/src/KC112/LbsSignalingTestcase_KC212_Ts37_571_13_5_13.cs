@@ -29,7 +29,7 @@ public sealed class LbsSignalingTestcase_KC212_Ts37_571_13_5_13 : LbsGnssSignali
             TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
             TestcaseDescription = "A-GPS & AGAL & A-BDS Multi Path EN-DC Fr2 CPlane",
             TestcaseId = testcaseId,
-            RadioAccessTechnologies = $"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}",
+            RadioAccessTechnologies = "Lte,Nr",
             RsProductInformation = Products.KC212,
             SpecificationData = Specifications.Ts37_571_1,
             IsVisible = ReleaseDefinition.IsInRelease(testcaseId),

@@ -261,7 +261,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = activeScenario.NominalStartTime;
             // Time of day is the GPS time of week reduced modulo one day, so it always falls in
             // the range 0 to 86399 s of the scenario's start day.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(activeScenario.NominalStartTime.GpsTimeOfWeek % DateTimeGps.SecondsOneDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(activeScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0.0;
             // The reference location comes from scenario 0 even though scenario 1 is active, which
             // replaces the zero placeholder set in the LbsSettings initializer.

@@ -32,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseDescription = "A-GPS & A-BDS Moving scenario and periodic update EN-DC Fr2 CPlane",
                 TestcaseId = confGuid,
                 RadioAccessTechnologies = "Lte,Nr",
-                RsProductInformation = VelreFen.Contest.Technologies.Products.KC212,
+                RsProductInformation = Products.KC212,
                 SpecificationData = Specification.Specifications.Ts37_571_1,
                 IsVisible =
                     ReleaseDefinition.IsInRelease(confGuid),

@@ -31,7 +31,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseDescription = "A-GPS & AGLO & A-BDS Moving scenario and periodic update EN-DC Fr2 CPlane",
                 TestcaseId = id,
                 RadioAccessTechnologies = "Lte,Nr",
-                RsProductInformation = Scenario.Products.KC212,
+                RsProductInformation = Scenario.TestPackages.Products.KC212,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(id),
                 RuntimeInfo = new RuntimeInfo(TimeSpan.FromMinutes(20), TimeSpan.FromMinutes(5)),

@@ -175,7 +175,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Time of day is the scenario's GPS time of week folded into one day; for example, a
             // time of week of 190000 s gives 190000 % 86400 = 17200 s.
-            s.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(activeScenario.NominalStartTime.GpsTimeOfWeek % LbsMeasurementSettingsUtil.GpsSecondsPerDay);
+            s.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(activeScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
             s.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0d;
             // The reference location given in the LBS container above is replaced here by the
             // default reference position of the scenario at index 0.

@@ -33,7 +33,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
         TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
         TestcaseDescription = "A-GPS & AGAL & A-BDS Moving scenario and periodic update EN-DC Fr2 CPlane",
         TestcaseId = testcaseId,
-        RadioAccessTechnologies = $"{nameof(SupportedTechnologies.Lte)},{nameof(SupportedTechnologies.Nr)}",
+        RadioAccessTechnologies = "Lte,Nr",
         RsProductInformation = productInformation,
         SpecificationData = specification,
         IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
