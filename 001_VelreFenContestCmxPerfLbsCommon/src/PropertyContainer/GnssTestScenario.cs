@@ -114,7 +114,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.PropertyContainer
         }
 
         /// <summary>
-        /// Creates a writable copy of the scenario as the type the caller works with.
+        /// Creates a writable copy of the scenario as the given type.
         /// </summary>
         public T CreateWriteableCopy<T>()
         {

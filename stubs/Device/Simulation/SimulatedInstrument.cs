@@ -163,7 +163,7 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
         /// <summary>The UE detaches from the EPS: at once, or after its next LTE attach.</summary>
         public void InjectUeDetachRequest() => Ue.Arm(SimFault.UeDetach);
 
-        /// <summary>The network deactivates the bearer of the emergency call (the call drops): at once, or a few seconds after the next emergency call connects.</summary>
+        /// <summary>The network deactivates the bearer of the emergency call (the call drops): at once, or just after the next emergency call connects.</summary>
         public void InjectEmergencyBearerDeactivation() => Ue.Arm(SimFault.EmergencyBearerDeactivation);
 
         public ISfaAccess GetSfaAccess(bool reset)
@@ -221,18 +221,8 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
                 case SimulatedInstrument instrument:
                     return instrument;
                 case SimSfaAccess sfaAccess:
-                    if (sfaAccess.Disposed)
-                    {
-                        throw new ObjectDisposedException(nameof(ISfaAccess), "The SFA access was closed");
-                    }
-
                     return sfaAccess.Instrument;
                 case SimDfaAccess dfaAccess:
-                    if (dfaAccess.Disposed)
-                    {
-                        throw new ObjectDisposedException(nameof(IDfaAccess), "The DFA access was closed");
-                    }
-
                     return dfaAccess.Instrument;
                 case null:
                     throw new ArgumentNullException(nameof(handle));

@@ -96,17 +96,14 @@ namespace VelreFen.Contest.Technologies.Lbs
 
         public IEnumerable<GnssSatellite> SimulatedSatellites => satellites.Where(x => x.IsSimulated);
 
-        public SatelliteCollection DeactivateAllSatellites()
+        public void DeactivateAllSatellites()
         {
             satellites.ForEach(x => x.IsSimulated = false);
-            return this;
         }
 
-        public GnssSatellite SetSatellitePower(SpaceVehicleId satId, PowerLog power)
+        public void SetSatellitePower(SpaceVehicleId satId, PowerLog power)
         {
-            var satellite = Find(satId);
-            satellite.Power = power;
-            return satellite;
+            Find(satId).Power = power;
         }
 
         private GnssSatellite Find(SpaceVehicleId satId)
