@@ -30,7 +30,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Nominal Accuracy EN-DC Fr1 CPlane",
                 TestcaseId = testcaseId,
-                RadioAccessTechnologies = RATs.Lte | RATs.Nr,
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
@@ -53,7 +53,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Template 2 with one LTE and one NR cell forms the EN-DC setup; the LTE cell is index
             // 0 and the NR cell index 1, and the cell settings array below follows the same order.
             var cellscenario = configurator
-				.SetupCellScenario(cellScenarioSetupTemplateId: 2u)
+				.SetupCellScenario(numberOfCells: 2u)
 				.SetupEnDc(1u, 1u);
 
 			cellscenario.SetupLteCell(0)

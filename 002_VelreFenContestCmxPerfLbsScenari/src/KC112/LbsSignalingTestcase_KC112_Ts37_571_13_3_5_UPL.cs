@@ -10,7 +10,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages;
-using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC115;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies;
@@ -39,12 +38,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 TestcaseVersion = SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
 				TestcaseDescription = "A-GPS & A-GLO Nominal Accuracy EN-DC Fr1 UPlane",
                 TestcaseId = guid,
-                RadioAccessTechnologies = string.Format($"{RadioAccessTechnology.Lte},{RadioAccessTechnology.Nr}"),
+                RadioAccessTechnologies = "Lte,Nr",
                 RsProductInformation = Products.KC112,
 				SpecificationData = Specifications.Ts37_571_1,
                 
                 IsVisible = ReleaseDefinition.IsInRelease(guid),
-                RuntimeInfo = new RuntimeInfo(total: TimeSpan.FromMinutes(40), perRun: TimeSpan.FromMinutes(5)),
+                RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
 
                 /* Soll tesetcase sichtbar sein? */
                 IsVisibleWhenLicenseMissing = true,
@@ -272,7 +271,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Converts the scenario's GPS time of week into a time of day by keeping only the
             // seconds past the last day boundary, e.g. 200000 s of week % 86400 gives 27200 s,
             // which is 07:33:20.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(selectedTestScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.SecondsPerDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(selectedTestScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds);
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0;
 
             // The reference location comes from scenario 0 even though scenario 1 is active, so

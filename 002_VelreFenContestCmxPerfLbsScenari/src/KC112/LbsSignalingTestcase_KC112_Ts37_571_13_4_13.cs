@@ -11,6 +11,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.Technologies;
+    using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
     using Semver;
     using System;
@@ -55,8 +56,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // cell, and the LTE and NR cell setups below rely on that order.
             var cellScenarioConfigurator = (ICellScenarioConfiguratorPerCellSetup)
                 configurator
-                    .SetupCellScenario(cellConfigCount: 2)
-                    .SetupEnDc(anchor: 1, routedTo: 1);
+                    .SetupCellScenario(numberOfCells: 2)
+                    .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenarioConfigurator
                 .SetupLteCell(0)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -8,7 +9,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.EnvironmentVerification;
 using VelreFen.Contest.Technologies;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
@@ -26,11 +26,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestcaseDetails.TestMetadata
             {
                 TestcaseNumber = "13.7-4",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & Modernized Gps Moving scenario and periodic update EN-DC Fr1 CPlane",
                 TestcaseId = guid,
                 RadioAccessTechnologies = "Lte,Nr",
-                RsProductInformation = KC112.Products.KC112,
+                RsProductInformation = Products.KC112,
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(guid),
                 RuntimeInfo = new TestcaseDetails.RuntimeInfo(TimeSpan.FromMinutes(20), TimeSpan.FromMinutes(5)),

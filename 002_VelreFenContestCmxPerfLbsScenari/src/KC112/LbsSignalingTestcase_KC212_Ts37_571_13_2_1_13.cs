@@ -46,7 +46,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // Two cells in EN-DC: the LTE cell at index 0 and the NR cell at index 1, each with
             // one uplink and one downlink cell.
-            var setupEutraSaCsOnlyCell = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(endcUlCells: 1, endcDlCells: 1);
+            var setupEutraSaCsOnlyCell = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             setupEutraSaCsOnlyCell.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // The NR cell is limited to FR2 bands, and NrBand.None is excluded explicitly.
             setupEutraSaCsOnlyCell.SetupNrCell(1).SetBandwidthPerBand(new NrBandwidthPerCellProvider()).FilterBands(x => NrBandExtensions.EnumValuesFr2.Contains(x) && x != NrBand.None);
@@ -197,7 +197,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = initialScenario.NominalStartTime;
             // Time of day is the scenario start's GPS time-of-week reduced modulo one day, e.g. a
             // week time of 100000 s gives 13600 s (03:46:40).
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(initialScenario.NominalStartTime.GpsTimeOfWeek % (double)Time.SecondsPerDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(initialScenario.NominalStartTime.GpsTimeOfWeek % (double)GnssTime.DaySeconds);
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0;
 
             // Overwrites the zero reference location set in the initial LbsSettingsContainer with

@@ -2,11 +2,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 {
     using System;
     using System.Linq;
+    using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
     using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
     using VelreFen.Contest.CmxPerf.Lbs.Common;
+    using VelreFen.Contest.CmxPerf.Lbs.Common.Config;
     using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
     using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
     using VelreFen.Contest.CommonTypes;
+    using VelreFen.Contest.CommonTypes.Enumerations;
     using VelreFen.Contest.Technologies;
     using VelreFen.Contest.Technologies.Lbs;
     using VelreFen.Contest.Technologies.Nr;
