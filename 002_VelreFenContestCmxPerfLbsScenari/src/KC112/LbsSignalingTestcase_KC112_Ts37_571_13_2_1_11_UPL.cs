@@ -37,8 +37,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 SpecificationData = Specifications.Ts37_571_1,
                 IsVisible = ReleaseDefinition.IsInRelease(testCaseId),
                 RuntimeInfo = new RuntimeInfo(
-                    homologationDuration: TimeSpan.FromMinutes(40),
-                    conformanceDuration: TimeSpan.FromMinutes(5)),
+                    averageRuntime: TimeSpan.FromMinutes(40),
+                    runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                 IsVisibleWhenLicenseMissing = true
             };
         }
@@ -56,8 +56,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             //LTE (PCC) + NR (SCC)
             var cellScenario = configurator
-                    .SetupCellScenario(NumberOfTestCells.Two)
-                    .SetupEnDc(LteDuplexMode.Fdd, NrDuplexMode.Fdd);
+                    .SetupCellScenario(2)
+                    .SetupEnDc(1, 1);
             cellScenario
                 .SetupLteCell(0)
                 .SetBandwidthPerBand(new LteBandwidthPerCellProvider());

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using VelreFen.Contest.CmxPerf.Interfaces.ContestServices;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation.TestplanEditor;
 using VelreFen.Contest.CmxPerf.Lbs.Common;
@@ -9,7 +10,6 @@ using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
 using VelreFen.Contest.CommonTypes.Enumerations;
-using VelreFen.Contest.Technologies.Cmub;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
 
@@ -26,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.1-12_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Sensitivity Coarse time assistance EN-DC Fr1 UPlane",
                 TestcaseId = testId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -148,67 +148,67 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // switched off first, so only the six set below are simulated.
             var firstScenario = GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest12.CreateWriteableCopy();
             var satCollectionFirstScenario = firstScenario.SatellitesCollection;
-            _ = satCollectionFirstScenario.DeactivateAllSatellites();
+            satCollectionFirstScenario.DeactivateAllSatellites();
 
             // Each scenario simulates two satellites of each system. One GPS satellite runs at
             // -141 and the other five at -146, a 5 dB step.
             var gpsSat = new SpaceVehicleId(GnssStandard.Gps, 20, -1);
-            _ = satCollectionFirstScenario.SetSatellitePower(gpsSat, new PowerLog(-141.0));
+            satCollectionFirstScenario.SetSatellitePower(gpsSat, new PowerLog(-141.0));
             satCollectionFirstScenario[gpsSat].IsSimulated = true;
 
             var gpsSat2 = new SpaceVehicleId(GnssStandard.Gps, 32, -1);
-            _ = satCollectionFirstScenario.SetSatellitePower(gpsSat2, new PowerLog(-146.0));
+            satCollectionFirstScenario.SetSatellitePower(gpsSat2, new PowerLog(-146.0));
             satCollectionFirstScenario[gpsSat2].IsSimulated = true;
 
             var galSat1 = new SpaceVehicleId(GnssStandard.Galileo, 5, -1);
-            _ = satCollectionFirstScenario.SetSatellitePower(galSat1, new PowerLog(-146.0));
+            satCollectionFirstScenario.SetSatellitePower(galSat1, new PowerLog(-146.0));
             satCollectionFirstScenario[galSat1].IsSimulated = true;
 
             var galSat2 = new SpaceVehicleId(GnssStandard.Galileo, 18, -1);
-            _ = satCollectionFirstScenario.SetSatellitePower(galSat2, new PowerLog(-146.0));
+            satCollectionFirstScenario.SetSatellitePower(galSat2, new PowerLog(-146.0));
             satCollectionFirstScenario[galSat2].IsSimulated = true;
 
             var gluSat1 = new SpaceVehicleId(GnssStandard.Glonass, 5, -1);
-            _ = satCollectionFirstScenario.SetSatellitePower(gluSat1, new PowerLog(-146.0));
+            satCollectionFirstScenario.SetSatellitePower(gluSat1, new PowerLog(-146.0));
             satCollectionFirstScenario[gluSat1].IsSimulated = true;
 
             var gluSat2 = new SpaceVehicleId(GnssStandard.Glonass, 20, -1);
-            _ = satCollectionFirstScenario.SetSatellitePower(gluSat2, new PowerLog(-146.0));
+            satCollectionFirstScenario.SetSatellitePower(gluSat2, new PowerLog(-146.0));
             satCollectionFirstScenario[gluSat2].IsSimulated = true;
 
-            _ = this.Settings.LbsSettings.GnssSettings.InsertTestScenario(0, firstScenario);
+            this.Settings.LbsSettings.GnssSettings.InsertTestScenario(0, firstScenario);
 
             // The second scenario has the same layout and powers as the first but uses different
             // satellites, apart from GLONASS 20, which appears in both.
             var secondScenario = GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest12.CreateWriteableCopy();
             var satCollectionSecondScenario = secondScenario.SatellitesCollection;
-            _ = satCollectionSecondScenario.DeactivateAllSatellites();
+            satCollectionSecondScenario.DeactivateAllSatellites();
 
             var gpsSat3 = new SpaceVehicleId(GnssStandard.Gps, 1, -1);
-            _ = satCollectionSecondScenario.SetSatellitePower(gpsSat3, new PowerLog(-141.0));
+            satCollectionSecondScenario.SetSatellitePower(gpsSat3, new PowerLog(-141.0));
             satCollectionSecondScenario[gpsSat3].IsSimulated = true;
 
             var gpsSat4 = new SpaceVehicleId(GnssStandard.Gps, 8, -1);
-            _ = satCollectionSecondScenario.SetSatellitePower(gpsSat4, new PowerLog(-146.0));
+            satCollectionSecondScenario.SetSatellitePower(gpsSat4, new PowerLog(-146.0));
             satCollectionSecondScenario[gpsSat4].IsSimulated = true;
 
             var galSat3 = new SpaceVehicleId(GnssStandard.Galileo, 26, -1);
-            _ = satCollectionSecondScenario.SetSatellitePower(galSat3, new PowerLog(-146.0));
+            satCollectionSecondScenario.SetSatellitePower(galSat3, new PowerLog(-146.0));
             satCollectionSecondScenario[galSat3].IsSimulated = true;
 
             var galSat4 = new SpaceVehicleId(GnssStandard.Galileo, 30, -1);
-            _ = satCollectionSecondScenario.SetSatellitePower(galSat4, new PowerLog(-146.0));
+            satCollectionSecondScenario.SetSatellitePower(galSat4, new PowerLog(-146.0));
             satCollectionSecondScenario[galSat4].IsSimulated = true;
 
             var gluSat3 = new SpaceVehicleId(GnssStandard.Glonass, 10, -1);
-            _ = satCollectionSecondScenario.SetSatellitePower(gluSat3, new PowerLog(-146.0));
+            satCollectionSecondScenario.SetSatellitePower(gluSat3, new PowerLog(-146.0));
             satCollectionSecondScenario[gluSat3].IsSimulated = true;
 
             var gluSat4 = new SpaceVehicleId(GnssStandard.Glonass, 20, -1);
-            _ = satCollectionSecondScenario.SetSatellitePower(gluSat4, new PowerLog(-146.0));
+            satCollectionSecondScenario.SetSatellitePower(gluSat4, new PowerLog(-146.0));
             satCollectionSecondScenario[gluSat4].IsSimulated = true;
 
-            _ = this.Settings.LbsSettings.GnssSettings.InsertTestScenario(1, secondScenario);
+            this.Settings.LbsSettings.GnssSettings.InsertTestScenario(1, secondScenario);
 
             // Scenario 1 is the second scenario inserted; the scenario date, time of day and
             // reference location below are read after this switch, so changing the index or the

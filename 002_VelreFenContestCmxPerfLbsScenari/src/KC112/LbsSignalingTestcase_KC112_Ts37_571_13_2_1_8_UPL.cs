@@ -27,14 +27,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 this.Metadata = new TestMetadata
                 {
                     TestcaseNumber = "13.2.1-8_UPL",
-                    TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                    TestcaseVersion = Semver.SemVersion.Parse(global::GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                     TestcaseDescription = "A-GPS & A-GAL Sensitivity Coarse time assistance EN-DC Fr1 UPlane",
                     TestcaseId = testcaseId,
                     RadioAccessTechnologies = "Lte,Nr",
                     RsProductInformation = Products.KC112,
                     SpecificationData = Specifications.Ts37_571_1,
                     IsVisible = ReleaseDefinition.IsInRelease(testcaseId),
-                    RuntimeInfo = new RuntimeInfo(timeout: TimeSpan.FromMinutes(40), preRunTime: TimeSpan.FromMinutes(5)),
+                    RuntimeInfo = new RuntimeInfo(averageRuntime: TimeSpan.FromMinutes(40), runtimeUncertaintyRange: TimeSpan.FromMinutes(5)),
                     IsVisibleWhenLicenseMissing = true,
                 };
             }
@@ -52,8 +52,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
                 // Schema version 2 with one LTE band and one NR band gives the single LTE cell 0
                 // and NR cell 1 that are set up below.
-                var cellScenario = configurator.SetupCellScenario(schemaVersion: 2)
-                    .SetupEnDc(lteBandCount: 1, nrBandCount: 1);
+                var cellScenario = configurator.SetupCellScenario(numberOfCells: 2)
+                    .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
                 cellScenario.SetupLteCell(0)
                     .SetBandwidthPerBand(new Lbs.Common.Config.LteBandwidthPerCellProvider());
@@ -167,7 +167,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                  *        Gnss
                  *********************************************************************/
                 ////EutraPerformanceTestScenario1ForSubclause7Subtest8
-                IGnssTestScenario scenario0 = ((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest8).CreateWriteableCopy();
+                IGnssTestScenario scenario0 = (GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest8).CreateWriteableCopy();
                 // The writeable copy is edited here, not the shared read-only scenario, so these
                 // power and simulation changes stay within this test case.
                 SatelliteCollection satellites0 = scenario0.SatellitesCollection;
@@ -214,7 +214,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 settings.LbsSettings.GnssSettings.InsertTestScenario(0, scenario0);
 
                 ///EutraPerformanceTestScenario2ForSubclause7Subtest8
-                IGnssTestScenario scenario1 = ((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest8).CreateWriteableCopy();
+                IGnssTestScenario scenario1 = (GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest8).CreateWriteableCopy();
                 SatelliteCollection satellites1 = scenario1.SatellitesCollection;
 
                 satellites1.DeactivateAllSatellites();
@@ -249,7 +249,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
                 satellites1[satId1_5].IsSimulated = true;
 
-                settings.LbsSettings.GnssSettings.InsertTestScenario(indexOfTestScenario: 1, scenario1);
+                settings.LbsSettings.GnssSettings.InsertTestScenario(index: 1, scenario1);
 
                 // Make this scenario the active one
                 settings.LbsSettings.GnssSettings.ActiveScenario = 1;

@@ -1,7 +1,6 @@
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-using Schematic = VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails.Schematic;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +26,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.2.2-8",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GAL Sensitivity Fine time assistance EN-DC Fr1 CPlane",
                 TestcaseId = TestcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -230,7 +229,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = gnssTestScenario.NominalStartTime;
             // Time of day is the nominal start's GPS time of week modulo the seconds per day, so a
             // start at 200000 s into the week gives 200000 - 2*86400 = 27200 s, about 07:33:20.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(gnssTestScenario.NominalStartTime.GpsTimeOfWeek % VelreFen.Contest.Technologies.Lbs.PositioningTimesHelper.cnSecondsPerDay);
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(gnssTestScenario.NominalStartTime.GpsTimeOfWeek % VelreFen.Contest.Technologies.Lbs.GnssTime.DaySeconds);
             // Zero places the scenario start at the origin of the CMW system time, which goes
             // together with the scenario-derived date and time of day above.
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0.0;

@@ -5,6 +5,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using System.Linq;
 
     using CommonTypes;
+    using CommonTypes.Enumerations;
 
     using Common;
     using Common.Config;
@@ -14,8 +15,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
     using Scenario.TestcaseDetails;
     using Specification;
 
-    using TestcaseInformation;
-    using TestplanEditor;
+    using Interfaces.TestcaseInformation;
+    using Interfaces.TestcaseInformation.TestplanEditor;
+    using Interfaces.ContestServices;
 
     using Contest.Technologies.Lbs;
     using Contest.Technologies.Nr;
@@ -44,7 +46,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata()
             {
                 TestcaseNumber = @"13.5-5_UPL",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & A-GLO Multi Path EN-DC Fr1 UPlane",
                 //! Please use only test IDs stated in KC112 UNT UE test plan
                 TestcaseId = testId,
@@ -81,7 +83,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             }
 
             // Base Configuration in the framework start
-            var enDc = configurator.SetupCellScenario(CellScenarioType.NrEnDc)
+            var enDc = configurator.SetupCellScenario(2)
                 .SetupEnDc(1, 1);
 
             enDc.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());

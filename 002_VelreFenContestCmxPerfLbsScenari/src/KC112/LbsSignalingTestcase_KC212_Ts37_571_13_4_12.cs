@@ -10,7 +10,6 @@ using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.Specification;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestcaseDetails;
 using VelreFen.Contest.CommonTypes;
-using VelreFen.Contest.CommonTypes.Basic;
 using VelreFen.Contest.CommonTypes.Enumerations;
 using VelreFen.Contest.Technologies.Lbs;
 using VelreFen.Contest.Technologies.Nr;
@@ -26,7 +25,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Metadata = new TestMetadata
             {
                 TestcaseNumber = "13.4-12",
-                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, SemVersionStyles.Strict),
+                TestcaseVersion = Semver.SemVersion.Parse(GitVersionInformation.SemVer, Semver.SemVersionStyles.Strict),
                 TestcaseDescription = "A-GPS & AGAL & AGLO Dynamic Range EN-DC Fr2 CPlane",
                 TestcaseId = testcaseId,
                 RadioAccessTechnologies = "Lte,Nr",
@@ -47,7 +46,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // There are two cells in an EN-DC setup: cell 0 is the LTE anchor and cell 1 is the NR
             // cell, with one cell group holding one carrier.
             var cellsetup = configurator.SetupCellScenario(2)
-                .SetupEnDc(nofCellGroups: 1, carriersInCellGroup1: 1);
+                .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
             cellsetup.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());
             // Only FR2 bands are offered for the NR cell. NrBand.None is excluded in case it
             // appears in the FR2 list.
@@ -127,7 +126,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             };
             // The scenario is copied into a writeable instance so that the power and simulation
             // changes below apply to the copy.
-            var testScenario1 = ((IReadOnlyGnssTestScenario)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest12).CreateWriteableCopy();
+            var testScenario1 = (GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest12).CreateWriteableCopy();
 
             var satellites1 = testScenario1.SatellitesCollection;
             // All satellites are switched off first, so only the six set up below are simulated.
@@ -158,7 +157,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // The second scenario is built the same way as the first, but with different satellite
             // numbers and with both Galileo satellites at -146.
-            var testScenario2 = ((IReadOnlyGnssTestScenario)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest12).CreateWriteableCopy();
+            var testScenario2 = (GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest12).CreateWriteableCopy();
             var satellites2 = testScenario2.SatellitesCollection;
             satellites2.DeactivateAllSatellites();
             var sv2_1 = new SpaceVehicleId(GnssStandard.Gps, 1);
@@ -195,7 +194,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.MeasurementSettings.ScenarioDateTime = testScenario.NominalStartTime;
             // Time of day is the GPS time of week modulo the seconds in one day, so a week offset
             // of 90,000 s becomes 3,600 s into the day.
-            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds((testScenario.NominalStartTime.GpsTimeOfWeek % LbsTimeHelpers.SecondsPerDay));
+            Settings.LbsSettings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds((testScenario.NominalStartTime.GpsTimeOfWeek % GnssTime.DaySeconds));
             Settings.LbsSettings.MeasurementSettings.CmwSystemTimeOfScenarioStart = 0.0;
             // The reference location comes from scenario 0 even though scenario 1 is active, and
             // it replaces the placeholder at latitude 0, longitude 0 set in the LbsSettings

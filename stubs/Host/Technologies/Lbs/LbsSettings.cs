@@ -110,6 +110,8 @@ namespace VelreFen.Contest.Technologies.Lbs
             scenarios.Insert(index, testScenario);
         }
 
+        public void InsertTestScenario(uint index, IGnssTestScenario testScenario) => InsertTestScenario((int)index, testScenario);
+
         public IGnssTestScenario GetTestScenario(int index) => scenarios[index];
 
         public IGnssTestScenario GetActiveScenario() => scenarios[ActiveScenario - 1];
