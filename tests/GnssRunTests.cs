@@ -5,6 +5,7 @@ using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Exception;
 using VelreFen.Contest.CmxPerf.Lbs.Example;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111;
+using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN403;
 using VelreFen.Contest.CommonTypes;
@@ -31,7 +32,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
             var platform = new ContestPlatform();
             platform.Dut.FixHorizontalErrorMeters = fixErrorMeters;
 
-            Program.Run(new LbsSignalingTestcase_KC111_Ts37_571_13_2_1_1(), platform);
+            Program.Run(new LbsSignalingTestcase_KC112_Ts37_571_13_2_1_4(), platform);
 
             Assert.Equal(verdict, platform.Reporter.Verdicts.Verdict?.Value);
             Assert.Empty(platform.Reporter.Verdicts.Restrictions);
