@@ -74,8 +74,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
         public void UeDetachAbortsTheRunAsFailedAfterOneCleanup()
         {
             // With the emergency call (8618 sets it) the UE's detach arrives while the IMS registration is awaited,
-            // outside the attach steps that turn every failure into a recovery.
-            var platform = new ContestPlatform();
+            // outside the attach steps that turn every failure into a recovery. On the loopback address no signalling
+            // log was set up, and the abort's log retrieval must not throw.
+            var platform = new ContestPlatform { InstrumentAddress = "127.0.0.1" };
             var testcase = Prepared(new LbsSignalingTestcase_KN402_IXNOTIA_LTE_N27_1_8618(), platform);
             platform.Instrument.InjectUeDetachRequest();
 

@@ -548,8 +548,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
 
                 // The temporary log folder from RetrieveLogId is removed whether or not the upload
                 // worked, so each run leaves no files behind. CmxLogging is then cleared, so a
-                // second call skips the download branch.
-                if (!string.IsNullOrWhiteSpace(this.CmxLogConfig.TargetDirectory) && Directory.Exists(this.CmxLogConfig.TargetDirectory))
+                // second call skips the download branch. Without RetrieveLogId there is no folder.
+                if (!string.IsNullOrWhiteSpace(this.CmxLogConfig?.TargetDirectory) && Directory.Exists(this.CmxLogConfig.TargetDirectory))
                 {
                     Directory.Delete(this.CmxLogConfig.TargetDirectory, recursive: true);
                     DslTrace.Information("Signaling log upload folder '" + this.CmxLogConfig.TargetDirectory + "' deleted");
