@@ -88,13 +88,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
                 .Filter(x => x == GnssPositioningMethod.UeBased || x == GnssPositioningMethod.UeAssisted)
                 .Rnd.All();
 
-            // The signaling protocol is limited to RRC both in the normal list and in the R&D
+            // The signaling protocol is limited to LPP both in the normal list and in the R&D
             // list.
             configurator
                 .EnumLoop<SignalingProtocolType>()
-                .Filter(x => x == SignalingProtocolType.Rrc)
+                .Filter(x => x == SignalingProtocolType.Lpp)
                 .Rnd
-                .Filter(x => x == SignalingProtocolType.Rrc);
+                .Filter(x => x == SignalingProtocolType.Lpp);
         }
 
         /// <inheritdoc/>

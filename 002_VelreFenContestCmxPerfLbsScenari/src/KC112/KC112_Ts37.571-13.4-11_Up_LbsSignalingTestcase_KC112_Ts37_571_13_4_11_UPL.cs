@@ -91,9 +91,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 // Only Assisted and UE-based positioning are offered as loop values.
                 configurator.EnumLoop<GnssPositioningMethod>()
                 .Filter(x => x == GnssPositioningMethod.Assisted || x == GnssPositioningMethod.UeBased).Rnd.All();
-            // Only RRC and RRC with EPC NAS are offered; the R&D view is limited to the same two.
+            // Only LPP and RRC with EPC NAS are offered; the R&D view is limited to the same two.
             configurator.EnumLoop<SignalingProtocolType>()
-                .Filter(x =>   x == SignalingProtocolType.Rrc ||           x == SignalingProtocolType.RrcEpcNas   ).Rnd.Filter(x => x == SignalingProtocolType.Rrc || x == SignalingProtocolType.RrcEpcNas);
+                .Filter(x =>   x == SignalingProtocolType.Lpp ||           x == SignalingProtocolType.RrcEpcNas   ).Rnd.Filter(x => x == SignalingProtocolType.Lpp || x == SignalingProtocolType.RrcEpcNas);
         }
 
         /// <summary>

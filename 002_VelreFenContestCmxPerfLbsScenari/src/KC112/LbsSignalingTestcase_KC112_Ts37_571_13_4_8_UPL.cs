@@ -101,11 +101,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             
                         
             // The filter is applied both to the normal selection and to the R&D selection, so only
-            // RRC and RRC with LPP are offered in either case.
+            // LPP and RRC with LPP are offered in either case.
             configurator.EnumLoop<SignalingProtocolType>().
-                Filter(x => x == SignalingProtocolType.Rrc || x == SignalingProtocolType.RrcLpp).
+                Filter(x => x == SignalingProtocolType.Lpp || x == SignalingProtocolType.RrcLpp).
                 Rnd.
-                Filter(x => x == SignalingProtocolType.Rrc || x == SignalingProtocolType.RrcLpp)
+                Filter(x => x == SignalingProtocolType.Lpp || x == SignalingProtocolType.RrcLpp)
                 ;
                             
             

@@ -104,11 +104,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                         .Filter(x => x is GnssPositioningMethod.UeAssistedNonHybridAGnss || x is GnssPositioningMethod.UeBasedNonHybridAGnss)
                         .Rnd.All();
 
-            // RRC is the only signaling protocol offered, which matches the Rrc signaling
-            // transport set in the LBS settings.
+            // LPP is the only signaling protocol offered.
             configurator.EnumLoop<SignalingProtocolType>()
-                        .Filter(x => x == SignalingProtocolType.Rrc)
-                        .Rnd.Filter(x => x == SignalingProtocolType.Rrc);
+                        .Filter(x => x == SignalingProtocolType.Lpp)
+                        .Rnd.Filter(x => x == SignalingProtocolType.Lpp);
         }
 
         /// <summary>

@@ -97,13 +97,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                     x == GnssPositioningMethod.Agnss)
                 .Rnd.All();
 
-            // Both the normal and the Rnd filters allow only RRC. That matches the control-plane
+            // Both the normal and the Rnd filters allow only LPP. That matches the control-plane
             // signaling named in the description.
             configurator
                 .EnumLoop<SignalingProtocolType>()
-                .Filter(x => x == SignalingProtocolType.Rrc)
+                .Filter(x => x == SignalingProtocolType.Lpp)
                 .Rnd
-                .Filter(x => x == SignalingProtocolType.Rrc);
+                .Filter(x => x == SignalingProtocolType.Lpp);
         }
 
         protected override void InitializeSettings()

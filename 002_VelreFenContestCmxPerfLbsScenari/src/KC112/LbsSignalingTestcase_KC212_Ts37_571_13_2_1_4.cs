@@ -90,9 +90,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             configurator.EnumLoop<GnssPositioningMethod>().Filter(x => x == GnssPositioningMethod.UEBased || x == GnssPositioningMethod.UEAssisted).Rnd.All();
 
-            // RRC is the only signaling protocol, in the normal filter and in the R&D filter
+            // LPP is the only signaling protocol, in the normal filter and in the R&D filter
             // alike.
-            configurator.EnumLoop<SignalingProtocolType>().Filter(x => x == SignalingProtocolType.Rrc).Rnd.Filter(x => x == SignalingProtocolType.Rrc);
+            configurator.EnumLoop<SignalingProtocolType>().Filter(x => x == SignalingProtocolType.Lpp).Rnd.Filter(x => x == SignalingProtocolType.Lpp);
         }
         #endregion
 

@@ -79,12 +79,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                                   || x == GnssPositioningMethod.AssistedGalileo)
                         .Rnd.All();
 
-            // RRC is the only protocol allowed in both the normal and the R&D list, and it matches
-            // SignalingTransport in InitializeSettings.
+            // LPP is the only protocol allowed in both the normal and the R&D list.
             configurator.EnumLoop<SignalingProtocolType>()
-                        .Filter(x => x == SignalingProtocolType.Rrc)
+                        .Filter(x => x == SignalingProtocolType.Lpp)
                         .Rnd
-                        .Filter(x => x == SignalingProtocolType.Rrc);
+                        .Filter(x => x == SignalingProtocolType.Lpp);
         }
 
         protected override void InitializeSettings()

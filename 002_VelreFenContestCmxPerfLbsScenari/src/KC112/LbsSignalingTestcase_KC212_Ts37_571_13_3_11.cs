@@ -77,10 +77,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             configurator.EnumLoop<GnssPositioningMethod>().Filter(x => x == GnssPositioningMethod.Assisted || x == GnssPositioningMethod.UeBased).Rnd.All();
 
-            // RRC is the only protocol offered, which matches SignalingTransport in the settings.
+            // LPP is the only protocol offered.
             configurator.EnumLoop<SignalingProtocolType>()
-                .Filter(x => x == SignalingProtocolType.Rrc)
-                .Rnd.Filter(x => x == SignalingProtocolType.Rrc);
+                .Filter(x => x == SignalingProtocolType.Lpp)
+                .Rnd.Filter(x => x == SignalingProtocolType.Lpp);
         }
 
         protected override void InitializeSettings()

@@ -68,8 +68,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             configurator.EnumLoop<EnvironmentalCondition>().Filter(x => x == EnvironmentalCondition.Nn || x == EnvironmentalCondition.Ll || x == EnvironmentalCondition.Ln || x == EnvironmentalCondition.Lh).Rnd.All();
             // Both GNSS methods are looped: MS-Assisted and MS-Based.
             configurator.EnumLoop<Technologies.Lbs.GnssPositioningMethod>().Filter(x => x == Technologies.Lbs.GnssPositioningMethod.Ms_Assisted || x == Technologies.Lbs.GnssPositioningMethod.Ms_Based).Rnd.All();//MS-Assisted MS-Based
-            // RRC is the only signalling protocol offered.
-            configurator.EnumLoop<Technologies.Lbs.SignalingProtocolType>().Filter(x => x == Technologies.Lbs.SignalingProtocolType.Rrc).Rnd.Filter(x => x == Technologies.Lbs.SignalingProtocolType.Rrc);
+            // LPP is the only signalling protocol offered.
+            configurator.EnumLoop<Technologies.Lbs.SignalingProtocolType>().Filter(x => x == Technologies.Lbs.SignalingProtocolType.Lpp).Rnd.Filter(x => x == Technologies.Lbs.SignalingProtocolType.Lpp);
         }
 
         protected override void InitializeSettings()

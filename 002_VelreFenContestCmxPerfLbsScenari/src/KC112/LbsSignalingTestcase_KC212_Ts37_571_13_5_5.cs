@@ -94,7 +94,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                     .Rnd.All();
 
             // Control plane and SUPL are both offered in the R&D loop, even though the signaling
-            // protocol below is restricted to RRC.
+            // protocol below is restricted to LPP.
             configurator
                 .EnumLoop<GnssPositioningMethod>()
                     .Filter(x => x == GnssPositioningMethod.RrcControlPlane || x == GnssPositioningMethod.Supl)
@@ -103,8 +103,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // A-GPS & A-GLO RRC Control Plane
             configurator
                 .EnumLoop<SignalingProtocolType>()
-                    .Filter(x => x == SignalingProtocolType.Rrc)
-                    .Rnd.Filter(x => x == SignalingProtocolType.Rrc);
+                    .Filter(x => x == SignalingProtocolType.Lpp)
+                    .Rnd.Filter(x => x == SignalingProtocolType.Lpp);
        }
 
         /// <inheritdoc />

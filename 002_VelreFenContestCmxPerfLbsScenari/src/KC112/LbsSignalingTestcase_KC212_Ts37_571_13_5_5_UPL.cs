@@ -104,8 +104,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Only MS-assisted and MS-based positioning are offered.
             configurator.EnumLoop<GnssPositioningMethod>().Filter(x => x == GnssPositioningMethod.Msa || x == GnssPositioningMethod.Msb).Rnd.All();
 
-            // Only the Rrc and Rrls signalling protocols are offered.
-            configurator.EnumLoop<SignalingProtocolType>().Filter(x => x == SignalingProtocolType.Rrc || x == SignalingProtocolType.Rrls).Rnd.Filter(x => x == SignalingProtocolType.Rrc || x == SignalingProtocolType.Rrls);
+            // Only the Lpp and Rrls signalling protocols are offered.
+            configurator.EnumLoop<SignalingProtocolType>().Filter(x => x == SignalingProtocolType.Lpp || x == SignalingProtocolType.Rrls).Rnd.Filter(x => x == SignalingProtocolType.Lpp || x == SignalingProtocolType.Rrls);
 
         }
 

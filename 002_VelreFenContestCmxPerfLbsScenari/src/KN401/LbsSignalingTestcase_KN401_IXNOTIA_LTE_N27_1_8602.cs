@@ -97,11 +97,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
                         .Filter(x => x == GnssPositioningMethod.Ctrlplane)  
                         .Rnd.All();
 
-            // Both the normal and the R&D selection are limited to RRC. Unlike the loops above,
+            // Both the normal and the R&D selection are limited to LPP. Unlike the loops above,
             // this one does not open all values in R&D.
             configurator.EnumLoop<SignalingProtocolType>()
-                        .Filter(x => x == SignalingProtocolType.Rrc)
-                        .Rnd.Filter(x => x == SignalingProtocolType.Rrc);
+                        .Filter(x => x == SignalingProtocolType.Lpp)
+                        .Rnd.Filter(x => x == SignalingProtocolType.Lpp);
         }
                
         protected override void InitializeSettings()

@@ -66,9 +66,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             }
             configurator.EnumLoop<EnvironmentalCondition>().Filter(x => x == EnvironmentalCondition.Nn).Rnd.All();
             configurator.EnumLoop<GnssPositioningMethod>().Filter(x => GnssPositioningMethod.MeBased == x).Rnd.All();
-            // Unlike the two loops above, the R&D view here keeps the RRC-only filter instead of
+            // Unlike the two loops above, the R&D view here keeps the LPP-only filter instead of
             // offering every value.
-            configurator.EnumLoop<SignalingProtocolType>().Filter(x => SignalingProtocolType.Rrc == x).Rnd.Filter(x => SignalingProtocolType.Rrc == x);
+            configurator.EnumLoop<SignalingProtocolType>().Filter(x => SignalingProtocolType.Lpp == x).Rnd.Filter(x => SignalingProtocolType.Lpp == x);
         }
 
         protected override void InitializeSettings()

@@ -98,11 +98,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
                         .Filter(x => x == GnssPositioningMethod.MsBased)
                         .Rnd.All();
 
-            // Both the normal and the Rnd filter allow only RRC, which matches the
-            // SignalingTransport chosen in the LBS settings.
+            // Both the normal and the Rnd filter allow only LPP.
             configurator.EnumLoop<SignalingProtocolType>()
-                        .Filter(x => x == SignalingProtocolType.Rrc)
-                        .Rnd.Filter(x => x == SignalingProtocolType.Rrc);
+                        .Filter(x => x == SignalingProtocolType.Lpp)
+                        .Rnd.Filter(x => x == SignalingProtocolType.Lpp);
         }
 
         /// <inheritdoc cref="LbsSignalingTestcaseBase.InitializeSettings" />

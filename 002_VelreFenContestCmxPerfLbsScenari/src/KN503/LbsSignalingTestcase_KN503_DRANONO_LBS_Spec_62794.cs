@@ -83,12 +83,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
                 .Rnd
                 .All();
 
-            // Protocol is fixed to RRC in both the normal and the RnD loop, so neither loop offers
+            // Protocol is fixed to LPP in both the normal and the RnD loop, so neither loop offers
             // any other value.
             configurator.EnumLoop<SignalingProtocolType>()
-                .Filter(x => x == SignalingProtocolType.Rrc)
+                .Filter(x => x == SignalingProtocolType.Lpp)
                 .Rnd
-                .Filter(x => x == SignalingProtocolType.Rrc);
+                .Filter(x => x == SignalingProtocolType.Lpp);
         }
 
         protected override void InitializeSettings()
