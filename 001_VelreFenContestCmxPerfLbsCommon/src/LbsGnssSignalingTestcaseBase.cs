@@ -272,6 +272,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common
             {
                 throw;
             }
+            catch (TestAbortException)
+            {
+                throw;
+            }
             catch (System.Exception ex)
             {
                 DslTrace.Error(ex.Message, "ConfigureSmbv");
