@@ -42,8 +42,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.MMF
                 frequencyInfoDl.scs_SpecificCarrierList.value(0).carrierBandwidth.set(nrCellSettings.MaxNrPrb);
                 servingCellConfigCommon.downlinkConfigCommon.initialDownlinkBWP.genericParameters.locationAndBandwidth.set((int)nrCellSettings.LocationAndBandwidth);
                 frequencyInfoUl.frequencyBandList.value(0).set(freqBand);
-                // UL point A is also set from Ndl, so UL and DL carry the same point A.
-                frequencyInfoUl.absoluteFrequencyPointA.set(channelNumber.Ndl);
+                // UL point A is taken from Nul.
+                frequencyInfoUl.absoluteFrequencyPointA.set(channelNumber.Nul);
                 frequencyInfoUl.scs_SpecificCarrierList.value(0).carrierBandwidth.set(nrCellSettings.MaxNrPrb);
                 servingCellConfigCommon.uplinkConfigCommon.initialUplinkBWP.genericParameters.locationAndBandwidth.set((int)nrCellSettings.LocationAndBandwidth);
             }
