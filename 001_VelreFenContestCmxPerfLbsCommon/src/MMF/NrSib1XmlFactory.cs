@@ -38,8 +38,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.MMF
                 downLinkConfigCommon.frequencyInfoDL.scs_SpecificCarrierList.value(0).carrierBandwidth.set(nrCellSettings.MaxNrPrb);
                 downLinkConfigCommon.initialDownlinkBWP.genericParameters.locationAndBandwidth.set((int)nrCellSettings.LocationAndBandwidth);
                 uplinkConfigCommon.frequencyInfoUL.frequencyBandList.value(0).freqBandIndicatorNR.set(freqBand);
-                // UL point A is set from the DL channel number Ndl.
-                uplinkConfigCommon.frequencyInfoUL.absoluteFrequencyPointA.set(channelNumber.Ndl);
+                // UL point A is set from the UL channel number Nul.
+                uplinkConfigCommon.frequencyInfoUL.absoluteFrequencyPointA.set(channelNumber.Nul);
                 uplinkConfigCommon.frequencyInfoUL.scs_SpecificCarrierList.value(0).carrierBandwidth.set(nrCellSettings.MaxNrPrb);
                 uplinkConfigCommon.initialUplinkBWP.genericParameters.locationAndBandwidth.set((int)nrCellSettings.LocationAndBandwidth);
             }
