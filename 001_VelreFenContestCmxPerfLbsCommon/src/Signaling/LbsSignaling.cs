@@ -248,10 +248,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
 
             if (!settings.SuplSettings.PositioningMethod.HasValue)
             {
-                // An explicit SUPL method always wins. Otherwise UeAssistedRedCap maps to Msb and
-                // any other measurement method maps to Msa. With no measurement method the default
+                // An explicit SUPL method always wins. Otherwise UeAssistedRedCap maps to Msa and
+                // any other measurement method maps to Msb. With no measurement method the default
                 // is SetAssisted.
-                settings.SuplSettings.PositioningMethod = settings.MeasurementSettings.PositioningMethod.HasValue ? (settings.MeasurementSettings.PositioningMethod.Value == GnssPositioningMethod.UeAssistedRedCap ? SuplPositioningMethod.Msb : SuplPositioningMethod.Msa) : SuplPositioningMethod.SetAssisted;
+                settings.SuplSettings.PositioningMethod = settings.MeasurementSettings.PositioningMethod.HasValue ? (settings.MeasurementSettings.PositioningMethod.Value == GnssPositioningMethod.UeAssistedRedCap ? SuplPositioningMethod.Msa : SuplPositioningMethod.Msb) : SuplPositioningMethod.SetAssisted;
             }
 
             // The transport is resolved when SUPL is enabled or when an emergency call is active.
