@@ -17,8 +17,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.NSA
     {
         private readonly ILbsCommonServiceProvider commonServiceProvider;
         /// <summary>
-        /// The flag is never reset, so after one accept any later wait on the same instance passes
-        /// immediately.
+        /// The flag is cleared each time a detach request is sent, so each wait needs a new
+        /// accept.
         /// </summary>
         private bool receivedEmmDetachAccept;
 
@@ -41,6 +41,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.NSA
         /// <returns><see cref="LbsVerdict"/></returns>
         public LbsVerdict SendMtDetach(bool waitForDetach, EmmCause.Types.Enum mtDetachCause = EmmCause.Types.Enum.ReactivationRequired)
         {
+            this.receivedEmmDetachAccept = false;
             if (waitForDetach)
             {
                 // The handler is only subscribed when waiting is requested. It must be attached
