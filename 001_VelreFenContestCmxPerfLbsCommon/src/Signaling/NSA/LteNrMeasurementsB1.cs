@@ -93,12 +93,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.NSA
                 // Only the first NR neighbour cell in the list is read. Any missing level in the
                 // chain, including an empty or absent NR neighbour list, yields null rather than
                 // throwing.
-                int? rsrp = peerMeasReportMsg.criticalExtensions?.c1.measurementReport_r8?.measResults?.measResultNeighCells?
+                int? rsrp = peerMeasReportMsg.criticalExtensions?.c1?.measurementReport_r8?.measResults?.measResultNeighCells?
                         .measResultNeighCellListNR_r15?.value(0)
                             ?.measResultCell_r15?
                                 .rsrpResult_r15?.value;
 
-                int? rsrq = peerMeasReportMsg.criticalExtensions?.c1.measurementReport_r8?.measResults?.measResultNeighCells?
+                int? rsrq = peerMeasReportMsg.criticalExtensions?.c1?.measurementReport_r8?.measResults?.measResultNeighCells?
                         .measResultNeighCellListNR_r15?.value(0)
                             ?.measResultCell_r15?
                                 .rsrqResult_r15?.value;
