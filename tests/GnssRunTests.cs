@@ -1,7 +1,9 @@
 using System.Linq;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
+using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Exception;
+using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Litseners;
 using VelreFen.Contest.CmxPerf.Lbs.Example;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111;
@@ -125,6 +127,29 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
 
             Assert.Same(Verdict.Failed, platform.Reporter.Verdicts.Verdict);
             Assert.Equal("fixes outside the limits", platform.Reporter.Verdicts.Observation);
+        }
+
+        [Fact]
+        public void UeCapabilityWithoutEnDcAbortsTheEndcCheck()
+        {
+            // A UE without EN-DC sends all 24 extension levels of its EUTRA capability but no irat-ParametersNR-r15.
+            var capability = mddb_lterrcasn1._UE_EUTRA_Capability.factory();
+            var extension = capability.nonCriticalExtension;
+            for (var level = 1; level < 24; level++)
+            {
+                extension = extension.nonCriticalExtension;
+            }
+
+            extension.Activate();
+            var information = mddb_lterrcasn1._UECapabilityInformation.factory();
+            var container = information.criticalExtensions.c1.ueCapabilityInformation_r8.ue_CapabilityRAT_ContainerList.value(0);
+            container.rat_Type.Set(mddb_lterrcasn1._RAT_Type.eutra);
+            container.ueCapabilityRAT_Container.Set(capability.ToBytes());
+            var handler = new UeCapabilityHandler(new LbsCommonServiceProvider(new ContestPlatform()));
+
+            handler.HandleRrcPeerMsg(this, new PeerMsgEventArgs<mddb_lterrcasn1._UECapabilityInformation>(information));
+
+            Assert.Throws<TestAbortException>(() => handler.CheckEndcSupport());
         }
 
         [Fact]

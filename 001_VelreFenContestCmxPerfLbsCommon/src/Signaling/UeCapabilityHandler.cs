@@ -176,7 +176,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
             var endcResult = ueEutraCapability?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?
                 .nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.
                      nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.
-                         nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.irat_ParametersNR_r15.en_DC_r15;
+                         nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.nonCriticalExtension?.irat_ParametersNR_r15?.en_DC_r15;
 
             if (endcResult == null)
             {
@@ -339,9 +339,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
             var isMrdcUeCapSupported = true;
             var mrdcBandCombinationString = string.Empty;
 
-            // UeMrdcCapability is dereferenced without a null check. If no eutra_nr container was
-            // decoded, this throws NullReferenceException rather than TestAbortException.
-            var supportedBandCombinationList = UeMrdcCapability.rf_ParametersMRDC?.supportedBandCombinationList;
+            // If no eutra_nr container was decoded, the list is null and the check aborts below
+            // with TestAbortException.
+            var supportedBandCombinationList = UeMrdcCapability?.rf_ParametersMRDC?.supportedBandCombinationList;
 
             if (supportedBandCombinationList != null)
             {
