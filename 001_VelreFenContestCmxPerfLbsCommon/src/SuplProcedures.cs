@@ -439,6 +439,10 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common
                         // The search starts at the keyword, so this finds the colon that follows
                         // tliSetVerdict rather than any earlier one.
                         int ttcnverdict = logString.IndexOf(":", incompleteverdictIndex, StringComparison.Ordinal);
+                        if (ttcnverdict < 0)
+                        {
+                            return;
+                        }
                         string verd = logString.Substring(ttcnverdict);
                         // The limit of 2 keeps any later hyphens inside the observation text.
                         string[] verdictSplit = verd.Split(new char[] { '-' }, 2);
