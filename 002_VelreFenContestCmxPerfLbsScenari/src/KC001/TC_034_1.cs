@@ -20,11 +20,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC001
         /// </summary>
         public TC_034_1()
         {
-            // TestcaseNumber reads "SUPL-2.0-con-033 Test 1", the same text as in TC_033_1, so
-            // this case is told apart from that one by its ID.
+            // TestcaseNumber reads "SUPL-2.0-con-034 Test 1", which sets this case apart from
+            // TC_033_1.
             Metadata = new TestMetadata
             {
-                TestcaseNumber = "SUPL-2.0-con-033 Test 1",
+                TestcaseNumber = "SUPL-2.0-con-034 Test 1",
                 TestcaseVersion = SemVersion.Parse(global::GitVersionInformation.SemVer, style: SemVersionStyles.Strict),
                 TestcaseDescription = "Emergency Services Locations Request - Interaction with normal SUPL session (Emergency during Normal)",
                 TestcaseId = new Guid("52A81917-A2DD-4CAB-9EBC-6E05529AD08D"),
