@@ -158,7 +158,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                     new DoubleContest(0),
                     new DoubleContest(0),
                     new Length(0)),
-                SignalingTransport = SignalingTransportMethod.ControlPlane,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.DecimalDegrees
             };
             // A writeable copy is taken so that changing power and simulation flags leaves the
