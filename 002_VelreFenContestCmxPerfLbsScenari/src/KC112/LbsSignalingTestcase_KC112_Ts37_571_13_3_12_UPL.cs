@@ -135,7 +135,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = LocationSpherical.Nullisland,
-                SignalingTransport = SignalingTransportMethod.ControlPlane,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.NMEA,
             };
 
