@@ -123,7 +123,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             signaling.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
-                SignalingTransport = SignalingTransportMethod.UserPlane,
+                SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Deg,
             };
 
