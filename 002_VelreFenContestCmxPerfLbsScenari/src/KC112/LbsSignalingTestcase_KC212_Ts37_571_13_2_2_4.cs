@@ -317,7 +317,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Random test locations stay within 3000 m of the reference position and between 0 and
             // 500 m above sea level.
             lbsConformance.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000d.Meters();
-            lbsConformance.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.Subclause13232;
+            lbsConformance.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.SensitivityHorizontal;
             lbsConformance.LbsSettings.GnssSettings.MultiFrequencyLinksList.Add("L1");
             lbsConformance.LbsSettings.GnssSettings.MultiFrequencyLinksList.Add("L5");
             // The GPS entry points to the same list instance that was filled with L1 and L5. It
