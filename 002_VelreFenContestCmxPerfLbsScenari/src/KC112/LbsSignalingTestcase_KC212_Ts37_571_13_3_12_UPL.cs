@@ -255,7 +255,7 @@ public sealed class LbsSignalingTestcase_KC212_Ts37_571_13_3_12_UPL : LbsGnssSig
         // The test position may lie up to 3 km from the reference position, at an altitude between
         // 0 and 500 m.
         config.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000.Meters();
-        config.LbsSettings.GnssSettings.TestCase3Gpp                         = Gnss3GppTestCase.Subclause7_5_7_2_Subtest13_EutraPerformance;
+        config.LbsSettings.GnssSettings.TestCase3Gpp                         = Gnss3GppTestCase.Outdoor;
 
         // Pass limits checked against each reported position; the response time limit of 20.3 s
         // lies 0.3 s above the 20 s response time requested in the LPP QoS element.
