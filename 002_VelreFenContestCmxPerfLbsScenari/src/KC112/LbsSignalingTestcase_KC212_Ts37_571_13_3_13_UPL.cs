@@ -152,7 +152,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                             new Contest.CommonTypes.DoubleContest(0),
                             new Contest.CommonTypes.Length(0)),
                         
-                        SignalingTransport = SignalingTransportMethod.Cp,
+                        SignalingTransport = SignalingTransportMethod.UserPlane,
                         AngleFormat = PositionAngleFormat.DecimalDegree
                     };
 
