@@ -127,7 +127,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             container.LbsSettings = new Technologies.Lbs.LbsSettingsContainer()
             {
                 ReferenceLocation = new Technologies.Lbs.LocationSpherical(new CommonTypes.DoubleContest(0), new CommonTypes.DoubleContest(0), new CommonTypes.Length(0)),
-                SignalingTransport = Technologies.Lbs.SignalingTransportMethod.User_Plane,
+                SignalingTransport = Technologies.Lbs.SignalingTransportMethod.ControlPlane,
                 AngleFormat = Technologies.Lbs.PositionAngleFormat.Up_Degrees_Angular_Resolution,
             };
 
