@@ -138,7 +138,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             settings.LbsSettings = new LbsSettingsContainer()
             {
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
-                SignalingTransport = SignalingTransportMethod.ControlPlane,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.Degree,
             };
             // CreateWriteableCopy lets the satellite changes below be made on a copy, leaving the
