@@ -135,7 +135,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             Settings.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
-                SignalingTransport = SignalingTransportMethod.UserPlanePath,
+                SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Degree
             };
 
