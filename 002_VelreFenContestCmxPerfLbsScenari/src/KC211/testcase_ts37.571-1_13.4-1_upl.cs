@@ -150,7 +150,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC211
 			Settings.LbsSettings = new LbsSettingsContainer
 			{
 				ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
-				SignalingTransport = SignalingTransportMethod.Control,
+				SignalingTransport = SignalingTransportMethod.User,
 				AngleFormat = PositionAngleFormat.DecimalDegree,
 			};
 
