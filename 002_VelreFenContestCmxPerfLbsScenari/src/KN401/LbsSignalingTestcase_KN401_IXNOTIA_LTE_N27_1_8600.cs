@@ -289,7 +289,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             // time limit below adds 0.3 s on top of the 20 s request.
             Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = 19;
             Settings.LbsSettings.MeasurementSettings.ResponseTimeLppQoSIe = TimeSpan.FromSeconds(20);
-            Settings.LbsSettings.MeasurementSettings.TimeAssistanceType = GnssTimeAssistanceType.AccurateTime;
+            Settings.LbsSettings.MeasurementSettings.TimeAssistanceType = GnssTimeAssistanceType.CoarseTime;
             Settings.LbsSettings.MeasurementSettings.SendEtcResetFrequency = EtcResetSendingFrequencyType.OnlyFirstMeasurementHasRedundant;
             // Single-shot reporting with sigma evaluation off, so the sigma limits below are not
             // used for the verdict while this stays false.
