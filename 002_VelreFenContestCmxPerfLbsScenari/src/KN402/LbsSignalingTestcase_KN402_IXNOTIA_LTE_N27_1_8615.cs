@@ -307,7 +307,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             // The random location may lie up to 3000 m from the reference position, at a height
             // between 0 m and 500 m.
             container.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000.0.Meters();
-            container.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.SubnominalAccuracy;
+            container.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.NominalAccuracy;
 
             // The pass limits are a response time of 20.3 s and a horizontal accuracy of 31.3 m.
             // No residuals are required, because the minimum count is 0 and there are no residual
