@@ -123,7 +123,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN503
                 new LbsSettingsContainer()
                  {
                     ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
-                    SignalingTransport = SignalingTransportMethod.Nas,
+                    SignalingTransport = SignalingTransportMethod.UserPlane,
                      AngleFormat = PositionAngleFormat.Degree,
                  };
 
