@@ -106,7 +106,7 @@ namespace VelreFen.Mrt.DeviceApi.Lbs.Tests.ProcedureTests
 				TestControl.TestRun(0, testRunParameter);
 
 				Assert.That.Child("Cell 0 DL power").IsNotNull(() => TestControl.Settings.CellSettings[0].LteCellSettings.DownlinkPower);
-				Assert.That.Child("Cell 0 DL power").IsEqual(() => TestControl.Settings.CellSettings[0].LteCellSettings.DownlinkPower, 2);
+				Assert.That.Child("Cell 0 DL power").IsEqual(() => TestControl.Settings.CellSettings[0].LteCellSettings.DownlinkPower, 1);
 				Assert.That.Child("Cell 1 DL power").IsNotNull(() => TestControl.Settings.CellSettings[1].GsmCellSettings.RatSwitchCapabilityFallback);
 				Assert.That.Child("Cell 1 DL power").IsEqual(() => TestControl.Settings.CellSettings[1].GsmCellSettings.RatSwitchCapabilityFallback, GsmRatSwitchCapabilityFallback.None);
 			}
