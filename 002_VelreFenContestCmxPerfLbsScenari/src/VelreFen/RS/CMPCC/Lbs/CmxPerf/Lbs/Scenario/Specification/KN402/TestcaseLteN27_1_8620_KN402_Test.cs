@@ -68,7 +68,7 @@ namespace VelreFen.RS.CMPCC.Lbs.CmxPerf.Lbs.Scenario.Specification.KN402
 
 			// Blocks until the environment raises TestEnvironmentReady. If the event fired before
 			// the handler was attached, WaitOne never returns.
-			WaitHandle handle = new ManualResetEvent(false);
+			ManualResetEvent handle = new ManualResetEvent(false);
 			TestControl.TestEnvironment.TestEnvironmentReady += (a, b) => handle.Set();
 			handle.WaitOne();
 			TestControl.Settings = new LbsConformanceContainer();
