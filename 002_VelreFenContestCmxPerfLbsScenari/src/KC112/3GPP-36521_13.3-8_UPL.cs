@@ -163,7 +163,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(0, 0, new Length(0)),
-                SignalingTransport = SignalingTransportMethod.ControlPlaneLcsMoExchange,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.Degree,
             };
 

@@ -159,7 +159,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                     new DoubleContest(0),
                     new DoubleContest(0),
                     new Length(0)),
-                SignalingTransport = SignalingTransportMethod.User,
+                SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Degrees
             };
 

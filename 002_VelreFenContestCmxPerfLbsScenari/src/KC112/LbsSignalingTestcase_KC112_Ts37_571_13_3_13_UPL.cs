@@ -147,7 +147,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0.0), new DoubleContest(0.0), new Length(0.0)),
-                SignalingTransport = SignalingTransportMethod.CpLpp,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.Dedecimal,
             };
             // Each scenario starts from a writeable copy of the predefined one, so changing

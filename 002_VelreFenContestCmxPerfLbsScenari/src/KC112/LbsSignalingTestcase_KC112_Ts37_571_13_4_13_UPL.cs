@@ -159,7 +159,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(0, 0, 0.0.Meters()),
-                SignalingTransport = SignalingTransportMethod.Cp,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.InDegrees,
             };
 

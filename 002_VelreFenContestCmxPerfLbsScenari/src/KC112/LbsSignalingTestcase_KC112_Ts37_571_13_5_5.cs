@@ -151,7 +151,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             lbsTestcaseSettings.LbsSettings = new LbsSettingsContainer()
             {
                 ReferenceLocation = new LocationSpherical(0d, 0d, new Length(0d)),
-                SignalingTransport = SignalingTransportMethod.UserPlane_UDP,
+                SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Signed
             };
 

@@ -123,7 +123,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             td.LbsSettings = new LbsSettingsContainer()
             {
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
-                SignalingTransport = SignalingTransportMethod.ThroughCmwUserPlane,
+                SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.DegreeMinuteSecond,
             };
 

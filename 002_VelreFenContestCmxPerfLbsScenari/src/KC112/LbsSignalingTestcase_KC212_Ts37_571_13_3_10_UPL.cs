@@ -148,7 +148,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             container.LbsSettings = new LbsSettingsContainer()
             {
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
-                SignalingTransport = SignalingTransportMethod.Cp,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.Degree
             };
 

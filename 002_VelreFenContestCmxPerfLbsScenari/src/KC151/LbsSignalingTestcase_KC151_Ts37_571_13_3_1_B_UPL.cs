@@ -139,7 +139,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC151
             containerConformTest.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0.0), new DoubleContest(0.0), new Length(0.0)),
-                SignalingTransport = SignalingTransportMethod.RrcViaControlPlane,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.Deg
             };
 

@@ -154,7 +154,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             {
                 // Will be overwritten by the test step LbsConfigurationForTestScenarioStep
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0), new DoubleContest(0), new Length(0)),
-                SignalingTransport = SignalingTransportMethod.UserPlane,
+                SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Degree,
             };
 

@@ -142,7 +142,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN401
             container.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(new DoubleContest(0d), new DoubleContest(0d), new Length(0)),
-                SignalingTransport = SignalingTransportMethod.RrcControlPlane,
+                SignalingTransport = SignalingTransportMethod.UserPlane,
                 AngleFormat = PositionAngleFormat.Decimal
             };
             #endregion Base Class Accessed LBS settings
