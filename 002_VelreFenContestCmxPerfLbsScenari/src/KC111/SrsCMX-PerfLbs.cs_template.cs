@@ -266,7 +266,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             // A random location may be placed up to 3000 m from the reference position, at a
             // height between 0 and 500 m.
             lbsSettings.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000.Meters();
-            lbsSettings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.Tc_13_3_4_3gpp_129_571;
+            lbsSettings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.Case3;
 
             // The pass limits are a 20.3 s response time and 31.3 m horizontal accuracy. The sigma
             // items list the 50 and 100 points with 67 and 95, but sigma evaluation is turned off

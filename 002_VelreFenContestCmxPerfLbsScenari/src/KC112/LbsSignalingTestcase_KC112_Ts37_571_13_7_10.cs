@@ -244,7 +244,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000.0.Meters();
 
             //TS 37.571-1  Clause 4.3.1-46
-            Settings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.Ts37_571_13_7_8_3;
+            Settings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.TestCase4;
 
             // The pass limits are a 2.5 s response time against the 2 s requested in the LPP QoS,
             // and sigma limits of 50 m at 67 % and 100 m at 95 % alongside the fixed 51.3 m

@@ -241,7 +241,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000.m();
 
             // Above settings are described in the specified test case
-            Settings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.EutraDynamicRangeSubclause7Subtest3;
+            Settings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.EutraPerformanceTest3ForSubclause7Subtest13;
 
             // A fix passes when it arrives within 20.3 s and lies within 101.3 m of the true
             // position.

@@ -271,7 +271,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
             // Random test positions stay within 3000 m horizontally of the reference position and
             // between 0 and 500 m above sea level.
             lbsConformanceContainer.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000.0.Meters();
-            lbsConformanceContainer.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.Sensitivity;
+            lbsConformanceContainer.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.NominalAccuracy;
 
             // The pass criteria are a 20.3 s response time and 31.3 m horizontal error. Residual
             // checks are disabled, with a minimum of 0 and no bounds. The sigma limits are carried
