@@ -134,86 +134,86 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KT005
             };
 
             // Insert Generic Sattelite Default Scenario
-            var gpsIonn = (IGnssTestScenario)((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest1).CreateWriteableCopy();
+            var testScenario1 = (IGnssTestScenario)((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario1ForSubclause7Subtest1).CreateWriteableCopy();
 
             // GPS
-            var satellites = gpsIonn.SatellitesCollection;
+            var satellites = testScenario1.SatellitesCollection;
             // Deactivates every satellite in the copied default scenario first, so that only the
             // GPS vehicles set up below are simulated, each at its own power.
             satellites.DeactivateAllSatellites();
-            var gpsvhvhvhv = new SpaceVehicleId(GnssStandard.Gps, 1);
+            var satellite1 = new SpaceVehicleId(GnssStandard.Gps, 1);
             // Powers are in dBm. This scenario uses -132 for vehicle 1 and -142/-143 for the rest,
             // which keeps one vehicle about 10 dB stronger than the others.
-            satellites.SetSatellitePower(gpsvhvhvhv, new PowerLog(-132));
-            satellites[gpsvhvhvhv].IsSimulated = true;
+            satellites.SetSatellitePower(satellite1, new PowerLog(-132));
+            satellites[satellite1].IsSimulated = true;
 
-            var gpsvhvhhyv = new SpaceVehicleId(GnssStandard.Gps, 4);
-            satellites.SetSatellitePower(gpsvhvhhyv, new PowerLog(-142));
-            satellites[gpsvhvhhyv].IsSimulated = true;
-            var gpsvhvhlby = new SpaceVehicleId(GnssStandard.Gps, 11);
-            satellites.SetSatellitePower(gpsvhvhlby, new PowerLog(-143));
-            satellites[gpsvhvhlby].IsSimulated = true;
+            var satellite2 = new SpaceVehicleId(GnssStandard.Gps, 4);
+            satellites.SetSatellitePower(satellite2, new PowerLog(-142));
+            satellites[satellite2].IsSimulated = true;
+            var satellite3 = new SpaceVehicleId(GnssStandard.Gps, 11);
+            satellites.SetSatellitePower(satellite3, new PowerLog(-143));
+            satellites[satellite3].IsSimulated = true;
 
-            var gpsvhvhlbv = new SpaceVehicleId(GnssStandard.Gps, 17);
-            satellites.SetSatellitePower(gpsvhvhlbv, new PowerLog(-142));
-            satellites[gpsvhvhlbv].IsSimulated = true;
-            var gpsvhvhlhv = new SpaceVehicleId(GnssStandard.Gps, 19);
-            satellites.SetSatellitePower(gpsvhvhlhv, new PowerLog(-143));
-            satellites[gpsvhvhlhv].IsSimulated = true;
-            var gpsvhvhlbvans = new SpaceVehicleId(GnssStandard.Gps, 20);
-            satellites.SetSatellitePower(gpsvhvhlbvans, new PowerLog(-142));
-            satellites[gpsvhvhlbvans].IsSimulated = true;
-            var gpsvhvqlbv = new SpaceVehicleId(GnssStandard.Gps, 23);
-            satellites.SetSatellitePower(gpsvhvqlbv, new PowerLog(-143));
-            satellites[gpsvhvqlbv].IsSimulated = true;
+            var satellite4 = new SpaceVehicleId(GnssStandard.Gps, 17);
+            satellites.SetSatellitePower(satellite4, new PowerLog(-142));
+            satellites[satellite4].IsSimulated = true;
+            var satellite5 = new SpaceVehicleId(GnssStandard.Gps, 19);
+            satellites.SetSatellitePower(satellite5, new PowerLog(-143));
+            satellites[satellite5].IsSimulated = true;
+            var satellite6 = new SpaceVehicleId(GnssStandard.Gps, 20);
+            satellites.SetSatellitePower(satellite6, new PowerLog(-142));
+            satellites[satellite6].IsSimulated = true;
+            var satellite7 = new SpaceVehicleId(GnssStandard.Gps, 23);
+            satellites.SetSatellitePower(satellite7, new PowerLog(-143));
+            satellites[satellite7].IsSimulated = true;
 
-            var gpsvhvqhhv = new SpaceVehicleId(GnssStandard.Gps, 28);
-            satellites.SetSatellitePower(gpsvhvqhhv, new PowerLog(-142));
-            satellites[gpsvhvqhhv].IsSimulated = true;
+            var satellite8 = new SpaceVehicleId(GnssStandard.Gps, 28);
+            satellites.SetSatellitePower(satellite8, new PowerLog(-142));
+            satellites[satellite8].IsSimulated = true;
 
             // Inserts at index 0, which makes the insertion order define the scenario indices used
             // by ActiveScenario and GetTestScenario.
-            newValue.LbsSettings.GnssSettings.InsertTestScenario(0, gpsIonn);
+            newValue.LbsSettings.GnssSettings.InsertTestScenario(0, testScenario1);
 
             // Works on a writeable copy of the shared read-only scenario, so the changes below do
             // not alter the stored default.
-            var gluAsst = (IGnssTestScenario)((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest1).CreateWriteableCopy();
-            var gluasst = gluAsst.SatellitesCollection;
-            gluasst.DeactivateAllSatellites();
-            var gluvhvhvpn = new SpaceVehicleId(GnssStandard.Gps, 1);
+            var testScenario2 = (IGnssTestScenario)((IReadOnly)GnssTestScenario.EutraPerformanceTestScenario2ForSubclause7Subtest1).CreateWriteableCopy();
+            var satellites2 = testScenario2.SatellitesCollection;
+            satellites2.DeactivateAllSatellites();
+            var satellite9 = new SpaceVehicleId(GnssStandard.Gps, 1);
             // The second scenario is weaker overall: -131 for vehicle 1 and -144/-145 for the
             // rest. This keeps roughly a 13 dB spread between the strongest vehicle and the
             // others.
-            gluasst.SetSatellitePower(gluvhvhvpn, new PowerLog(-131));
-            gluasst[gluvhvhvpn].IsSimulated = true;
-            var gluvhvqvgh = new SpaceVehicleId(GnssStandard.Gps, 7);
-            gluasst.SetSatellitePower(gluvhvqvgh, new PowerLog(-144));
-            gluasst[gluvhvqvgh].IsSimulated = true;
-            var gluvhvqlbv = new SpaceVehicleId(GnssStandard.Gps, 8);
-            gluasst.SetSatellitePower(gluvhvqlbv, new PowerLog(-145));
-            gluasst[gluvhvqlbv].IsSimulated = true;
+            satellites2.SetSatellitePower(satellite9, new PowerLog(-131));
+            satellites2[satellite9].IsSimulated = true;
+            var satellite10 = new SpaceVehicleId(GnssStandard.Gps, 7);
+            satellites2.SetSatellitePower(satellite10, new PowerLog(-144));
+            satellites2[satellite10].IsSimulated = true;
+            var satellite11 = new SpaceVehicleId(GnssStandard.Gps, 8);
+            satellites2.SetSatellitePower(satellite11, new PowerLog(-145));
+            satellites2[satellite11].IsSimulated = true;
 
-            var gluvhvqhhv = new SpaceVehicleId(GnssStandard.Gps, 15);
-            gluasst.SetSatellitePower(gluvhvqhhv, new PowerLog(-144));
-            gluasst[gluvhvqhhv].IsSimulated = true;
+            var satellite12 = new SpaceVehicleId(GnssStandard.Gps, 15);
+            satellites2.SetSatellitePower(satellite12, new PowerLog(-144));
+            satellites2[satellite12].IsSimulated = true;
 
-            var gluvhvqhvb = new SpaceVehicleId(GnssStandard.Gps, 17);
-            gluasst.SetSatellitePower(gluvhvqhvb, new PowerLog(-145));
-            gluasst[gluvhvqhvb].IsSimulated = true;
+            var satellite13 = new SpaceVehicleId(GnssStandard.Gps, 17);
+            satellites2.SetSatellitePower(satellite13, new PowerLog(-145));
+            satellites2[satellite13].IsSimulated = true;
 
-            var gluvhvqqqn = new SpaceVehicleId(GnssStandard.Gps, 26);
-            gluasst.SetSatellitePower(gluvhvqqqn, new PowerLog(-144));
-            gluasst[gluvhvqqqn].IsSimulated = true;
+            var satellite14 = new SpaceVehicleId(GnssStandard.Gps, 26);
+            satellites2.SetSatellitePower(satellite14, new PowerLog(-144));
+            satellites2[satellite14].IsSimulated = true;
 
-            var gluvhvqahk = new SpaceVehicleId(GnssStandard.Gps, 27);
-            gluasst.SetSatellitePower(gluvhvqahk, new PowerLog(-145));
-            gluasst[gluvhvqahk].IsSimulated = true;
+            var satellite15 = new SpaceVehicleId(GnssStandard.Gps, 27);
+            satellites2.SetSatellitePower(satellite15, new PowerLog(-145));
+            satellites2[satellite15].IsSimulated = true;
 
-            var gluvhvqhhvb = new SpaceVehicleId(GnssStandard.Gps, 28);
-            gluasst.SetSatellitePower(gluvhvqhhvb, new PowerLog(-144));
-            gluasst[gluvhvqhhvb].IsSimulated = true;
+            var satellite16 = new SpaceVehicleId(GnssStandard.Gps, 28);
+            satellites2.SetSatellitePower(satellite16, new PowerLog(-144));
+            satellites2[satellite16].IsSimulated = true;
 
-            newValue.LbsSettings.GnssSettings.InsertTestScenario(1, gluAsst);
+            newValue.LbsSettings.GnssSettings.InsertTestScenario(1, testScenario2);
             // Makes the second scenario (index 1) active, so the start time and time of day below
             // come from it, not from scenario 0.
             newValue.LbsSettings.GnssSettings.ActiveScenario = 1;
