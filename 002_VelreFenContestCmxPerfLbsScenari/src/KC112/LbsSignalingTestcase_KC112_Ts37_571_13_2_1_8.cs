@@ -209,7 +209,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
          Settings.LbsSettings.ReferenceLocation = Settings.LbsSettings.GnssSettings.GetTestScenario(0).DefaultReferencePosition;
          Settings.LbsSettings.MeasurementSettings.MaximumOffset4ToD = TimeSpan.FromMilliseconds(1800.0);
          Settings.LbsSettings.MeasurementSettings.TimeJump4ToD = TimeSpan.FromSeconds(120.0);
-         Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie =  (int)0x13;
+         Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie =  0x13;
          Settings.LbsSettings.MeasurementSettings.ResponseTimeLppQoSIe = TimeSpan.FromSeconds(20.00);
          // Only coarse time assistance is sent to the device, which is the assistance mode this
          // sensitivity case is defined for.

@@ -122,7 +122,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 new LteCellSettings
                 {
                     // Both cells use physical cell id 0; they are told apart by RAT, not by id.
-                    PhysicalCellId = (UInt16)0,
+                    PhysicalCellId = 0,
                     DownlinkAntennaSystem = AntennaSystem.Siso,
                     UplinkAntennaSystem = AntennaSystem.Siso,
                     NoiseEnabled = false,
@@ -130,7 +130,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 },
                 new NrCellSettings
                 {
-                    PhysicalCellId = (UInt16)0,
+                    PhysicalCellId = 0,
                     DownlinkAntennaSystem = AntennaSystem.Siso,
                     UplinkAntennaSystem = AntennaSystem.Siso,
                     NoiseEnabled = false,
@@ -177,22 +177,22 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 // below are simulated in this scenario.
                 sats.DeactivateAllSatellites();
 
-                var sv = new SpaceVehicleId(GnssStandard.Gps, (ushort)20, -1);
+                var sv = new SpaceVehicleId(GnssStandard.Gps, 20, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-128.5));
                 sats[sv].IsSimulated = true;
 
-                sv = new SpaceVehicleId(GnssStandard.Gps, (ushort)32, -1);
+                sv = new SpaceVehicleId(GnssStandard.Gps, 32, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-128.5));
                 sats[sv].IsSimulated = true;
                 sats[sv].MultipathEnabled = true;
                 // The multipath echo of GPS 32 is set 6.2 dB below its direct signal of -128.5.
                 sats[sv].MultipathPower = new PowerLog(-134.7); sats[sv].MultipathTimeShift = 0.5; sats[sv].MultipathDopplerShift = Frequency.FromHertz(-0.1);
 
-                sv = new SpaceVehicleId(GnssStandard.Galileo, (ushort)5, -1);
+                sv = new SpaceVehicleId(GnssStandard.Galileo, 5, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-127.0));
                 sats[sv].IsSimulated = true;
 
-                sv = new SpaceVehicleId(GnssStandard.Galileo, (ushort)18, -1);
+                sv = new SpaceVehicleId(GnssStandard.Galileo, 18, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-127.0));
                 sats[sv].IsSimulated = true;
                 sats[sv].MultipathEnabled = true;
@@ -200,11 +200,11 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 // -127.0.
                 sats[sv].MultipathPower = new PowerLog(-131.7); sats[sv].MultipathTimeShift = 0.5; sats[sv].MultipathDopplerShift = Frequency.FromHertz(-0.1);
 
-                sv = new SpaceVehicleId(GnssStandard.Glonass, (ushort)5, -1);
+                sv = new SpaceVehicleId(GnssStandard.Glonass, 5, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-131.0));
                 sats[sv].IsSimulated = true;
 
-                sv = new SpaceVehicleId(GnssStandard.Glonass, (ushort)20, -1);
+                sv = new SpaceVehicleId(GnssStandard.Glonass, 20, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-131.0));
                 sats[sv].IsSimulated = true;
                 sats[sv].MultipathEnabled = true;
@@ -224,7 +224,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 // As in scenario A, only the six satellites listed below are simulated.
                 sats.DeactivateAllSatellites();
 
-                var sv = new SpaceVehicleId(GnssStandard.Gps, (ushort)1, -1);
+                var sv = new SpaceVehicleId(GnssStandard.Gps, 1, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-128.5));
                 sats[sv].IsSimulated = true;
 
@@ -240,17 +240,17 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 sats[sv].MultipathEnabled = true;
                 sats[sv].MultipathPower = new PowerLog(-131.7); sats[sv].MultipathTimeShift = 0.5; sats[sv].MultipathDopplerShift = Frequency.FromHertz(-0.1);
 
-                sv = new SpaceVehicleId(GnssStandard.Galileo, (ushort)30, -1);
+                sv = new SpaceVehicleId(GnssStandard.Galileo, 30, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-127.0));
                 sats[sv].IsSimulated = true;
                 sats[sv].MultipathEnabled = true;
                 sats[sv].MultipathPower = new PowerLog(-131.7); sats[sv].MultipathTimeShift = 0.5; sats[sv].MultipathDopplerShift = Frequency.FromHertz(-0.1);
 
-                sv = new SpaceVehicleId(GnssStandard.Glonass, (ushort)10, -1);
+                sv = new SpaceVehicleId(GnssStandard.Glonass, 10, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-131.0));
                 sats[sv].IsSimulated = true;
 
-                sv = new SpaceVehicleId(GnssStandard.Glonass, (ushort)20, -1);
+                sv = new SpaceVehicleId(GnssStandard.Glonass, 20, -1);
                 sats.SetSatellitePower(sv, new PowerLog(-131.0));
                 sats[sv].IsSimulated = true;
                 sats[sv].MultipathEnabled = true;

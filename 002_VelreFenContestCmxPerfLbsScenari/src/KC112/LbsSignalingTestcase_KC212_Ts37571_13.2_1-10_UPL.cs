@@ -261,7 +261,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // 120 s is a separate setting for the time-of-day handling.
             Settings.LbsSettings.MeasurementSettings.MaximumOffset4ToD = TimeSpan.FromMilliseconds(1800);
             Settings.LbsSettings.MeasurementSettings.TimeJump4ToD = TimeSpan.FromSeconds(120);
-            Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = (int)19;
+            Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = 19;
             Settings.LbsSettings.MeasurementSettings.ResponseTimeLppQoSIe = TimeSpan.FromSeconds(20);
             Settings.LbsSettings.MeasurementSettings.TimeAssistanceType = GnssTimeAssistanceType.CoarseTOD;
             Settings.LbsSettings.MeasurementSettings.SendEtcResetFrequency = EtcResetSendingFrequencyType.Always;

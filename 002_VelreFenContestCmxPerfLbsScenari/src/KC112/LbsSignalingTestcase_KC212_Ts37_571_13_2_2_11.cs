@@ -155,23 +155,23 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             satellites.DeactivateAllSatellites();
             var sat1 = new SpaceVehicleId(GnssStandard.Gps, 20, -1);
             satellites.SetSatellitePower(sat1, new PowerLog(-146.0));
-            satellites[(SpaceVehicleId)sat1].IsSimulated = true;
+            satellites[sat1].IsSimulated = true;
             var sat2 = new SpaceVehicleId(GnssStandard.Gps, 32, -1);
             satellites.SetSatellitePower(sat2, new PowerLog(-146.0));
-            satellites[(SpaceVehicleId)sat2].IsSimulated = true;
+            satellites[sat2].IsSimulated = true;
             var sat3 = new SpaceVehicleId(GnssStandard.Glonass, 5, -1);
             satellites.SetSatellitePower(sat3, new PowerLog(-146.0));
-            satellites[(SpaceVehicleId)sat3].IsSimulated = true;
+            satellites[sat3].IsSimulated = true;
             var sat4 = new SpaceVehicleId(GnssStandard.Glonass, 20, -1);
             satellites.SetSatellitePower(sat4, new PowerLog(-146.0));
-            satellites[(SpaceVehicleId)sat4].IsSimulated = true;
+            satellites[sat4].IsSimulated = true;
             var sat5 = new SpaceVehicleId(GnssStandard.Beidou, 1, -1);
             // This Beidou satellite is set 5 dB above the other five: −141 dBm against −146 dBm.
             satellites.SetSatellitePower(sat5, new PowerLog(-141.0));
-            satellites[(SpaceVehicleId)sat5].IsSimulated = true;
+            satellites[sat5].IsSimulated = true;
             var sat6 = new SpaceVehicleId(GnssStandard.Beidou, 7, -1);
             satellites.SetSatellitePower(sat6, new PowerLog(-146.0));
-            satellites[(SpaceVehicleId)sat6].IsSimulated = true;
+            satellites[sat6].IsSimulated = true;
 
             Settings.LbsSettings.GnssSettings.InsertTestScenario(0, gnssTestScenario);
             // The second scenario uses another set of satellites: GPS 1/8, Glonass 10/20, Beidou
@@ -182,22 +182,22 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             satellites2.DeactivateAllSatellites();
             var sat21 = new SpaceVehicleId(GnssStandard.Gps, 1, -1);
             satellites2.SetSatellitePower(sat21, new PowerLog(-146.0));
-            satellites2[(SpaceVehicleId)sat21].IsSimulated = true;
+            satellites2[sat21].IsSimulated = true;
             var sat22 = new SpaceVehicleId(GnssStandard.Gps, 8, -1);
             satellites2.SetSatellitePower(sat22, new PowerLog(-146.0));
-            satellites2[(SpaceVehicleId)sat22].IsSimulated = true;
+            satellites2[sat22].IsSimulated = true;
             var sat23 = new SpaceVehicleId(GnssStandard.Glonass, 10, -1);
             satellites2.SetSatellitePower(sat23, new PowerLog(-146.0));
-            satellites2[(SpaceVehicleId)sat23].IsSimulated = true;
+            satellites2[sat23].IsSimulated = true;
             var sat24 = new SpaceVehicleId(GnssStandard.Glonass, 20, -1);
             satellites2.SetSatellitePower(sat24, new PowerLog(-146.0));
-            satellites2[(SpaceVehicleId)sat24].IsSimulated = true;
+            satellites2[sat24].IsSimulated = true;
             var sat25 = new SpaceVehicleId(GnssStandard.Beidou, 25, -1);
             satellites2.SetSatellitePower(sat25, new PowerLog(-146.0));
-            satellites2[(SpaceVehicleId)sat25].IsSimulated = true;
+            satellites2[sat25].IsSimulated = true;
             var sat26 = new SpaceVehicleId(GnssStandard.Beidou, 27, -1);
             satellites2.SetSatellitePower(sat26, new PowerLog(-146.0));
-            satellites2[(SpaceVehicleId)sat26].IsSimulated = true;
+            satellites2[sat26].IsSimulated = true;
 
             Settings.LbsSettings.GnssSettings.InsertTestScenario(1, gnssTestScenario2);
             // Index 1 selects the second inserted scenario, so measurement timing is taken from

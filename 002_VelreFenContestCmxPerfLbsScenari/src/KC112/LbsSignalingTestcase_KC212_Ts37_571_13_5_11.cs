@@ -294,7 +294,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 
             // The QoS accuracy and response time requested from the phone are 19 and 20 s. The
             // pass limits below are slightly looser: 20.3 s and 101.3 m.
-            Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = (int)19;
+            Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = 19;
             Settings.LbsSettings.MeasurementSettings.ResponseTimeLppQoSIe = TimeSpan.FromSeconds(20);
             Settings.LbsSettings.MeasurementSettings.TimeAssistanceType = GnssTimeAssistanceType.On;
             Settings.LbsSettings.MeasurementSettings.SendEtcResetFrequency = EtcResetSendingFrequencyType.Vvstart;

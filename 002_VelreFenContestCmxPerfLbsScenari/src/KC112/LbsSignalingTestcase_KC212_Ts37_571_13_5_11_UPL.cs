@@ -277,7 +277,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Settings.LbsSettings.MeasurementSettings.TimeJump4ToD = TimeSpan.FromSeconds(120); // maximum value
 
             // select LPP QoS for 3GPP HA < 20 m, RT=20 s
-            this.Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = (int)19; // 19 segments at 0.5 m = 9.5 m
+            this.Settings.LbsSettings.MeasurementSettings.HorizontalAccuracyLppQoSie = 19; // 19 segments at 0.5 m = 9.5 m
             // The 20 s response time requested through QoS sits just under the 20.3 s pass limit
             // in LbsbsLimitsSettings.
             this.Settings.LbsSettings.MeasurementSettings.ResponseTimeLppQoSIe = TimeSpan.FromSeconds(20);

@@ -55,7 +55,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.NSA
 
             // The verdict reflects only whether the request was sent successfully, not whether the
             // UE accepted it.
-            return (LbsVerdict)(err.Code.Value.Equals(Rs.Mrt.Testenvironment.Signaling.Sri.Common.Result.Types.Type.Success) ? LbsVerdict.Passed : LbsVerdict.Failed);
+            return err.Code.Value.Equals(Rs.Mrt.Testenvironment.Signaling.Sri.Common.Result.Types.Type.Success) ? LbsVerdict.Passed : LbsVerdict.Failed;
         }
 
         /// <summary>

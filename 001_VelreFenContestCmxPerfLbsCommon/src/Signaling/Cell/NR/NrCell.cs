@@ -117,9 +117,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Cell.NR
                                     */
                                     UlItem = new UlBwpAssignmentItem()
                                     {
-                                        UlBwpId = new BwpId() { Value = (uint)0 }, // Currently value 0 is hardcoded - Required for RAR
+                                        UlBwpId = new BwpId() { Value = 0 }, // Currently value 0 is hardcoded - Required for RAR
                                         AggregationLevel = new AggregationLevel() { Value = AggregationLevel.Types.Enum.N4 }, // Robust (AL = 4)
-                                        SearchSpaceId = new SearchSpaceId() { Value = (uint)2 },
+                                        SearchSpaceId = new SearchSpaceId() { Value = 2 },
                                     }
                                 }
                             }
@@ -129,7 +129,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Cell.NR
             };
 
             /* Requesting Scheduler for requesting Changes in NR CELL Configuration*/
-            var response = _nrcellservice.ConfigureInitialUeScheduling(_nrInitialUeSchedulingRequest);
+            _nrcellservice.ConfigureInitialUeScheduling(_nrInitialUeSchedulingRequest);
         }
 
         public NrCell(ILbsCommonServiceProvider commonServiceProvider, ICellConfigurationWithPath<ICellSettingsCommon> cellSettingsCommon)
