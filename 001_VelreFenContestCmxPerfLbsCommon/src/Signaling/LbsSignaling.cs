@@ -160,7 +160,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
             settings.MeasurementSettings.ScenarioDateTime = activeScenario.NominalStartTime + (Time.FromTimeSpanStructure(this.currentOffsetForScenarioStartTime) ?? Time.FromSeconds(0));
             // The time of day is the GPS time of week modulo 86400 seconds. For example, 90000 s
             // becomes 3600 s.
-            settings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(settings.MeasurementSettings.ScenarioDateTime.GpsTimeOfWeek % 86400);
+            settings.MeasurementSettings.TimeOfDay = TimeSpan.FromSeconds(settings.MeasurementSettings.ScenarioDateTime.GpsTimeOfWeek % GnssTime.DaySeconds);
         }
 
         public void AdjustHighPowerGnssCoarseTimeAssistance(ref LbsSettingsContainer lbsSettings, GnssStandard primaryGnssStandard)
