@@ -15,7 +15,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
     {
     }
 
-    /// <summary>The E911 procedure run (J6): a KN40x test case from the start to its verdict, and the waits it rests on.</summary>
+    /// <summary>The E911 procedure run: a KN40x test case from the start to its verdict, and the waits it rests on.</summary>
     [Collection(nameof(E911ProcedureTests))]
     public class E911ProcedureTests
     {

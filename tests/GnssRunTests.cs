@@ -22,7 +22,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
     {
     }
 
-    /// <summary>The GNSS performance run (J4): a GNSS test case from the start to its verdict, and what the verdict rests on.</summary>
+    /// <summary>The GNSS performance run: a GNSS test case from the start to its verdict, and what the verdict rests on.</summary>
     [Collection(nameof(GnssRunTests))]
     public class GnssRunTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace VelreFen.Contest.CmxPerf.Lbs.Tests
 {
-    /// <summary>What the platform gets from a test case before a run: settings (J1), test plan (J2), metadata (J3).</summary>
+    /// <summary>What the platform gets from a test case before a run: settings, test plan, metadata.</summary>
     public class SettingsTestplanMetadataTests
     {
         private readonly ContestPlatform platform = new ContestPlatform();
