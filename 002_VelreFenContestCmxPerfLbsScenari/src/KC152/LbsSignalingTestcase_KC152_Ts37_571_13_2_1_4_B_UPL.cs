@@ -97,8 +97,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
         protected override void InitializeSettings()
         {
-            // This cast throws InvalidCastException if Settings is not an LbsConformanceContainer.
-            var container = (LbsConformanceContainer)Settings;
+            var container = Settings;
 
             container.CellSettings = new ICellSettingsCommon[]
             {

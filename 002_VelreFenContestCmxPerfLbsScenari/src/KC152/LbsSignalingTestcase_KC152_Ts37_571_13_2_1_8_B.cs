@@ -223,8 +223,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 ResponseTimeLimit = TimeSpan.FromSeconds(20.3),
                 HorizontalAccuracy = Length.FromMeters(101.3),
                 MinimumNumberOfResiduals = 0,
-                MaximumResidual = (Length)null,
-                MinimumResidual = (Length)null,
+                MaximumResidual = null,
+                MinimumResidual = null,
                 SigmaLimitsHorizontalAccuracy = new System.Collections.Generic.List<SigmaXitem>
                 {
                     new SigmaXitem(XSigma.XpercentForY67, 50.0, 67.0),

@@ -75,10 +75,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
         protected override void InitializeSettings()
         {
-            // Settings is cast to LbsConformanceContainer to set the cell and sub-test arrays.
-            // That cast throws if Settings has any other runtime type.
             var lbsSettings = Settings;
-            ((LbsConformanceContainer)lbsSettings).CellSettings = new[]
+            lbsSettings.CellSettings = new[]
             {
                 new NrCellSettings
                 {
@@ -87,7 +85,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                 }
             };
             lbsSettings.NetworkSettings = new NetworkSettingsContainer() { DeploymentOption = NetworkArchitectureDeployment.Option2, EpsFallBack = false };
-            ((LbsConformanceContainer)lbsSettings).SubTests = new[] {
+            lbsSettings.SubTests = new[] {
             new SubTestContainer
             {
                 TimeSteps = new TimeStepSettings[]
