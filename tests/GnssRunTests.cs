@@ -1,9 +1,7 @@
 using System.Linq;
 using VelreFen.Contest.CmxPerf.Interfaces.TestcaseInformation;
-using VelreFen.Contest.CmxPerf.Lbs.Common.HelperInterfaces;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling;
 using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Exception;
-using VelreFen.Contest.CmxPerf.Lbs.Common.Signaling.Litseners;
 using VelreFen.Contest.CmxPerf.Lbs.Example;
 using VelreFen.Contest.CmxPerf.Lbs.PropertyContainer;
 using VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111;
@@ -130,26 +128,14 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
         }
 
         [Fact]
-        public void UeCapabilityWithoutEnDcAbortsTheEndcCheck()
+        public void UeWithoutEnDcFailsTheNsaRunAtTheEndcCheck()
         {
-            // A UE without EN-DC sends all 24 extension levels of its EUTRA capability but no irat-ParametersNR-r15.
-            var capability = mddb_lterrcasn1._UE_EUTRA_Capability.factory();
-            var extension = capability.nonCriticalExtension;
-            for (var level = 1; level < 24; level++)
-            {
-                extension = extension.nonCriticalExtension;
-            }
+            var platform = new ContestPlatform();
+            platform.Instrument.UeSupportsEnDc = false;
 
-            extension.Activate();
-            var information = mddb_lterrcasn1._UECapabilityInformation.factory();
-            var container = information.criticalExtensions.c1.ueCapabilityInformation_r8.ue_CapabilityRAT_ContainerList.value(0);
-            container.rat_Type.Set(mddb_lterrcasn1._RAT_Type.eutra);
-            container.ueCapabilityRAT_Container.Set(capability.ToBytes());
-            var handler = new UeCapabilityHandler(new LbsCommonServiceProvider(new ContestPlatform()));
+            Program.Run(new LbsSignalingTestcase_KC112_Ts37_571_13_2_1_4(), platform);
 
-            handler.HandleRrcPeerMsg(this, new PeerMsgEventArgs<mddb_lterrcasn1._UECapabilityInformation>(information));
-
-            Assert.Throws<TestAbortException>(() => handler.CheckEndcSupport());
+            Assert.Same(Verdict.Failed, platform.Reporter.Verdicts.Verdict);
         }
 
         [Fact]

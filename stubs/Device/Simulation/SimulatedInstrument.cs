@@ -84,6 +84,13 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
             set => Ue.DedicatedBearersNeverActive = value;
         }
 
+        /// <summary>Whether the UE reports EN-DC support (irat-ParametersNR-r15) in its EUTRA capability.</summary>
+        public bool UeSupportsEnDc
+        {
+            get => Ue.Profile.EnDc;
+            set => Ue.Profile.EnDc = value;
+        }
+
         /// <summary>The signalling messages and instrument events so far, one line each, with instrument time.</summary>
         public IReadOnlyList<string> SignallingLog => signallingLog.ToList();
 
