@@ -139,6 +139,17 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Tests
         }
 
         [Fact]
+        public void NsaRunOnAnFr2BandMeasuresTheNrCellAndPasses()
+        {
+            var platform = new ContestPlatform();
+
+            Program.Run(new LbsSignalingTestcase_KC212_Ts37_571_13_2_1_5(), platform);
+
+            Assert.Contains(platform.Reporter.Text.Lines, l => l.Contains("Nr Cell is visible to UE"));
+            Assert.Same(Verdict.Passed, platform.Reporter.Verdicts.Verdict);
+        }
+
+        [Fact]
         public void LoopbackInstrumentRunsInIntegrationModeWithoutTheUeCapabilityCheck()
         {
             var platform = new ContestPlatform { InstrumentAddress = "127.0.0.1" };

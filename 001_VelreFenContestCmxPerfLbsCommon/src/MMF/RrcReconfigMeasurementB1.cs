@@ -43,10 +43,13 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.MMF
             measConfig.measObjectToAddModList.value(0).measObject.measObjectNR_r15.rs_ConfigSSB_r15
                 .measTimingConfig_r15.ssb_Duration_r15.Set(
                     mddb_lterrcasn1._MTC_SSB_NR_r15._IC_f612_.sf5);
-            // SSB subcarrier spacing used for RRM measurement
+            // SSB subcarrier spacing used for RRM measurement; an FR2 cell has no FR1 part and uses 120 kHz
             measConfig.measObjectToAddModList.value(0).measObject.measObjectNR_r15.rs_ConfigSSB_r15
                 .subcarrierSpacingSSB_r15.Set(
-                    nrCellCfg.GetCellFrequencyBand().FrequencyRange.Fr1.SubcarrierSpacingCommon.Value ==
+                    nrCell.NrCellServiceConfigurator.CreatedCellReq.Band.FrequencyRange.ChoiceCase ==
+                    CellFrequencyBand.Types.FrequencyRange.ChoiceOneofCase.Fr2
+                        ? mddb_lterrcasn1._RS_ConfigSSB_NR_r15._IC_f1623_.kHz120
+                        : nrCellCfg.GetCellFrequencyBand().FrequencyRange.Fr1.SubcarrierSpacingCommon.Value ==
                     SubCarrierSpacing.Types.Enum.Enum15khz
                         ? mddb_lterrcasn1._RS_ConfigSSB_NR_r15._IC_f1623_.kHz15
                         : mddb_lterrcasn1._RS_ConfigSSB_NR_r15._IC_f1623_.kHz30);

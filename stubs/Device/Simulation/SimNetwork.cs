@@ -553,9 +553,14 @@ namespace VelreFen.Mrt.DeviceApi.Simulation
             return ErrorCode.Of(Result.Types.Type.None);
         }
 
-        /// <summary>The band as the running cell reports it (FR1 subcarrier spacing).</summary>
+        /// <summary>The band as the running cell reports it (FR1 subcarrier spacing; an FR2 cell has no FR1 part).</summary>
         public CellFrequencyBandPub GetCellFrequencyBand()
         {
+            if (CreatedCellReq.Band?.FrequencyRange?.ChoiceCase == NrConfig.CellFrequencyBand.Types.FrequencyRange.ChoiceOneofCase.Fr2)
+            {
+                return new CellFrequencyBandPub { FrequencyRange = new CellFrequencyBandPub.Types.FrequencyRange() };
+            }
+
             var spacing = CreatedCellReq.Band?.FrequencyRange?.Fr1?.SubcarrierSpacingCommon?.Value
                           ?? CellFrequencyBandPub.Types.Fr1.Types.SubCarrierSpacing.Types.Enum.Enum30khz;
             return new CellFrequencyBandPub

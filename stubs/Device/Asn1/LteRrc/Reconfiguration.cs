@@ -267,6 +267,7 @@ namespace mddb_lterrcasn1
         {
             kHz15 = 0,
             kHz30 = 1,
+            kHz120 = 2,
         }
     }
 
