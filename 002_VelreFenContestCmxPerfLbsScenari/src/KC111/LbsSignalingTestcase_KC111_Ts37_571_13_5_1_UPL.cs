@@ -294,7 +294,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC111
             lbsSettings.GnssSettings.MinOverSeaLevel = DoubleExtensions.Meters(0.00);
             lbsSettings.GnssSettings.MaxOverSeaLevel = DoubleExtensions.Meters(500.00);
             lbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = DoubleExtensions.Meters(3000.00);
-            lbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.TestsForHorizontalVelocityEstimation;
+            lbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.Case5;
 
             var lbsLimitsSettings = new LbsLimitsContainer()
             {

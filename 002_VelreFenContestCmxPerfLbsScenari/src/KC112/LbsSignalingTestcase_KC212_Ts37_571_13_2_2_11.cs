@@ -229,7 +229,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             Settings.LbsSettings.GnssSettings.MinOverSeaLevel = 0.0.Meters();
             Settings.LbsSettings.GnssSettings.MaxOverSeaLevel = 500.0.Meters();
             Settings.LbsSettings.GnssSettings.MaxRandomLocationOffsetToRefPosition = 3000.0.Meters();
-            Settings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.PerformanceTestForHorizontalVelocity;
+            Settings.LbsSettings.GnssSettings.TestCase3Gpp = Gnss3GppTestCase.ErrorModel;
             // The pass limits are a 20.3 s response time and 101.3 m horizontal accuracy. The
             // sigma items stay configured, but sigma evaluation is disabled above.
             Settings.LbsbsLimitsSettings = new LbsLimitsContainer()

@@ -149,7 +149,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                                                                   new DoubleContest(0.0),
                                                                   new Length(0.0)),
 
-                                        SignalingTransport = SignalingTransportMethod.Cs,
+                                        SignalingTransport = SignalingTransportMethod.UserPlane,
                                         AngleFormat = PositionAngleFormat.Decimal
                                     };
 

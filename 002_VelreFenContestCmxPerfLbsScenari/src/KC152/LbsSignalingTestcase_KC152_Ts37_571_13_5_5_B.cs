@@ -151,7 +151,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
                                         latitude: 0d.ContestDouble(),
                                         longitude: 0d.ContestDouble(),
                                         altitude: 0d.Meters()),
-                SignalingTransport = SignalingTransportMethod.UserPlaneSlp,
+                SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Wgs84
             };
 
