@@ -43,11 +43,12 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.MMF
             measConfig.measObjectToAddModList.value(0).measObject.measObjectNR_r15.rs_ConfigSSB_r15
                 .measTimingConfig_r15.ssb_Duration_r15.Set(
                     mddb_lterrcasn1._MTC_SSB_NR_r15._IC_f612_.sf5);
+            var isFr2 = nrCell.NrCellServiceConfigurator.CreatedCellReq.Band.FrequencyRange.ChoiceCase ==
+                        CellFrequencyBand.Types.FrequencyRange.ChoiceOneofCase.Fr2;
             // SSB subcarrier spacing used for RRM measurement; an FR2 cell has no FR1 part and uses 120 kHz
             measConfig.measObjectToAddModList.value(0).measObject.measObjectNR_r15.rs_ConfigSSB_r15
                 .subcarrierSpacingSSB_r15.Set(
-                    nrCell.NrCellServiceConfigurator.CreatedCellReq.Band.FrequencyRange.ChoiceCase ==
-                    CellFrequencyBand.Types.FrequencyRange.ChoiceOneofCase.Fr2
+                    isFr2
                         ? mddb_lterrcasn1._RS_ConfigSSB_NR_r15._IC_f1623_.kHz120
                         : nrCellCfg.GetCellFrequencyBand().FrequencyRange.Fr1.SubcarrierSpacingCommon.Value ==
                     SubCarrierSpacing.Types.Enum.Enum15khz
@@ -63,8 +64,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.MMF
             // FR2 cells take the band number from the created cell request's TDD band indicator.
             // Every other range falls back to the test plan band number, which assumes the cell
             // settings can be cast to an NR test plan configuration.
-            if (nrCell.NrCellServiceConfigurator.CreatedCellReq.Band.FrequencyRange.ChoiceCase ==
-                CellFrequencyBand.Types.FrequencyRange.ChoiceOneofCase.Fr2)
+            if (isFr2)
                 measConfig.measObjectToAddModList.value(0).measObject.measObjectNR_r15.Extension_Addition_Group
                     .bandNR_r15.setup.Set((int)nrCell.NrCellServiceConfigurator.CreatedCellReq.Band.FrequencyRange.Fr2
                         .Tdd.Fbi.Value);
