@@ -61,8 +61,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 throw new ArgumentNullException("configurator", "configurator is null in ConfigureTestplanEditor");
             }
 
-            // Two cells are set up, with cell 1 as both master and secondary index of the EN-DC
-            // pair; cell 0 is the LTE cell and cell 1 the NR cell.
+            // Two cells are set up as one EN-DC pair of one LTE and one NR cell; cell 0 is the
+            // LTE cell and cell 1 the NR cell.
             var cellSetupConfigurator = 
                 configurator.SetupCellScenario(numberOfCells: 2)
                             .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);

@@ -60,10 +60,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
 				throw new ArgumentNullException(nameof(configurator), "configurator is null in " + nameof(ConfigureTestplanEditor));
 			}
 
-			// Both indexes are 1, so the EN-DC master and secondary roles both point at cell 2
-			// (the NR cell), not at the LTE cell 1.
+			// One LTE and one NR cell form the EN-DC pair.
 			ICellScenarioConfiguratorCarrierAggregationFilterEndc enDcCells = configurator.SetupCellScenario(numberOfCells: 2U)
-				.SetupEnDc(numberOfLteCells: 1U, numberOfNrCells: 1U); // Setup: Two cells for ENDC | Master: Cell 2 (Index 1), Secondary: Cell 2 (Index 1)
+				.SetupEnDc(numberOfLteCells: 1U, numberOfNrCells: 1U); // Setup: Two cells for ENDC | Master: Cell 1 (Index 0), Secondary: Cell 2 (Index 1)
 
 			enDcCells.SetupLteCell(cellIndex: 0) // Cell 1 (Index 0) is LTE.
 					.SetBandwidthPerBand(bandwidthPerBand: new LteBandwidthPerCellProvider());

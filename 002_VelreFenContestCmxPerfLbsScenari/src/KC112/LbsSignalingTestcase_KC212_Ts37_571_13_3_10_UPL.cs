@@ -57,7 +57,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             }
 
             // Two cells in an EN-DC setup, with the LTE anchor at index 0 and the NR cell at index
-            // 1. Both core network ids are 1. The indices used below must match the order of
+            // 1. The indices used below must match the order of
             // CellSettings in InitializeSettings.
             var setup = configurator
                 .SetupCellScenario(2)

@@ -57,8 +57,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 throw new ArgumentNullException(nameof(configurator), "configurator is null in ConfigureTestplanEditor");
             }
 
-            // Two active cells with both MCG and SCG indices set to 1 describe the EN-DC pair that
-            // the LTE and NR cell setup below refers to.
+            // Two active cells, one LTE and one NR cell, describe the EN-DC pair that the LTE and
+            // NR cell setup below refers to.
             var cellScenario = configurator.SetupCellScenario(numberOfCells: 2).SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 
             cellScenario.SetupLteCell(0).SetBandwidthPerBand(new LteBandwidthPerCellProvider());

@@ -58,8 +58,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
                 throw new ArgumentNullException(nameof(configurator), "configurator is null in ConfigureTestplanEditor");
             }
 
-            // The two cells are combined for EN-DC, with carrier 1 used for both downlink and
-            // uplink.
+            // The two cells, one LTE and one NR, are combined for EN-DC.
             var cell = configurator.SetupCellScenario(numberOfCells: 2)
                                    .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 

@@ -56,8 +56,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
                 throw new ArgumentNullException(nameof(configurator), $"{nameof(configurator)} is null in {nameof(ConfigureTestplanEditor)}");
             }
 
-            // Two cells are created. EN-DC pairs LTE index 1 with NR index 1, while the LTE cell
-            // is configured at index 0, and the NR cell at index 1.
+            // Two cells are created. EN-DC pairs one LTE cell with one NR cell; the LTE cell is
+            // configured at index 0, and the NR cell at index 1.
             ICellScenarioConfiguratorCarrierAggregationFilterEndc cellScenarioConfiguratorAggregationFilterEndc =
                 configurator
                     .SetupCellScenario(numberOfCells: 2)

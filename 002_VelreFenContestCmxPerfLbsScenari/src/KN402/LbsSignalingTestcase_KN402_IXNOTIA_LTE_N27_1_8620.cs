@@ -61,7 +61,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
 			if (configurator == null)
 				throw new ArgumentNullException(nameof(configurator), $"{nameof(configurator)} is null in ConfigureTestplanEditor");
 
-			// Two cells; EN-DC takes cell 1 as both master and secondary id as written.
+			// Two cells; EN-DC pairs one LTE cell with one NR cell.
 			var cellScenario = configurator.SetupCellScenario(2)
 				.SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 			cellScenario.SetupLteCell(0)

@@ -57,9 +57,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN402
                 throw new ArgumentNullException(nameof(configurator), $@"configurator is null in {MethodBase.GetCurrentMethod().Name}");
             }
 
-            // There are two cell groups and EN-DC uses group index 1 for both the master and the
-            // secondary group. The LTE anchor is cell 0 and the NR cell is cell 1 inside that
-            // group.
+            // There are two cells, and EN-DC pairs one LTE cell with one NR cell. The LTE anchor
+            // is cell 0 and the NR cell is cell 1.
             var endcGroup = configurator.SetupCellScenario(numberOfCells: 2)
                                         .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
 

@@ -57,7 +57,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KN551
                 throw new ArgumentNullException(nameof(configurator), "configurator is null in ConfigureTestplanEditor");
             }
 
-            // Two cells with EN-DC, where both the MCG and SCG arguments are given as 1.
+            // Two cells with EN-DC, one LTE and one NR cell.
             var cellScenario = configurator.
                 SetupCellScenario(numberOfCells:2)
                 .SetupEnDc(numberOfLteCells: 1, numberOfNrCells: 1);
