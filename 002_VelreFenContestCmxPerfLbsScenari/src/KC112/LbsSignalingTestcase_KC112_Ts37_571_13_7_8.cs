@@ -76,8 +76,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             // Only the Nn, Ll, Ln and Lh environmental conditions are offered.
             configurator.EnumLoop<EnvironmentalCondition>().Filter(x => x == EnvironmentalCondition.Nn || x == EnvironmentalCondition.Ll || x == EnvironmentalCondition.Ln || x == EnvironmentalCondition.Lh).Rnd.All();
             configurator.EnumLoop<GnssPositioningMethod>().Filter(x => x == GnssPositioningMethod.AssistedPositioning || x == GnssPositioningMethod.StandalonePositioning).Rnd.All();
-            // Both the normal and R&D loops are limited to UserPlaneLcsLpp, matching the
-            // SignalingTransport set in LbsSettings.
+            // Both the normal and R&D loops are limited to UserPlaneLcsLpp.
             configurator.EnumLoop<SignalingProtocolType>().Filter(x => x == SignalingProtocolType.UserPlaneLcsLpp).Rnd.Filter(x => x == SignalingProtocolType.UserPlaneLcsLpp);
         }
 
@@ -133,7 +132,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             this.Settings.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(0.DegWgs84(), 0.DegWgs84(), 0.Meters()),
-                SignalingTransport = SignalingTransportMethod.UserPlaneLcsLpp, // SPEC -> Ts37_571-1 Sub clause 6.3.3.2.3.1-1
+                SignalingTransport = SignalingTransportMethod.ControlPlane, // SPEC -> Ts37_571-1 Sub clause 6.3.3.2.3.1-1
                 AngleFormat = PositionAngleFormat.Positive //SPEC 3GPP TS 37.570 V17.5.0 (2022-09)
             };
 

@@ -233,9 +233,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC112
             var scenario = conformanceContainer.LbsSettings.GnssSettings.GetActiveScenario();
 
             conformanceContainer.LbsSettings.GnssSettings.TestEnable = true;
-            // TtffForQzss is selected as the test type, even though the scenario contains only GPS
-            // and BeiDou satellites.
-            conformanceContainer.LbsSettings.GnssSettings.TestType = GnssTestType.TtffForQzss;
+            conformanceContainer.LbsSettings.GnssSettings.TestType = GnssTestType.ScenarioBased;
 
             conformanceContainer.LbsSettings.MeasurementSettings.ScenarioDateTime = scenario.NominalStartTime;
             // Time of day is the GPS time of week folded into one day, modulo 86400 s. A time of

@@ -235,10 +235,9 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
 
             settings.LbsSettings.MeasurementSettings.ResponseTimeLppQoSIe = new TimeSpan(0, 0, 20);
 
-            // Coarse time assistance is withheld here even though the description names coarse
-            // time assistance.
+            // Only coarse time assistance is given to the device.
             settings.LbsSettings.MeasurementSettings.TimeAssistanceType =
-                GnssTimeAssistanceType.CoarseTimeAssistanceNotAvailable;
+                GnssTimeAssistanceType.CoarseTime;
             settings.LbsSettings.MeasurementSettings.SendEtcResetFrequency = EtcResetSendingFrequencyType.SendEtcReset;
             settings.LbsSettings.MeasurementSettings.ReportingConfiguration = LbsReportingConfiguration.SingleShot;
             settings.LbsSettings.MeasurementSettings.UseSigmaEvaluation = false;

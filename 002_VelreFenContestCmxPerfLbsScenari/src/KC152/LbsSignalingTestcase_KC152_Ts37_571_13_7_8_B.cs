@@ -110,7 +110,7 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Scenario.TestPackages.KC152
             lbsCont.LbsSettings = new LbsSettingsContainer
             {
                 ReferenceLocation = new LocationSpherical(0.0, 0.0, Length.FromMeters(0.0)),
-                SignalingTransport = SignalingTransportMethod.Cdma,
+                SignalingTransport = SignalingTransportMethod.ControlPlane,
                 AngleFormat = PositionAngleFormat.Wgs84
             };
             // Works on a writeable copy, so the satellite changes below stay within this test case

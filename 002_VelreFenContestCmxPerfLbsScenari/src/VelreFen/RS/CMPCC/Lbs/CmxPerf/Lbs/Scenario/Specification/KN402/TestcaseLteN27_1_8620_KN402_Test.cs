@@ -66,10 +66,11 @@ namespace VelreFen.RS.CMPCC.Lbs.CmxPerf.Lbs.Scenario.Specification.KN402
 		{
 			TestControl.AttachPreparation();
 
-			// Blocks until the environment raises TestEnvironmentReady. If the event fired before
-			// the handler was attached, WaitOne never returns.
+			// Blocks until the environment raises TestEnvironmentReady, or goes on at once if it was
+			// ready before the handler was attached.
 			ManualResetEvent handle = new ManualResetEvent(false);
 			TestControl.TestEnvironment.TestEnvironmentReady += (a, b) => handle.Set();
+			if (TestControl.TestEnvironment.IsEnvironmentReady()) handle.Set();
 			handle.WaitOne();
 			TestControl.Settings = new LbsConformanceContainer();
 			LbsEditor.CreateDefaultSettings(TestControl.Settings);
