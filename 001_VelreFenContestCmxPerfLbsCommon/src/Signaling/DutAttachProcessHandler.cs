@@ -429,8 +429,8 @@ namespace VelreFen.Contest.CmxPerf.Lbs.Common.Signaling
                 this.commonServiceProvider.PeerMsgListener.OnSCGFailureInformationNR_r15 += new PeerMsgEventHandler<mddb_lterrcasn1._SCGFailureInformationNR_r15>(this.ErrorHandler.SCGFailureInformationNR_r15Handler);
 
                 // The measurement step is skipped when the test parameter is "False", on a
-                // loopback device API, or for cells built with EnableFr2. A failed measurement only warns and does
-                // not stop the deployment.
+                // loopback device API, or for cells built with EnableFr2. A failed measurement
+                // only warns and does not stop the deployment.
                 if (!TcConfigurationReader.GetParameterValue("ConfigureNrMeasurement").Equals("False") && this.commonServiceProvider.DapiIpAddress != "127.0.0.1" && !this.NrCell.First().Value.NrCellSettings.EnableFr2)
                 {
                     // The rule must be active before the reconfiguration is triggered so it can
